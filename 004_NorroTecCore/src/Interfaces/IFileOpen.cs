@@ -1,0 +1,7 @@
+namespace NorroTec.Core.Interfaces
+{
+    public interface IFileOpen
+    {
+        void OpenFile(string filePath);
+    }
+}

@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+
+namespace NorroTec.Core.Model
+{
+    /// <summary>
+    /// One game with its objects, badges and awards. StartDate and FinishDate stay unparsed text,
+    /// and a list missing from the payload stays null.
+    /// </summary>
+    [DataContract]
+    public class GameficationInfo
+    {
+        [DataMember(Name = "gameID")]
+        public int GameID { get; set; }
+
+        [DataMember(Name = "name")]
+        public string Name { get; set; }
+
+        [DataMember(Name = "startDate")]
+        public string StartDate { get; set; }
+
+        [DataMember(Name = "finishDate")]
+        public string FinishDate { get; set; }
+
+        [DataMember(Name = "objects")]
+        public List<GameficationObject> Objects { get; set; }
+
+        [DataMember(Name = "badges")]
+        public List<GameficationBadge> Badges { get; set; }
+        
+        [DataMember(Name = "awards")]
+        public List<GameficationAward> Awards { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace NorroTec.Core.Custom
+{
+    /// <summary>
+    /// A separate navigation page type that adds no behaviour of its own.
+    /// </summary>
+    public class NavigationPageCustom : NavigationPage
+    {
+        public NavigationPageCustom(Page page) : base(page)
+        {
+        }
+    }
+}

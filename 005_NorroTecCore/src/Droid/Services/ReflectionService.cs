@@ -1,0 +1,19 @@
+using System;
+using System.Reflection;
+using NorroTec.Core.Interfaces;
+using NorroTec.Core.Resource;
+using NorroTec.Core.Droid.Services;
+
+[assembly: Xamarin.Forms.Dependency(typeof(ReflectionService))]
+namespace NorroTec.Core.Droid.Services
+{
+    public class ReflectionService : IReflectionHelper
+    {
+        public MethodInfo GetMethodInfo(Type type, string methodName)
+        {
+            MethodInfo metodo = type.GetMethod(methodName, BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy | BindingFlags.InvokeMethod);
+
+            return metodo;
+        }
+    }
+}
