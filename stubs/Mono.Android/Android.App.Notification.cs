@@ -1,0 +1,157 @@
+// Stand-in for Mono.Android's notifications (Notification.Builder, NotificationManager, PendingIntent, TaskStackBuilder).
+//
+// Hook for a host (the text screen, tests): NotificationManager.Notify prints "[notification] title: text" and keeps the
+// notification; NotificationManager.Posted lists those kept by id, and NotificationManager.Tap(id) taps one: its content
+// intent is sent (PendingIntent.Send, which starts the activity it names) and an auto-cancel notification is removed.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Android.Content;
+
+namespace Android.App
+{
+    public class Notification : Java.Lang.Object
+    {
+        public string ContentTitle { get; private set; }
+        public string ContentText { get; private set; }
+        public PendingIntent ContentIntent { get; private set; }
+        public int SmallIcon { get; private set; }
+        public bool AutoCancel { get; private set; }
+        public Android.Net.Uri Sound { get; private set; }
+        public long[] Vibrate { get; private set; }
+        public int LedARGB { get; private set; }
+        public int LedOnMS { get; private set; }
+        public int LedOffMS { get; private set; }
+
+        public class Builder : Java.Lang.Object
+        {
+            readonly Notification notification = new Notification();
+
+            public Builder(Context context) { }
+
+            public Builder SetContentIntent(PendingIntent intent) { notification.ContentIntent = intent; return this; }
+            public Builder SetSmallIcon(int icon) { notification.SmallIcon = icon; return this; }
+            public Builder SetContentTitle(string title) { notification.ContentTitle = title; return this; }
+            public Builder SetContentText(string text) { notification.ContentText = text; return this; }
+            public Builder SetAutoCancel(bool autoCancel) { notification.AutoCancel = autoCancel; return this; }
+            public Builder SetSound(Android.Net.Uri sound) { notification.Sound = sound; return this; }
+
+            public Builder SetLights(int argb, int onMs, int offMs)
+            {
+                notification.LedARGB = argb;
+                notification.LedOnMS = onMs;
+                notification.LedOffMS = offMs;
+                return this;
+            }
+
+            public Builder SetVibrate(long[] pattern) { notification.Vibrate = pattern; return this; }
+
+            public Notification Build() => notification;
+        }
+    }
+
+    public class NotificationManager : Java.Lang.Object
+    {
+        static readonly SortedDictionary<int, Notification> posted = new SortedDictionary<int, Notification>();
+
+        internal NotificationManager(Context context) { }
+
+        public void Notify(int id, Notification notification)
+        {
+            lock (posted)
+                posted[id] = notification;
+            Console.WriteLine($"[notification] {notification.ContentTitle}: {notification.ContentText}");
+        }
+
+        public void Cancel(int id)
+        {
+            lock (posted)
+                posted.Remove(id);
+        }
+
+        public void CancelAll()
+        {
+            lock (posted)
+                posted.Clear();
+        }
+
+        // The notifications shown, by id.
+        public static IReadOnlyDictionary<int, Notification> Posted
+        {
+            get
+            {
+                lock (posted)
+                    return posted.ToDictionary(p => p.Key, p => p.Value);
+            }
+        }
+
+        // Taps notification id: sends its content intent; false when there is no such notification.
+        public static bool Tap(int id)
+        {
+            Notification notification;
+            lock (posted)
+            {
+                if (!posted.TryGetValue(id, out notification))
+                    return false;
+                if (notification.AutoCancel)
+                    posted.Remove(id);
+            }
+            notification.ContentIntent?.Send();
+            return true;
+        }
+    }
+
+    [Flags]
+    public enum PendingIntentFlags
+    {
+        UpdateCurrent = 0x8000000,
+        CancelCurrent = 0x10000000,
+        Immutable = 0x4000000,
+    }
+
+    public sealed class PendingIntent : Java.Lang.Object
+    {
+        readonly Context context;
+
+        internal PendingIntent(Context context, Intent intent)
+        {
+            this.context = context;
+            Intent = intent;
+        }
+
+        // The intent that Send starts.
+        public Intent Intent { get; }
+
+        public void Send() => context.StartActivity(Intent);
+    }
+
+    public sealed class TaskStackBuilder : Java.Lang.Object
+    {
+        readonly Context context;
+        readonly List<Intent> intents = new List<Intent>();
+
+        TaskStackBuilder(Context context)
+        {
+            this.context = context;
+        }
+
+        public static TaskStackBuilder Create(Context context) => new TaskStackBuilder(context);
+
+        // The parents come from the manifest's parentActivityName; no activity of the project declares one.
+        public TaskStackBuilder AddParentStack(Java.Lang.Class sourceActivityClass) => this;
+
+        public TaskStackBuilder AddNextIntent(Intent nextIntent)
+        {
+            intents.Add(nextIntent);
+            return this;
+        }
+
+        // The activity in front of the stack is the one the pending intent starts.
+        public PendingIntent GetPendingIntent(int requestCode, PendingIntentFlags flags)
+        {
+            if (intents.Count == 0)
+                throw new Java.Lang.IllegalStateException("No intents added to TaskStackBuilder; cannot getPendingIntent");
+            return new PendingIntent(context, intents[intents.Count - 1]);
+        }
+    }
+}

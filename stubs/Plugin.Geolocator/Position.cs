@@ -1,0 +1,10 @@
+// Stand-in for Plugin.Geolocator.Abstractions.Position (the type that 005 Api/ApiMobile.cs reads Latitude/Longitude from).
+namespace Plugin.Geolocator.Abstractions
+{
+    public class Position
+    {
+        public double Latitude { get; set; }
+
+        public double Longitude { get; set; }
+    }
+}

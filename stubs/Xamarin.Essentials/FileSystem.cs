@@ -1,0 +1,18 @@
+// Stand-in for Xamarin.Essentials.FileSystem: the cache folder is "cache" under the app-data folder.
+using System.IO;
+
+namespace Xamarin.Essentials
+{
+    public static class FileSystem
+    {
+        public static string CacheDirectory
+        {
+            get
+            {
+                var folder = Path.Combine(AppData.Folder, "cache");
+                Directory.CreateDirectory(folder);
+                return folder;
+            }
+        }
+    }
+}
