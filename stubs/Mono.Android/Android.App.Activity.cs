@@ -79,8 +79,6 @@ namespace Android.App
 
         public Application Application => (Application)Android.App.Application.Context;
 
-        public bool IsFinishing { get; private set; }
-
         // The activity in front.
         public static Activity Current { get; private set; }
 
@@ -92,46 +90,20 @@ namespace Android.App
 
         protected virtual void OnStart() { }
 
-        protected virtual void OnResume() { }
-
-        protected virtual void OnPause() { }
-
-        protected virtual void OnStop() { }
-
-        protected virtual void OnDestroy() { }
-
         protected virtual void OnNewIntent(Intent intent) { }
 
         protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
 
-        public virtual void OnBackPressed() => Finish();
+        View contentView;
 
         // The view shown in the activity's window: it is attached to the window (OnAttachedToWindow down its tree).
-        public View ContentView { get; private set; }
-
         public virtual void SetContentView(View view)
         {
-            ContentView?.DispatchDetachedFromWindow();
-            ContentView = view;
+            contentView?.DispatchDetachedFromWindow();
+            contentView = view;
             view?.DispatchAttachedToWindow();
-        }
-
-        public virtual void Finish()
-        {
-            if (IsFinishing)
-                return;
-            IsFinishing = true;
-            OnPause();
-            OnStop();
-            ContentView?.DispatchDetachedFromWindow();
-            OnDestroy();
-            lock (gate)
-            {
-                if (Current == this)
-                    Current = null;
-            }
         }
 
         public virtual void StartActivityForResult(Intent intent, int requestCode)
@@ -160,7 +132,7 @@ namespace Android.App
             return true;
         }
 
-        // What Android does to start an activity: makes it, gives it its intent and runs OnCreate, OnStart, OnResume.
+        // What Android does to start an activity: makes it, gives it its intent and runs OnCreate and OnStart.
         public static Activity Launch(Type activityType, Intent intent, Bundle savedInstanceState = null)
         {
             var activity = (Activity)Activator.CreateInstance(activityType);
@@ -174,7 +146,6 @@ namespace Android.App
                 Current = activity;
             activity.OnCreate(savedInstanceState);
             activity.OnStart();
-            activity.OnResume();
             return activity;
         }
 

@@ -16,22 +16,15 @@ namespace Android.App
         IDialogInterfaceOnCancelListener cancelListener;
         bool cancelable = true;
 
-        public Dialog(Context context)
-        {
-            Context = context;
-        }
-
-        public Context Context { get; }
-
-        public bool IsShowing { get; private set; }
+        public Dialog(Context context) { }
 
         public void SetCancelable(bool flag) => cancelable = flag;
 
         public void SetOnCancelListener(IDialogInterfaceOnCancelListener listener) => cancelListener = listener;
 
-        public virtual void Show() => IsShowing = true;
+        public virtual void Show() { }
 
-        public void Dismiss() => IsShowing = false;
+        public void Dismiss() { }
 
         public void Cancel()
         {
@@ -57,16 +50,10 @@ namespace Android.App
 
         public int Progress { get; set; }
 
-        public ProgressDialogStyle ProgressStyle { get; private set; }
-
-        public void SetProgressStyle(ProgressDialogStyle style) => ProgressStyle = style;
+        public void SetProgressStyle(ProgressDialogStyle style) { }
 
         public void SetProgressNumberFormat(string format) { }
 
-        public override void Show()
-        {
-            base.Show();
-            Console.WriteLine("[dialog] " + Message);
-        }
+        public override void Show() => Console.WriteLine("[dialog] " + Message);
     }
 }

@@ -15,13 +15,7 @@ namespace Android.App
         public string ContentTitle { get; private set; }
         public string ContentText { get; private set; }
         public PendingIntent ContentIntent { get; private set; }
-        public int SmallIcon { get; private set; }
         public bool AutoCancel { get; private set; }
-        public Android.Net.Uri Sound { get; private set; }
-        public long[] Vibrate { get; private set; }
-        public int LedARGB { get; private set; }
-        public int LedOnMS { get; private set; }
-        public int LedOffMS { get; private set; }
 
         public class Builder : Java.Lang.Object
         {
@@ -30,21 +24,14 @@ namespace Android.App
             public Builder(Context context) { }
 
             public Builder SetContentIntent(PendingIntent intent) { notification.ContentIntent = intent; return this; }
-            public Builder SetSmallIcon(int icon) { notification.SmallIcon = icon; return this; }
+            public Builder SetSmallIcon(int icon) => this;
             public Builder SetContentTitle(string title) { notification.ContentTitle = title; return this; }
             public Builder SetContentText(string text) { notification.ContentText = text; return this; }
             public Builder SetAutoCancel(bool autoCancel) { notification.AutoCancel = autoCancel; return this; }
-            public Builder SetSound(Android.Net.Uri sound) { notification.Sound = sound; return this; }
-
-            public Builder SetLights(int argb, int onMs, int offMs)
-            {
-                notification.LedARGB = argb;
-                notification.LedOnMS = onMs;
-                notification.LedOffMS = offMs;
-                return this;
-            }
-
-            public Builder SetVibrate(long[] pattern) { notification.Vibrate = pattern; return this; }
+            // No speaker, lights or vibrator: sound, lights and vibration have nothing to drive.
+            public Builder SetSound(Android.Net.Uri sound) => this;
+            public Builder SetLights(int argb, int onMs, int offMs) => this;
+            public Builder SetVibrate(long[] pattern) => this;
 
             public Notification Build() => notification;
         }
@@ -61,18 +48,6 @@ namespace Android.App
             lock (posted)
                 posted[id] = notification;
             Console.WriteLine($"[notification] {notification.ContentTitle}: {notification.ContentText}");
-        }
-
-        public void Cancel(int id)
-        {
-            lock (posted)
-                posted.Remove(id);
-        }
-
-        public void CancelAll()
-        {
-            lock (posted)
-                posted.Clear();
         }
 
         // The notifications shown, by id.
@@ -105,24 +80,20 @@ namespace Android.App
     public enum PendingIntentFlags
     {
         UpdateCurrent = 0x8000000,
-        CancelCurrent = 0x10000000,
-        Immutable = 0x4000000,
     }
 
     public sealed class PendingIntent : Java.Lang.Object
     {
         readonly Context context;
+        readonly Intent intent;
 
         internal PendingIntent(Context context, Intent intent)
         {
             this.context = context;
-            Intent = intent;
+            this.intent = intent;
         }
 
-        // The intent that Send starts.
-        public Intent Intent { get; }
-
-        public void Send() => context.StartActivity(Intent);
+        public void Send() => context.StartActivity(intent);
     }
 
     public sealed class TaskStackBuilder : Java.Lang.Object

@@ -65,9 +65,7 @@ namespace Android.Content
     public enum ActivityFlags
     {
         GrantReadUriPermission = 0x1,
-        ClearTop = 0x4000000,
         NewTask = 0x10000000,
-        SingleTop = 0x20000000,
     }
 
     public sealed class ComponentName : Java.Lang.Object
@@ -93,7 +91,6 @@ namespace Android.Content
         public const string ActionChooser = "android.intent.action.CHOOSER";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
-        public const string CategoryLauncher = "android.intent.category.LAUNCHER";
         public const string ExtraTitle = "android.intent.extra.TITLE";
 
         readonly Dictionary<string, string> extras = new Dictionary<string, string>();
@@ -164,12 +161,6 @@ namespace Android.Content
             return this;
         }
 
-        public Intent AddFlags(ActivityFlags flags)
-        {
-            Flags |= flags;
-            return this;
-        }
-
         public Intent PutExtra(string name, string value)
         {
             extras[name] = value;
@@ -177,8 +168,6 @@ namespace Android.Content
         }
 
         public string GetStringExtra(string name) => extras.TryGetValue(name, out var value) ? value : null;
-
-        public bool HasExtra(string name) => extras.ContainsKey(name);
 
         public static Intent CreateChooser(Intent target, string title)
         {

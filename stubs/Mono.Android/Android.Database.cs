@@ -6,13 +6,9 @@ namespace Android.Database
 {
     public interface ICursor : IDisposable
     {
-        int Count { get; }
-        int GetColumnIndex(string columnName);
         int GetColumnIndexOrThrow(string columnName);
         bool MoveToFirst();
-        bool MoveToNext();
         string GetString(int columnIndex);
-        void Close();
     }
 
     internal sealed class ListCursor : Java.Lang.Object, ICursor
@@ -27,13 +23,9 @@ namespace Android.Database
             this.rows = rows;
         }
 
-        public int Count => rows.Count;
-
-        public int GetColumnIndex(string columnName) => Array.IndexOf(columns, columnName);
-
         public int GetColumnIndexOrThrow(string columnName)
         {
-            int index = GetColumnIndex(columnName);
+            int index = Array.IndexOf(columns, columnName);
             if (index < 0)
                 throw new Java.Lang.IllegalArgumentException($"column '{columnName}' does not exist");
             return index;
@@ -45,20 +37,11 @@ namespace Android.Database
             return position < rows.Count;
         }
 
-        public bool MoveToNext()
-        {
-            if (position < rows.Count)
-                position++;
-            return position < rows.Count;
-        }
-
         public string GetString(int columnIndex)
         {
             if (position < 0 || position >= rows.Count)
                 throw new Java.Lang.IllegalStateException("cursor is not on a row");
             return rows[position][columnIndex]?.ToString();
         }
-
-        public void Close() { }
     }
 }

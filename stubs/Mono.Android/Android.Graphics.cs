@@ -1,7 +1,5 @@
 // Stand-in for Mono.Android's Android.Graphics (Color, Canvas, Paint, Path, Rect, RectF, PorterDuff, color filters): plain
 // objects holding what is set; the canvas has no pixels.
-using System.Collections.Generic;
-
 namespace Android.Graphics
 {
     public struct Color
@@ -30,7 +28,6 @@ namespace Android.Graphics
         public byte B { get; set; }
 
         public static Color Transparent => new Color(0);
-        public static Color Black => new Color(0, 0, 0);
         public static Color White => new Color(255, 255, 255);
 
         public static int Argb(int alpha, int red, int green, int blue) => (alpha << 24) | (red << 16) | (green << 8) | blue;
@@ -65,8 +62,6 @@ namespace Android.Graphics
         }
 
         public int Width() => Right - Left;
-
-        public int Height() => Bottom - Top;
     }
 
     public class RectF : Java.Lang.Object
@@ -83,10 +78,6 @@ namespace Android.Graphics
         public float Top;
         public float Right;
         public float Bottom;
-
-        public float Width() => Right - Left;
-
-        public float Height() => Bottom - Top;
     }
 
     public class Path : Java.Lang.Object
@@ -97,11 +88,7 @@ namespace Android.Graphics
             Ccw = 1,
         }
 
-        public record Circle(float X, float Y, float Radius, Direction Dir);
-
-        public List<Circle> Circles { get; } = new List<Circle>();
-
-        public void AddCircle(float x, float y, float radius, Direction dir) => Circles.Add(new Circle(x, y, radius, dir));
+        public void AddCircle(float x, float y, float radius, Direction dir) { }
     }
 
     public class Paint : Java.Lang.Object
@@ -113,32 +100,22 @@ namespace Android.Graphics
             FillAndStroke = 2,
         }
 
-        Style style;
-
         public bool AntiAlias { get; set; }
 
         public float StrokeWidth { get; set; }
 
-        public Color Color { get; set; } = Color.Black;
+        public Color Color { get; set; }
 
-        public void SetStyle(Style style) => this.style = style;
-
-        public Style GetStyle() => style;
+        public void SetStyle(Style style) { }
     }
 
     public class Canvas : Java.Lang.Object
     {
-        // Each Save adds one; Restore takes it back.
-        public int SaveCount { get; private set; } = 1;
+        int saveCount = 1;
 
-        public int Save() => SaveCount++;
+        public int Save() => saveCount++;
 
-        public void Restore()
-        {
-            if (SaveCount <= 1)
-                throw new Java.Lang.IllegalStateException("Underflow in restore - more restores than saves");
-            SaveCount--;
-        }
+        public void Restore() => saveCount--;
 
         public bool ClipPath(Path path) => true;
 
@@ -151,11 +128,6 @@ namespace Android.Graphics
     {
         public enum Mode
         {
-            Clear = 0,
-            Src = 1,
-            SrcIn = 5,
-            SrcAtop = 9,
-            Multiply = 13,
             Screen = 14,
         }
     }
@@ -166,14 +138,6 @@ namespace Android.Graphics
 
     public class PorterDuffColorFilter : ColorFilter
     {
-        public PorterDuffColorFilter(Color color, PorterDuff.Mode mode)
-        {
-            Color = color;
-            Mode = mode;
-        }
-
-        public Color Color { get; }
-
-        public PorterDuff.Mode Mode { get; }
+        public PorterDuffColorFilter(Color color, PorterDuff.Mode mode) { }
     }
 }

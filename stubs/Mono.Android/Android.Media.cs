@@ -6,9 +6,7 @@ namespace Android.Media
 {
     public enum RingtoneType
     {
-        Ringtone = 1,
         Notification = 2,
-        Alarm = 4,
     }
 
     public static class RingtoneManager
@@ -16,28 +14,22 @@ namespace Android.Media
         public static Android.Net.Uri GetDefaultUri(RingtoneType type) => Android.Net.Uri.Parse(type switch
         {
             RingtoneType.Notification => "content://settings/system/notification_sound",
-            RingtoneType.Alarm => "content://settings/system/alarm_alert",
             _ => "content://settings/system/ringtone",
         });
     }
 
     public enum AudioSource
     {
-        Default = 0,
         Mic = 1,
     }
 
     public enum OutputFormat
     {
-        Default = 0,
-        ThreeGpp = 1,
         Mpeg4 = 2,
     }
 
     public enum AudioEncoder
     {
-        Default = 0,
-        AmrNb = 1,
         Aac = 3,
     }
 
@@ -47,26 +39,19 @@ namespace Android.Media
 
         State state;
 
-        public AudioSource AudioSource { get; private set; }
-        public OutputFormat OutputFormat { get; private set; }
-        public AudioEncoder AudioEncoder { get; private set; }
-        public string OutputFile { get; private set; }
+        string outputFile;
 
-        public void SetAudioSource(AudioSource audioSource)
-        {
-            AudioSource = audioSource;
-            state = State.Configured;
-        }
+        public void SetAudioSource(AudioSource audioSource) => state = State.Configured;
 
-        public void SetOutputFormat(OutputFormat outputFormat) => OutputFormat = outputFormat;
+        public void SetOutputFormat(OutputFormat outputFormat) { }
 
-        public void SetAudioEncoder(AudioEncoder audioEncoder) => AudioEncoder = audioEncoder;
+        public void SetAudioEncoder(AudioEncoder audioEncoder) { }
 
-        public void SetOutputFile(string path) => OutputFile = path;
+        public void SetOutputFile(string path) => outputFile = path;
 
         public void Prepare()
         {
-            if (state != State.Configured || OutputFile == null)
+            if (state != State.Configured || outputFile == null)
                 throw new Java.Lang.IllegalStateException("prepare called in an invalid state");
             state = State.Prepared;
         }
@@ -75,7 +60,7 @@ namespace Android.Media
         {
             if (state != State.Prepared)
                 throw new Java.Lang.IllegalStateException("start called in an invalid state");
-            File.WriteAllBytes(OutputFile, new byte[0]);
+            File.WriteAllBytes(outputFile, new byte[0]);
             state = State.Recording;
         }
 
@@ -89,9 +74,7 @@ namespace Android.Media
         public void Reset()
         {
             state = State.Initial;
-            OutputFile = null;
+            outputFile = null;
         }
-
-        public void Release() => Reset();
     }
 }

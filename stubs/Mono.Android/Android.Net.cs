@@ -21,7 +21,6 @@ namespace Android.Net
             if (match.Groups[4].Success) EncodedAuthority = match.Groups[4].Value;
             encodedPath = match.Groups[5].Value;
             if (match.Groups[7].Success) EncodedQuery = match.Groups[7].Value;
-            if (match.Groups[9].Success) EncodedFragment = match.Groups[9].Value;
         }
 
         public static Uri Parse(string uriString) => new Uri(uriString ?? throw new System.ArgumentNullException(nameof(uriString)));
@@ -35,11 +34,9 @@ namespace Android.Net
 
         public string Scheme { get; }
 
-        public string EncodedAuthority { get; }
+        string EncodedAuthority { get; }
 
-        public string EncodedQuery { get; }
-
-        public string EncodedFragment { get; }
+        string EncodedQuery { get; }
 
         public string Authority => Decode(EncodedAuthority);
 
@@ -59,13 +56,11 @@ namespace Android.Net
             }
         }
 
-        public string EncodedPath => encodedPath.Length == 0 && EncodedAuthority == null ? null : encodedPath;
+        internal string EncodedPath => encodedPath.Length == 0 && EncodedAuthority == null ? null : encodedPath;
 
         public string Path => Decode(EncodedPath);
 
         public string Query => Decode(EncodedQuery);
-
-        public string Fragment => Decode(EncodedFragment);
 
         public IList<string> PathSegments =>
             (encodedPath ?? "").Split('/').Where(s => s.Length > 0).Select(Decode).ToList().AsReadOnly();

@@ -23,14 +23,6 @@ namespace Android.OS
     public enum BuildVersionCodes
     {
         Kitkat = 19,
-        Lollipop = 21,
-        M = 23,
-        N = 24,
-        O = 26,
-        P = 28,
-        Q = 29,
-        R = 30,
-        S = 31,
         Tiramisu = 33,
     }
 
@@ -68,33 +60,14 @@ namespace Android.OS
 
         public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock(tag);
 
-        // Counts acquisitions; the device has nothing to keep awake.
+        // The device has nothing to keep awake.
         public sealed class WakeLock : Java.Lang.Object
         {
-            int count;
+            internal WakeLock(string tag) { }
 
-            internal WakeLock(string tag)
-            {
-                Tag = tag;
-            }
+            public void Acquire() { }
 
-            public string Tag { get; }
-
-            public bool IsHeld => Volatile.Read(ref count) > 0;
-
-            public void Acquire() => Interlocked.Increment(ref count);
-
-            public void Release()
-            {
-                int seen;
-                do
-                {
-                    seen = Volatile.Read(ref count);
-                    if (seen == 0)
-                        return;
-                }
-                while (Interlocked.CompareExchange(ref count, seen - 1, seen) != seen);
-            }
+            public void Release() { }
         }
     }
 

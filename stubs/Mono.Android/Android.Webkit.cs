@@ -23,9 +23,6 @@ namespace Android.Webkit
         public enum LayoutAlgorithm
         {
             Normal = 0,
-            SingleColumn = 1,
-            NarrowColumns = 2,
-            TextAutosizing = 3,
         }
 
         internal WebSettings() { }
@@ -44,15 +41,11 @@ namespace Android.Webkit
         public bool UseWideViewPort { get; set; }
         public string UserAgentString { get; set; } = "Mozilla/5.0 (Linux; Android 13) AppleWebKit/537.36 (KHTML, like Gecko) Version/4.0 Mobile Safari/537.36";
 
-        public bool AppCacheEnabled { get; private set; }
-        public bool GeolocationEnabled { get; private set; }
-        public LayoutAlgorithm Layout { get; private set; }
-        public bool SupportMultipleWindows { get; private set; }
-
-        public void SetAppCacheEnabled(bool flag) => AppCacheEnabled = flag;
-        public void SetGeolocationEnabled(bool flag) => GeolocationEnabled = flag;
-        public void SetLayoutAlgorithm(LayoutAlgorithm l) => Layout = l;
-        public void SetSupportMultipleWindows(bool support) => SupportMultipleWindows = support;
+        // No cache, location, layout or windows to set up.
+        public void SetAppCacheEnabled(bool flag) { }
+        public void SetGeolocationEnabled(bool flag) { }
+        public void SetLayoutAlgorithm(LayoutAlgorithm l) { }
+        public void SetSupportMultipleWindows(bool support) { }
     }
 
     public interface IDownloadListener : IJavaObject
@@ -126,7 +119,7 @@ namespace Android.Webkit
 
         public WebViewClient WebViewClient { get; private set; }
 
-        public WebChromeClient WebChromeClient { get; private set; }
+        WebChromeClient webChromeClient;
 
         // The URL of the page shown.
         public string Url { get; private set; }
@@ -145,7 +138,8 @@ namespace Android.Webkit
 
         public void SetWebViewClient(WebViewClient client) => WebViewClient = client;
 
-        public void SetWebChromeClient(WebChromeClient client) => WebChromeClient = client;
+        // Pages open no windows here, so the chrome client is never called.
+        public void SetWebChromeClient(WebChromeClient client) => webChromeClient = client;
 
         public HitTestResult GetHitTestResult() => new HitTestResult(lastLink);
 
@@ -196,11 +190,11 @@ namespace Android.Webkit
             WebViewClient?.OnPageFinished(this, Url);
         }
 
-        // Follows a link (relative links are taken against the page shown); true when the WebView loaded it itself,
-        // false when the WebViewClient took it over.
+        // Follows a link (relative links are taken against the page shown); false when the WebViewClient took it over,
+        // true when the WebView loaded it (or handed a file to the download listener).
         public bool Navigate(string url)
         {
-            if (Url != null && System.Uri.TryCreate(Url, UriKind.Absolute, out var current) && !System.Uri.TryCreate(url, UriKind.Absolute, out _))
+            if (Url != null && Android.Net.Uri.Parse(url).Scheme == null && System.Uri.TryCreate(Url, UriKind.Absolute, out var current))
                 url = new System.Uri(current, url).ToString();
             lastLink = url;
             if (WebViewClient != null && WebViewClient.ShouldOverrideUrlLoading(this, url))

@@ -47,7 +47,7 @@ namespace Android.Widget
 
         public IMovementMethod MovementMethod { get; set; }
 
-        public GravityFlags Gravity { get; set; } = GravityFlags.Top | GravityFlags.Left;
+        public GravityFlags Gravity { get; set; }
     }
 
     public class EditText : TextView
@@ -111,8 +111,6 @@ namespace Android.Widget
     public class ProgressBar : View
     {
         public ProgressBar(Context context) : base(context) { }
-
-        public int Max { get; set; } = 100;
 
         public int Progress { get; set; }
     }

@@ -10,7 +10,7 @@ namespace AndroidX.AppCompat.App
 
 namespace AndroidX.Core.Content
 {
-    public class FileProvider : ContentProvider
+    public class FileProvider : Java.Lang.Object
     {
         // content://AUTHORITY/ABSOLUTE-PATH: ContentResolver.Query reads the file's path back from it.
         public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
@@ -18,12 +18,5 @@ namespace AndroidX.Core.Content
             var path = Android.Net.Uri.FromFile(file).EncodedPath;
             return Android.Net.Uri.Parse("content://" + authority + path);
         }
-    }
-}
-
-namespace Android.Content
-{
-    public abstract class ContentProvider : Java.Lang.Object
-    {
     }
 }

@@ -35,10 +35,6 @@ namespace Java.IO
 
         public string AbsolutePath => System.IO.Path.GetFullPath(Path);
 
-        public string Name => System.IO.Path.GetFileName(Path);
-
-        public bool Exists() => System.IO.File.Exists(Path) || Directory.Exists(Path);
-
         public override string ToString() => Path;
     }
 
@@ -60,8 +56,6 @@ namespace Java.IO
             }
         }
 
-        public void Write(byte[] buffer) => Write(buffer, 0, buffer.Length);
-
         public void Write(byte[] buffer, int offset, int count)
         {
             try
@@ -73,8 +67,6 @@ namespace Java.IO
                 throw new IOException(e.Message, e);
             }
         }
-
-        public void Flush() => stream.Flush();
 
         public void Close() => stream.Dispose();
 

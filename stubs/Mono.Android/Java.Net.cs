@@ -39,11 +39,7 @@ namespace Java.Net
             }
         }
 
-        public string Protocol => uri.Scheme;
-
         public string Host => uri.Host;
-
-        public string Path => uri.AbsolutePath;
 
         // null when the URL has no query, as in Java.
         public string Query => uri.Query.Length == 0 ? null : uri.Query.Substring(1);
@@ -115,15 +111,6 @@ namespace Java.Net
             }
         }
 
-        public string ResponseMessage
-        {
-            get
-            {
-                Connect();
-                return response.ReasonPhrase;
-            }
-        }
-
         // -1 when the server sent no length.
         public int ContentLength
         {
@@ -148,7 +135,5 @@ namespace Java.Net
                 return response.Content.ReadAsStream();
             }
         }
-
-        public void Disconnect() => response?.Dispose();
     }
 }

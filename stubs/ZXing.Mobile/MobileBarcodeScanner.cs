@@ -1,0 +1,70 @@
+// Stand-in for ZXing.Net.Mobile's MobileBarcodeScanner and MobileBarcodeScanningOptions. There is no camera: the picture that
+// the camera would take is an image file, decoded by the ZXing.Net package.
+//
+// Hook for a host (the text screen, tests): set MobileBarcodeScanner.NextImagePath to the path of a PNG image (8 or 16 bits,
+// any colour type, not interlaced) or a binary PGM/PPM image (P5/P6) before the scan; Scan takes the path (and clears it),
+// decodes the image and returns the code found, or null when no path was given, the file can't be read or it holds no code.
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using ZXing.Common;
+
+namespace ZXing.Mobile
+{
+    public class MobileBarcodeScanningOptions
+    {
+        public List<BarcodeFormat> PossibleFormats { get; set; } = new List<BarcodeFormat>();
+    }
+
+    public class MobileBarcodeScanner
+    {
+        static readonly object gate = new object();
+        static string nextImagePath;
+
+        // The image the next Scan reads (see the top of this file).
+        public static string NextImagePath
+        {
+            get { lock (gate) return nextImagePath; }
+            set { lock (gate) nextImagePath = value; }
+        }
+
+        public static void Initialize(Android.App.Application app) { }
+
+        public static void Uninitialize(Android.App.Application app) { }
+
+        public bool UseCustomOverlay { get; set; }
+
+        public Task<Result> Scan(MobileBarcodeScanningOptions options)
+        {
+            string path;
+            lock (gate)
+            {
+                path = nextImagePath;
+                nextImagePath = null;
+            }
+            if (string.IsNullOrEmpty(path))
+                return Task.FromResult<Result>(null);
+            var formats = options?.PossibleFormats;
+            return Task.Run(() => Decode(path, formats));
+        }
+
+        static Result Decode(string path, List<BarcodeFormat> formats)
+        {
+            GrayImage image;
+            try
+            {
+                image = GrayImage.Read(path);
+            }
+            catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException || e is FormatException || e is System.IO.InvalidDataException)
+            {
+                Console.Error.WriteLine($"[scanner] {path}: {e.Message}");
+                return null;
+            }
+            var source = new RGBLuminanceSource(image.Pixels, image.Width, image.Height, RGBLuminanceSource.BitmapFormat.Gray8);
+            var hints = new Dictionary<DecodeHintType, object> { [DecodeHintType.TRY_HARDER] = true };
+            if (formats != null && formats.Count > 0)
+                hints[DecodeHintType.POSSIBLE_FORMATS] = formats;
+            return new MultiFormatReader().decode(new BinaryBitmap(new HybridBinarizer(source)), hints);
+        }
+    }
+}
