@@ -1,6 +1,6 @@
 using System;
 using Xamarin.Forms;
-using NorroTec.Core.Custom.WebViewCustom;
+using static NorroTec.Core.Custom.WebViewCustom;
 
 public class HybridWebView : View
 {

@@ -59,7 +59,7 @@ namespace NorroTec.Core.Api
         /// The paging, search, catalog and category parameters are sent only when the matching
         /// functionality is enabled, so servers without those features get only the ids.
         /// </summary>
-        public List<Course> GetListAllEnrollments(string ticket, int? courseId, int? enrollmentId, string courseType, string statusType, int pageIndex, int pageCount, string textSearch, bool withoutCatalog, int categoryId, int subCategoryId)
+        public List<Course> GetListAllEnrollments(string ticket, int? courseId, int? enrollmentId, string courseType, string statusType, int pageIndex, int pageCount, string textSearch = null, bool withoutCatalog = false, int categoryId = 0, int subCategoryId = 0)
         {
             var list = new List<Course>();
             var dict = new Dictionary<string, string>();
@@ -229,7 +229,7 @@ namespace NorroTec.Core.Api
         /// Returns null when the reply is empty or is the literal text "null", which is how the
         /// server signals that no course matches.
         /// </summary>
-        public Course GetCourseAllEnrollments(string ticket, int courseId, int? enrollmentId, bool withoutCatalog)
+        public Course GetCourseAllEnrollments(string ticket, int courseId, int? enrollmentId = null, bool withoutCatalog = false)
         {
             Course response = null;
             var dict = new Dictionary<string, string>();

@@ -20,7 +20,7 @@ namespace NorroTec.Core.Api
         /// Which parameters reach the server depends on enabled functionalities, so the same call
         /// can send anything from none to all of them.
         /// </summary>
-        public List<DocumentLibrary> GetListDocumentLibrary(string ticket, string categoriesid, string tags, Page.SortLibraryPage.SortLibraryField sortField, int pageIndex, int pageCount, string textSearch, int documentId = 0)
+        public List<DocumentLibrary> GetListDocumentLibrary(string ticket, string categoriesid, string tags, Page.SortLibraryPage.SortLibraryField sortField, int pageIndex, int pageCount, string textSearch = null, int documentId = 0)
         {
             // The flag is a shared instance field that LibraryCategoryPage sets to true, so it is
             // reset on every call here.

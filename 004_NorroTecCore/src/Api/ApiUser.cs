@@ -45,7 +45,7 @@ namespace NorroTec.Core.Api
             // property to UserMobile adds a request field.
             var param = user.GetType().GetProperties().ToDictionary(prop => prop.Name, prop => prop.GetValue(user,null) == null ? string.Empty : prop.GetValue(user, null).ToString());
 
-            var reuslt = Execute("CreateUser", param, null, post:true);
+            var reuslt = Execute("CreateUser", param, null, false, isPost: true);
 
             // Only the exact reply "true" counts as success.
             if (string.IsNullOrEmpty(reuslt) || reuslt != "true")

@@ -34,6 +34,14 @@ namespace NorroTec.Core.Base
         protected Model.Server server { get; set; }
 
         /// <summary>
+        /// Plain http, with the ticket when given.
+        /// </summary>
+        protected string Execute(string method, Dictionary<string, string> parameters, string ticket = null)
+        {
+            return Execute(method, parameters, ticket, false);
+        }
+
+        /// <summary>
         /// Synchronous. It blocks on each request with .Result and on each pause with Wait. Returns
         /// the response body, or null on 404. It throws ExceptionBase once all tries fail, or when
         /// there is no connection and no cached answer.

@@ -18,7 +18,7 @@ namespace NorroTec.Core.Base
         {
         }
 
-        public static string server { get { return "http://server.example"; } }
+        public static string server { get { return System.Environment.GetEnvironmentVariable("NORROTEC_SERVER") ?? "http://server.example"; } }
 
         public static bool canCreateUser { get { return false; } }
         public static bool canResetPassword { get { return true; } }
@@ -28,6 +28,11 @@ namespace NorroTec.Core.Base
         /// Colors compares this with "dark" to choose its palette.
         /// </summary>
         public static string theme = "default";
+
+        /// <summary>
+        /// Theme names; theme holds the lower-case name.
+        /// </summary>
+        public enum Theme { DEFAULT, DARK, TRANSPARENT }
 
         protected bool _openMainPagesInDetail = true;
         public virtual bool openMainPagesInDetail { get { return true; } }

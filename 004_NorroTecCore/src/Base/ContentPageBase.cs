@@ -126,7 +126,7 @@ namespace NorroTec.Core.Base
         /// The view and the background fill the page through proportional bounds (0,0,1,1). Adding
         /// the background first keeps it underneath.
         /// </summary>
-        protected void createLayout(View view)
+        protected void createLayout(Xamarin.Forms.View view)
         {
             AbsoluteLayout.SetLayoutFlags(view, AbsoluteLayoutFlags.All);
             AbsoluteLayout.SetLayoutBounds(view, new Rectangle(0, 0, 1, 1));
@@ -150,7 +150,7 @@ namespace NorroTec.Core.Base
         /// Does nothing until createLayout has run. Any existing overlay is replaced, so at most
         /// one is shown.
         /// </summary>
-        protected void AddView(View view, ILayBackground delegateLayBackground)
+        protected void AddView(Xamarin.Forms.View view, ILayBackground delegateLayBackground)
         {
             if (layMaster != null)
             {

@@ -50,9 +50,9 @@ namespace NorroTec.Core.Base
     /// </summary>
     public class IoCConstructorAttribute : Attribute
     {
-        public IoCConstructorAttribute(int constructorIndex)
+        public IoCConstructorAttribute(int order = 0)
         {
-            ConstructorIndex = constructorIndex;
+            ConstructorIndex = order;
         }
 
         public int ConstructorIndex { get; private set; }
@@ -115,5 +115,32 @@ namespace NorroTec.Core.Base
             // throws.
             return dCtr[constructorIndex].Invoke(allParams) as T;
         }
+
+        /// <summary>
+        /// Builds through the constructor marked with index 0 (a parameterless [IoCConstructor]).
+        /// </summary>
+        public T GetInstance(params object[] allParams)
+        {
+            return GetInstance(BuildConstructor.Default, allParams);
+        }
+
+        public static class BuildConstructor
+        {
+            public const int Default = 0;
+        }
+    }
+
+    /// <summary>
+    /// Constructor indexes used with IoCConstructor/GetInstance.
+    /// </summary>
+    public enum IoCConstructors { First }
+
+    public enum InstancesTypeEnum { NoParameters, MenuPage }
+
+    public static class CustomType
+    {
+        public const int NEW = 0;
+        public const int NEW_01 = 1;
+        public const int NEW_02 = 2;
     }
 }

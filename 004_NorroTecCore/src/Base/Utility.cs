@@ -197,7 +197,7 @@ namespace NorroTec.Core.Base
         /// <param name="value"></param>
         /// <param name="emptyValue"></param>
         /// <returns></returns>
-        public static int ValInt(object value, int emptyValue)
+        public static int ValInt(object value, int emptyValue = 0)
         {
             try
             {
@@ -225,7 +225,7 @@ namespace NorroTec.Core.Base
         /// <param name="value"></param>
         /// <param name="emptyValue"></param>
         /// <returns></returns>
-        public static int? ValIntNullable(object value, int? emptyValue)
+        public static int? ValIntNullable(object value, int? emptyValue = null)
         {
             try
             {
@@ -276,7 +276,7 @@ namespace NorroTec.Core.Base
         /// <param name="value"></param>
         /// <param name="emptyValue"></param>
         /// <returns></returns>
-        public static double ValDouble(object value, double emptyValue)
+        public static double ValDouble(object value, double emptyValue = 0)
         {
             try
             {
@@ -302,7 +302,7 @@ namespace NorroTec.Core.Base
         /// <param name="value"></param>
         /// <param name="defaultValue"></param>
         /// <returns></returns>
-        public static bool ValBool(object value, bool defaultValue)
+        public static bool ValBool(object value, bool defaultValue = false)
         {
             try
             {
@@ -479,7 +479,7 @@ namespace NorroTec.Core.Base
         /// <param name="isHttps"></param>
         /// <param name="addInstance"></param>
         /// <returns></returns>
-        public static string GetServerInstance(Model.Server server, bool isHttps, bool addInstance = true)
+        public static string GetServerInstance(this Model.Server server, bool isHttps = false, bool addInstance = true)
         {
             return string.Format("{0}{1}", isHttps ? server.Https : server.Http, addInstance && !string.IsNullOrEmpty(server.Instance) ? string.Format("/{0}", server.Instance) : "");
         }
@@ -717,6 +717,15 @@ namespace NorroTec.Core.Base
             catch { }
 
             return type;
+        }
+
+        /// <summary>
+        /// Device position sent with the usage tracking; null when no position is known, as no
+        /// location source is wired into the app.
+        /// </summary>
+        public static System.Threading.Tasks.Task<Plugin.Geolocator.Abstractions.Position> GetCurrentLocation()
+        {
+            return System.Threading.Tasks.Task.FromResult<Plugin.Geolocator.Abstractions.Position>(null);
         }
     }
 }

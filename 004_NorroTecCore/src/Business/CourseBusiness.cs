@@ -406,7 +406,7 @@ namespace NorroTec.Core.Business
         /// Nothing happens when the detail feature is turned off. Being async void, any exception
         /// here is not seen by the caller.
         /// </summary>
-        public virtual async void OpenDetail(Course course, EnrollClass enrollClass, bool showListClass, bool isTrackOrGamification = false)
+        public virtual async void OpenDetail(Course course, EnrollClass enrollClass, bool showListClass = true, bool isTrackOrGamification = false)
         {
             if (Functionality.ValidateFunctionality(TypeFunctionality.DetailCourse))
             {
@@ -429,7 +429,7 @@ namespace NorroTec.Core.Business
         /// Refetches the enrollment and opens details for the course's LastEnroll. Nothing happens
         /// when the list comes back empty.
         /// </summary>
-        public virtual async void OpenDetail(Course course, int enrollmentId, bool showListClass, bool isTrackOrGamification = false) //Busca os dados do curso e abre os detalhes
+        public virtual async void OpenDetail(Course course, int enrollmentId, bool showListClass = true, bool isTrackOrGamification = false) //Busca os dados do curso e abre os detalhes
         {
             try
             {

@@ -3,7 +3,6 @@ using NorroTec.Core.Base;
 using NorroTec.Core.Data;
 using NorroTec.Core.Enum;
 using NorroTec.Core.Helpers;
-using NorroTec.Core.Helpers.Interface;
 using NorroTec.Core.Model;
 using NorroTec.Core.Page;
 using NorroTec.Core.Resource;
@@ -146,21 +145,13 @@ namespace NorroTec.Core.Business
                     return;
                 }
 
-                // Printing is allowed only when the extension, trimmed and case-insensitive, is
-                // PDF.
                 WebPage GetPage()
                 {
                     var p = WebPage.GetInstance(
-                        url: null,
-                        html: null,
+                        urlPage: null,
+                        urlParams: null,
                         title: item.Title,
-                        allowPrint: !string.IsNullOrEmpty(item.DocExt) ? item.DocExt.Trim().ToUpper().Equals("PDF") : false,
-                        hideToolbar: false,
-                        fontSize: default,
-                        isInternalPage: false,
-                        hideBottomArea: true,
-                        autoScale: default,
-                        autoZoom: default);
+                        fitPage: false);
 
                     return p;
                 };
@@ -177,7 +168,7 @@ namespace NorroTec.Core.Business
                     if (redirectPage)
                     {
                         redirectPage = false;
-                        webPage.SetUrl(item.Url + "&MobileVisualization=true", headers: null);
+                        webPage.SetUrl(item.Url + "&MobileVisualization=true", null, false);
                         return;
                     }
 

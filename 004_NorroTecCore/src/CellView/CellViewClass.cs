@@ -23,7 +23,7 @@ namespace NorroTec.Core.CellView
         public interface ICellViewClass
         {
             void ClassSelected(Class item);
-            void Detail(View details);
+            void Detail(Xamarin.Forms.View details);
             void NotEnrollDetail(string detail, int enrollmentId);
         }
 

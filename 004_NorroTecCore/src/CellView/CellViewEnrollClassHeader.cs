@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 using NorroTec.Core.Base;
 using NorroTec.Core.Converter;
+using NorroTec.Core.Model;
 using NorroTec.Core.Resource;
 
 namespace NorroTec.Core.CellView
@@ -38,7 +39,7 @@ namespace NorroTec.Core.CellView
             descriptionText.SetBinding(Label.TextProperty, nameof(EnrollClassHeader.Description));
             // When DescriptionVisible is false the description is hidden and only the title stays
             // in the 55-unit row.
-            descriptionText.SetBinding(IsVisibleProperty, nameof(EnrollClassHeader.DescriptionVisible));
+            descriptionText.SetBinding(VisualElement.IsVisibleProperty, nameof(EnrollClassHeader.DescriptionVisible));
 
             View = new StackLayout
             {

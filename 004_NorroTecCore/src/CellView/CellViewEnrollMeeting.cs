@@ -1,5 +1,6 @@
 using NorroTec.Core.Base;
 using NorroTec.Core.Custom;
+using NorroTec.Core.Model;
 using NorroTec.Core.Resource;
 using Xamarin.Forms;
 
@@ -47,7 +48,7 @@ namespace NorroTec.Core.CellView
             instructorLabel.SetBinding(Label.TextProperty, nameof(EnrollMeeting.InstructorDescription));
             // IsInstructorVisible decides if the instructor line is shown, so a missing instructor
             // leaves no empty line.
-            instructorLabel.SetBinding(IsVisibleProperty, nameof(EnrollMeeting.IsInstructorVisible));
+            instructorLabel.SetBinding(VisualElement.IsVisibleProperty, nameof(EnrollMeeting.IsInstructorVisible));
 
             StackLayout arrangeLayout = new StackLayout
             {
@@ -63,7 +64,7 @@ namespace NorroTec.Core.CellView
                 }
             };
 
-            // The short description goes through the custom HTML label, so the bound text is
+            // The description goes through the custom HTML label, so the bound text is
             // treated as markup and not as plain text.
             var descriptionLabel = new LabelHtmlCustom
             {
@@ -71,7 +72,7 @@ namespace NorroTec.Core.CellView
                 VerticalOptions = LayoutOptions.FillAndExpand,
             };
 
-            descriptionLabel.SetBinding(Label.TextProperty, nameof(EnrollMeeting.DescriptionShort));
+            descriptionLabel.SetBinding(Label.TextProperty, nameof(EnrollMeeting.Description));
 
             StackLayout labelLayout = new StackLayout
             {
@@ -85,7 +86,7 @@ namespace NorroTec.Core.CellView
 
             // The visibility binding is on the wrapper layout, not on the label, so a hidden
             // description takes no room in the column.
-            labelLayout.SetBinding(IsVisibleProperty, nameof(EnrollMeeting.IsDescriptionVisible));
+            labelLayout.SetBinding(VisualElement.IsVisibleProperty, nameof(EnrollMeeting.IsDescriptionVisible));
 
             Image imgNotes = new Image
             {
@@ -119,7 +120,7 @@ namespace NorroTec.Core.CellView
             };
 
             // IsNotesVisible hides the icon and the text together.
-            layoutNotes.SetBinding(IsVisibleProperty, nameof(EnrollMeeting.IsNotesVisible));
+            layoutNotes.SetBinding(VisualElement.IsVisibleProperty, nameof(EnrollMeeting.IsNotesVisible));
 
             StackLayout cellLayout = new StackLayout
             {

@@ -3,6 +3,7 @@ using CarouselView.FormsPlugin.Abstractions;
 using NorroTec.Core.Custom;
 using NorroTec.Core.Font;
 using NorroTec.Core.View;
+using Gamification = NorroTec.Core.Model.GameficationItem;
 using Xamarin.Forms;
 
 namespace NorroTec.Core.CellView
@@ -95,7 +96,7 @@ namespace NorroTec.Core.CellView
             // The points bar and the achievements bar show only for registered users, and the
             // subscribe bar only for users who are not. Both flags come from the bound item, so
             // keeping them opposite is up to the item.
-            stackBarDescriptionPoints.SetBinding(IsVisibleProperty, nameof(Gamification.UserIsRegistered));
+            stackBarDescriptionPoints.SetBinding(VisualElement.IsVisibleProperty, nameof(Gamification.UserIsRegistered));
 
             Label iconConquests = new Label
             {
@@ -128,7 +129,7 @@ namespace NorroTec.Core.CellView
                     textViewConquests
                 }
             };
-            stackBarDescriptionConquests.SetBinding(IsVisibleProperty, nameof(Gamification.UserIsRegistered));
+            stackBarDescriptionConquests.SetBinding(VisualElement.IsVisibleProperty, nameof(Gamification.UserIsRegistered));
 
             StackLayout stackBarSubscribe = new StackLayout
             {
@@ -149,7 +150,7 @@ namespace NorroTec.Core.CellView
                     }
                 }
             };
-            stackBarSubscribe.SetBinding(IsVisibleProperty, nameof(Gamification.UserIsNotRegistered));
+            stackBarSubscribe.SetBinding(VisualElement.IsVisibleProperty, nameof(Gamification.UserIsNotRegistered));
 
 
             StackLayout rowPointsAndButton = new StackLayout
@@ -266,7 +267,7 @@ namespace NorroTec.Core.CellView
 
             carouselRanking.SetBinding(CarouselViewControl.ItemsSourceProperty, nameof(Gamification.Rankings));
             // With no rankings the carousel is hidden, and the title gets the whole top row.
-            carouselRanking.SetBinding(IsVisibleProperty, nameof(Gamification.HasRankings));
+            carouselRanking.SetBinding(VisualElement.IsVisibleProperty, nameof(Gamification.HasRankings));
 
             return carouselRanking;
         }

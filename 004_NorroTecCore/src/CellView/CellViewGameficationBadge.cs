@@ -1,4 +1,3 @@
-using NorroTec.Core.Color;
 using NorroTec.Core.Custom;
 using Xamarin.Forms;
 

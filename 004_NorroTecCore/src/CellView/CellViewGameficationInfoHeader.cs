@@ -1,4 +1,3 @@
-using NorroTec.Core.Color;
 using NorroTec.Core.Converter;
 using NorroTec.Core.Custom;
 using NorroTec.Core.Font;

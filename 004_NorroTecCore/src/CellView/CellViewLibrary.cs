@@ -23,7 +23,7 @@ namespace NorroTec.Core.CellView
         public interface ICellViewLibrary
         {
             void OpenWebPage(DocumentLibrary item);
-            void Details(View header, View details);
+            void Details(Xamarin.Forms.View header, Xamarin.Forms.View details);
             void CloseDetail();
         }
 

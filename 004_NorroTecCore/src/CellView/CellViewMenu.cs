@@ -1,5 +1,4 @@
 using NorroTec.Core.Base;
-using NorroTec.Core.Interface;
 using NorroTec.Core.View;
 using Xamarin.Forms;
 

@@ -92,7 +92,7 @@ namespace NorroTec.Core.CellView
                 }
             };
             // The certificate badge, and so its tap, appears only when AllowCertificate is true.
-            layCertificate.SetBinding(IsVisibleProperty, "AllowCertificate");
+            layCertificate.SetBinding(VisualElement.IsVisibleProperty, "AllowCertificate");
             var certificateTap = new TapGestureRecognizer();
             certificateTap.Tapped += async (sender, e) =>
             {

@@ -150,7 +150,7 @@ namespace NorroTec.Core.CellView {
     /// Each call returns a new BoxView, because one view can have only one parent and cannot sit in
     /// several cells.
     /// </summary>
-    private View GetLine() {
+    private Xamarin.Forms.View GetLine() {
       var colorLine = Color.FromHex("#cccccc");
       var view = new BoxView {
         HorizontalOptions = LayoutOptions.FillAndExpand,

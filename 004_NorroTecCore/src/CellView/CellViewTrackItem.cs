@@ -94,7 +94,7 @@ namespace NorroTec.Core.CellView
 
         #region Utilities
 
-        public View GetItemTrack()
+        public Xamarin.Forms.View GetItemTrack()
         {
             imgIcon = new Image
             {
@@ -152,7 +152,7 @@ namespace NorroTec.Core.CellView
             };
             // The progress badge and its caption hide together when the item is not Enabled; the
             // Auto third column then collapses and leaves that width to the title column.
-            sklProgressTitle.SetBinding(IsVisibleProperty, new Binding("Enabled"));
+            sklProgressTitle.SetBinding(VisualElement.IsVisibleProperty, new Binding("Enabled"));
 
             var labSubTitle = new LabelCustom
             {
@@ -200,7 +200,7 @@ namespace NorroTec.Core.CellView
                     }
             };
 
-            grdInfo.SetBinding(BackgroundColorProperty, new Binding("BackgroundColor"));
+            grdInfo.SetBinding(VisualElement.BackgroundColorProperty, new Binding("BackgroundColor"));
             grdInfo.Children.Add(imgIcon, 0, 0);
             grdInfo.Children.Add(stkInfo, 1, 0);
             grdInfo.Children.Add(sklProgressTitle, 2, 0);
@@ -226,7 +226,7 @@ namespace NorroTec.Core.CellView
                 Source = "bt_enrollexchange.png"
             };
 
-            imgEnrollExchange.SetBinding(IsVisibleProperty, new Binding("ChangeEnroll"));
+            imgEnrollExchange.SetBinding(VisualElement.IsVisibleProperty, new Binding("ChangeEnroll"));
 
             var grdElementType = new Grid
             {
@@ -294,10 +294,10 @@ namespace NorroTec.Core.CellView
             };
 
             listSubElements.SetBinding(ItemsView<Cell>.ItemsSourceProperty, new Binding("ElementsTrackItems"));
-            listSubElements.SetBinding(IsVisibleProperty, new Binding("ElementsTrackItemsIsVisible"));
+            listSubElements.SetBinding(VisualElement.IsVisibleProperty, new Binding("ElementsTrackItemsIsVisible"));
             // The list's height comes from the model, because the outer Star row alone does not
             // size an inner ListView inside a list cell.
-            listSubElements.SetBinding(HeightRequestProperty, new Binding("ElementsTrackItemsHeight"));
+            listSubElements.SetBinding(VisualElement.HeightRequestProperty, new Binding("ElementsTrackItemsHeight"));
 
             listSubElements.ItemTapped += listSubElements_ItemTapped;
 
@@ -353,7 +353,7 @@ namespace NorroTec.Core.CellView
         /// Compact layout for sub-track items: an element-type header over the structure name, with
         /// fixed rows of 40 and 90.
         /// </summary>
-        public View GetSubTrack()
+        public Xamarin.Forms.View GetSubTrack()
         {
             var labStructName = new LabelCustom
             {
@@ -375,7 +375,7 @@ namespace NorroTec.Core.CellView
                 Padding = new Thickness(10, 5, 10, 5),
                 Margin = new Thickness(0)
             };
-            stkstructName.SetBinding(BackgroundColorProperty, new Binding("BackgroundColor"));
+            stkstructName.SetBinding(VisualElement.BackgroundColorProperty, new Binding("BackgroundColor"));
             stkstructName.Children.Add(labStructName);
 
             var labElementType = new LabelCustom

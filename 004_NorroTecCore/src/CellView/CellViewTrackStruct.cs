@@ -57,7 +57,7 @@ namespace NorroTec.Core.CellView
 
             // With no sub-structures the chevron area is hidden, which also removes its tap
             // target, so no click event can be raised.
-            laySubTrack.SetBinding(IsVisibleProperty, new Binding("HasTrackSubStructs"));
+            laySubTrack.SetBinding(VisualElement.IsVisibleProperty, new Binding("HasTrackSubStructs"));
 
             var tapSubTrack = new TapGestureRecognizer
             {
@@ -96,7 +96,7 @@ namespace NorroTec.Core.CellView
                 }
             };
 
-            stkGroupName.SetBinding(BackgroundColorProperty, new Binding("BackgroundColor"));
+            stkGroupName.SetBinding(VisualElement.BackgroundColorProperty, new Binding("BackgroundColor"));
 
             this.View = stkGroupName;
         }

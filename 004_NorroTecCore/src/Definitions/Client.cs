@@ -23,7 +23,7 @@ namespace NorroTec.Core.Definitions
         /// <summary>
         /// Hub and AppId are static, so a subclass cannot change them.
         /// </summary>
-        public static string Hub => "http://hub.example";
+        public static string Hub => System.Environment.GetEnvironmentVariable("NORROTEC_SERVER") ?? "http://hub.example";
 
         public static int AppId()
         {

@@ -25,6 +25,7 @@ namespace NorroTec.Core.Enum
         NotInProgramTraining = 15, 
         NoAccess = 16, 
         NoAttempt = 17 ,
-        None = 18
+        None = 18,
+        Unknown = None
     }
 }

@@ -11,6 +11,8 @@ namespace NorroTec.Core.Enum
         article = 1,
         broadcast = 2,
         file = 3,
-        media = 4
+        media = 4,
+        Broadcast = broadcast,
+        Student = media
     }
 }

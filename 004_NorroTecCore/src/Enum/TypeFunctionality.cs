@@ -54,6 +54,9 @@ namespace NorroTec.Core.Enum
         NotificationAppSetClicked,
         MeetingAlert,
         UserData,
-        OneSignalPushNotification
+        OneSignalPushNotification,
+        SelectFromCatalog = InfinityListCourse,
+        ConsultCatalogWithinMyCourses = WithoutCatalog,
+        CourseCategory = FilterCourseCategoryAndSubCategory
     }
 }

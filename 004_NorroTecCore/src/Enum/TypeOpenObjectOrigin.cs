@@ -8,6 +8,8 @@ namespace NorroTec.Core.Enum
     public enum TypeOpenObjectOrigin
     {
         NewsArticleRedirect = 1,
-        Document = 2
+        Document = 2,
+        News = NewsArticleRedirect,
+        Library = Document
     }
 }

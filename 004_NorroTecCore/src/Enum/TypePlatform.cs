@@ -9,6 +9,7 @@ namespace NorroTec.Core.Enum
     {
         android = 1,
         ios = 2,
-        wp = 3
+        wp = 3,
+        Android = android
     }
 }

@@ -1,6 +1,5 @@
 using NorroTec.Core.Api;
 using NorroTec.Core.Base;
-using NorroTec.Core.Controller;
 using NorroTec.Core.Custom;
 using NorroTec.Core.Data;
 using NorroTec.Core.Enum;

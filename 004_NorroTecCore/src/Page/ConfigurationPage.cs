@@ -117,10 +117,10 @@ namespace NorroTec.Core.Page
                 Padding = new Thickness(10, 20),
                 Children = {
                     layout, // textos
-                    this.swtPushNotification =  new Switch {
+                    (this.swtPushNotification =  new Switch {
                         HorizontalOptions = LayoutOptions.End,
                         VerticalOptions=LayoutOptions.Center,
-                    },
+                    }),
                 }
             };
 

@@ -1,15 +1,12 @@
 using NorroTec.Core.Api;
 using NorroTec.Core.Base;
-using NorroTec.Core.Behavior;
 using NorroTec.Core.CellView;
 using NorroTec.Core.Converter;
 using NorroTec.Core.Data;
-using NorroTec.Core.Effects;
 using NorroTec.Core.Helpers;
 using NorroTec.Core.Interfaces;
 using NorroTec.Core.Model;
 using NorroTec.Core.Resource;
-using NorroTec.Core.ViewCell;
 using System;
 using System.Collections.Generic;
 using System.IO;

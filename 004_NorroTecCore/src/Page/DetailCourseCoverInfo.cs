@@ -1,12 +1,10 @@
 using System;
 using System.Threading.Tasks;
 using NorroTec.Core.Api;
-using NorroTec.Core.AppContent;
 using NorroTec.Core.Base;
 using NorroTec.Core.Data;
 using NorroTec.Core.Model;
 using NorroTec.Core.Resource;
-using NorroTec.Core.Service.Storage;
 using NorroTec.Core.Utils;
 using Xamarin.Forms;
 using NorroTec.Core.Custom;

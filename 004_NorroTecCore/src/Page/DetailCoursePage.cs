@@ -16,7 +16,6 @@ using NorroTec.Core.Custom;
 using NorroTec.Core.Data;
 using NorroTec.Core.Font;
 using NorroTec.Core.Helpers;
-using NorroTec.Core.Mapper;
 using NorroTec.Core.Model;
 using NorroTec.Core.Resource;
 using NorroTec.Core.View;
@@ -633,7 +632,7 @@ namespace NorroTec.Core.Page
 
                     // Opens the enrollment only when the business layer asks for that redirect;
                     // the page refreshes afterwards either way, with a fresh last enrollment.
-                    if (await courseBusiness.OpenCourse(course, null, isTrackOrGamification, true) == CourseBusiness.RedirectAfterEnrollment.OPEN_ENROLLMENT)
+                    if (await courseBusiness.OpenCourse(course, null, isTrackOrGamification, true) == CourseBusiness.CourseBusinessAction.CreateEnrollmentSuccess)
                     {
                         await courseBusiness.OpenEnrollment(course, courseBusiness.enroll.EnrollID);
                     }
@@ -1110,9 +1109,10 @@ namespace NorroTec.Core.Page
                         string complementUrl = "&tmp=" + DateTime.Now.Ticks.ToString();
 
                         WebPage webPage = WebPage.GetInstance(
-                            url: containerRender,
-                            complementUrl: complementUrl,
-                            title: enrollAssessment.Description
+                            urlPage: containerRender,
+                            urlParams: complementUrl,
+                            title: enrollAssessment.Description,
+                            fitPage: false
                         );
 
                         await Navigation.PushAsync(webPage);

@@ -6,7 +6,6 @@ using System.Linq;
 using Xamarin.Forms;
 using NorroTec.Core.Base;
 using NorroTec.Core.Api;
-using NorroTec.Core.DTO;
 using NorroTec.Core.Data;
 using NorroTec.Core.Enum;
 using NorroTec.Core.Resource;

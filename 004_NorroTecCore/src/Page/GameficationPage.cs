@@ -295,7 +295,7 @@ namespace NorroTec.Core.Page
             // "/help?id=5&MobileVisualization=true". The "&" assumes UrlHelp already contains a
             // query string.
             var pageHelp = WebPage.GetInstance(string.Format("/{0}&MobileVisualization=true", this.game.UrlHelp.Replace("~/","")), "",
-                AppResource.Help);
+                AppResource.Help, false);
             await this.Content.Navigation.PushAsync(pageHelp, true);
         }
 
@@ -323,7 +323,7 @@ namespace NorroTec.Core.Page
                             var resultCreateEnrollment = await courseBusiness.CreateEnrollment(course, classes[0].ClassID);
                             // A default result is treated as success. The course is then fetched
                             // again so that LastEnroll reflects the new enrollment.
-                            if (resultCreateEnrollment == default(ResultCreateEnrollment))
+                            if (resultCreateEnrollment == default(CourseBusiness.CourseBusinessAction))
                             {
                                 courses = await this.getTaskCourses(courseId);
                                 enrollClass = courses[0].LastEnroll;

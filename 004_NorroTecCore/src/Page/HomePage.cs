@@ -3,7 +3,6 @@ namespace NorroTec.Core.Page
     using NorroTec.Core.Api;
     using NorroTec.Core.Base;
     using NorroTec.Core.Data;
-    using NorroTec.Core.Data.Object;
     using NorroTec.Core.Enum;
     using NorroTec.Core.View;
     using System;

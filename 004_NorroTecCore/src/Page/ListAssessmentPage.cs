@@ -9,9 +9,9 @@ using NorroTec.Core.Model;
 using NorroTec.Core.Data;
 using NorroTec.Core.Base;
 using NorroTec.Core.Business;
-using NorroTec.Core.CellView.CellViewAssessment;
+using NorroTec.Core.CellView;
+using static NorroTec.Core.CellView.CellViewAssessment;
 using NorroTec.Core.Resource;
-using NorroTec.Core.Business.Event;
 using System.Threading.Tasks;
 
 namespace NorroTec.Core.Page

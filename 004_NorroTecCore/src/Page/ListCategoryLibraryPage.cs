@@ -443,7 +443,7 @@ namespace NorroTec.Core.Page
                 await DisplayAlert(item.Title, AppResource.LibraryExtensionNotCompatible, AppResource.OK);
         }
 
-        public void Details(View header, View details)
+        public void Details(Xamarin.Forms.View header, Xamarin.Forms.View details)
         {
             // With onOpenDocument set, the overlay is not shown and the handler is invoked with a
             // null document.

@@ -4,14 +4,12 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using NorroTec.Core.Base;
-using NorroTec.Core.Behavior;
 using NorroTec.Core.Business;
 using NorroTec.Core.CellView;
 using NorroTec.Core.Data;
 using NorroTec.Core.Helpers;
 using NorroTec.Core.Model;
 using NorroTec.Core.Resource;
-using NorroTec.Core.ViewCell;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -570,7 +570,7 @@ namespace NorroTec.Core.Page
         /// Detalhar um módulo.
         /// </summary>
         /// <param name="details">Details.</param>
-        public void Detail(View details)
+        public void Detail(Xamarin.Forms.View details)
         {
             // Same pop-up as NotEnrollDetail, but the caller supplies the view. Closing still goes
             // through CloseDetail.

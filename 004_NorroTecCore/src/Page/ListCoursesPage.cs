@@ -885,7 +885,7 @@ namespace NorroTec.Core.Page
                 try
                 {
                     var result = await courseBusiness.OpenCourse(course, enrollClass);
-                    if (result == CourseBusiness.CourseBusinessAction.ContinueAction)
+                    if (result == CourseBusiness.CourseBusinessAction.CreateEnrollmentSuccess)
                     {
                         var enrollResult = await courseBusiness.OpenEnrollment(course, courseBusiness.enroll.EnrollID);
                         if (enrollResult == CourseBusiness.CourseBusinessAction.OpenEnrollmentSuccess)

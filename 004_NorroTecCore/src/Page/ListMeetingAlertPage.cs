@@ -4,7 +4,6 @@ using NorroTec.Core.Api;
 using NorroTec.Core.Base;
 using NorroTec.Core.CellView;
 using NorroTec.Core.Data;
-using NorroTec.Core.Global;
 using NorroTec.Core.Model;
 using NorroTec.Core.Resource;
 using Xamarin.Forms;

@@ -299,10 +299,10 @@ namespace NorroTec.Core.Page
                     }
                     else
                     {
-                        // Stops when opening does not finish as Done. The enrollment is then
+                        // Stops unless opening created an enrollment. The enrollment is then
                         // opened with the enroll ID that courseBusiness holds after OpenCourse,
                         // not with the local enroll variable.
-                        if (await courseBusiness.OpenCourse(course, enroll) != Result.ResultType.Done) return;
+                        if (await courseBusiness.OpenCourse(course, enroll) != CourseBusiness.CourseBusinessAction.CreateEnrollmentSuccess) return;
 
                         await courseBusiness.OpenEnrollment(course, courseBusiness.enroll.EnrollID);
                     }

@@ -61,7 +61,8 @@ namespace NorroTec.Core.Page
             SortByName = 0,
             SortByDocumentType = 1,
             SortByPublishDate = 2,
-            SortByPublishDateAll = 3
+            SortByPublishDateAll = 3,
+            DateTimeFeatured = 4
         }
 
         public interface ISortLibrary

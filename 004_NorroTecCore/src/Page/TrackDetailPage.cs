@@ -9,7 +9,6 @@ using NorroTec.Core.Base;
 using NorroTec.Core.Business;
 using NorroTec.Core.Custom;
 using NorroTec.Core.Data;
-using NorroTec.Core.Database.Integration;
 using NorroTec.Core.Enum;
 using NorroTec.Core.Font;
 using NorroTec.Core.Model;

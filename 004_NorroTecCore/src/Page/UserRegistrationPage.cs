@@ -5,7 +5,6 @@ using NorroTec.Core.Resource;
 using NorroTec.Core.Model;
 using NorroTec.Core.Api;
 using NorroTec.Core.Utils;
-using NorroTec.Core.Database;
 using NorroTec.Core.View;
 using System.Collections.Generic;
 using System.Net.NetworkInformation;

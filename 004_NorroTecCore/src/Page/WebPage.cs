@@ -26,7 +26,7 @@ namespace NorroTec.Core.Page
         private static InstancesController<WebPage> ictrl = new InstancesController<WebPage>();
 
         public WebViewCustom webView;
-        public View viewLoading;
+        public Xamarin.Forms.View viewLoading;
         private string urlPage;
         private string urlParams;
         private bool fitPage;
@@ -178,7 +178,7 @@ namespace NorroTec.Core.Page
             OnCallback?.Invoke(sender, e);
         }
 
-        private View GetLoading()
+        private Xamarin.Forms.View GetLoading()
         {
             ActivityIndicator spin = new ActivityIndicator
             {
@@ -235,7 +235,7 @@ namespace NorroTec.Core.Page
                 webView.IsVisible = true;
         }
 
-        private View GeTitlePage()
+        private Xamarin.Forms.View GeTitlePage()
         {
             //criado dentro do método pq apenas dentro do método que ele funciona de fato
             var colorNavigation = (App.Instance.MainPage as NavigationPage)?.BarTextColor ?? CustomizationApp.GetCustomization().NavigationBarTextColor;

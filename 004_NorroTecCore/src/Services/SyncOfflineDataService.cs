@@ -89,7 +89,7 @@ namespace NorroTec.Core.Services
                () =>
                {
                    var _apiCourse = new ApiCourse(new DataServer().GetServer());
-                   var sco = _apiCourse.UpdateScormOffline(new DataAuthentication().GetAuthentication().Ticket, scormdata, EnrollmentID, scoIdentifier);
+                   _apiCourse.UpdateScormOffline(new DataAuthentication().GetAuthentication().Ticket, scormdata, EnrollmentID, scoIdentifier);
                });
         }
     }

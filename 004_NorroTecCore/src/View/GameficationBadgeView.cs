@@ -1,6 +1,5 @@
 using NorroTec.Core.Base;
 using NorroTec.Core.Custom;
-using NorroTec.Core.Custom.UI;
 using NorroTec.Core.Enum;
 using NorroTec.Core.Extension;
 using NorroTec.Core.Model;

@@ -1,4 +1,4 @@
-using NorroTec.Core.Page.HomePage;
+using static NorroTec.Core.Page.HomePage;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -82,7 +82,7 @@ namespace NorroTec.Core.View
         /// Calling this or the square variant again replaces those fields, while the existing
         /// Content keeps the old controls.
         /// </summary>
-        public View GetHomeButtonViewList(IHomePage delegateHomePage)
+        public Xamarin.Forms.View GetHomeButtonViewList(IHomePage delegateHomePage)
         {
             imgIcon = new Image
             {
@@ -129,7 +129,7 @@ namespace NorroTec.Core.View
             return layContent;
         }
 
-        public View GetHomeButtonViewSquare(IHomePage delegateHomePage)
+        public Xamarin.Forms.View GetHomeButtonViewSquare(IHomePage delegateHomePage)
         {
             imgIcon = new Image
             {

@@ -1,4 +1,4 @@
-using NorroTec.Core.Page.HomePage;
+using static NorroTec.Core.Page.HomePage;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -46,7 +46,7 @@ namespace NorroTec.Core.View
             this.Content = GetHomeButtonCustomView(delegateHomePage, borderColor);
         }
 
-        public View GetHomeButtonCustomView(IHomePage delegateHomePage, Color borderColor)
+        public Xamarin.Forms.View GetHomeButtonCustomView(IHomePage delegateHomePage, Color borderColor)
         {
             imgIcon = new Image
             {
@@ -128,7 +128,7 @@ namespace NorroTec.Core.View
         /// Returns a BoxView filled with the given color that fills its parent. Nothing in this
         /// class calls it.
         /// </summary>
-        View GetBorder(Color backgroundColor)
+        Xamarin.Forms.View GetBorder(Color backgroundColor)
         {
             return new BoxView
             {

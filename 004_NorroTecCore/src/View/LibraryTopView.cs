@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using NorroTec.Core.Base;
 using NorroTec.Core.Custom;
-using NorroTec.Core.Shared.Base;
 using Xamarin.Forms;
 
 namespace NorroTec.Core.View

@@ -6,7 +6,6 @@ using NorroTec.Core.Model;
 using NorroTec.Core.Page;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using NorroTec.Core.Shared.Base;
 using System.Linq;
 using System;
 using System.Collections.Generic;

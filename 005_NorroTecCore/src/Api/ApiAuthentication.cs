@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using NorroTec.Core.Base;
-using NorroTec.Core.Constants;
+using static NorroTec.Core.Constants;
 using NorroTec.Core.Enum;
 using NorroTec.Core.Model;
-using NorroTec.Core.Model.Response;
 
 
 namespace NorroTec.Core.Api

@@ -31,7 +31,7 @@ namespace NorroTec.Core.Api
 
             dataPushNotification.Save(pushNotification);
             
-            await ExecutePostItemAsync<bool>("Register", new { token = token, platform = UtilityBase.PlatformId(), appId = Client.AppId() });
+            await ExecutePostItemAsync<bool>("Register", new { token = token, platform = UtilityBase.PlatformId(), appId = Definitions.Client.AppId() });
         }
 
         public async Task Unregister(string token)

@@ -1,4 +1,4 @@
-using NorroTec.Core.Helpers.Settings;
+using static NorroTec.Core.Helpers.Settings;
 using NorroTec.Core.Model;
 using System.Collections.Generic;
 

@@ -47,7 +47,16 @@ namespace NorroTec.Core.Custom
             Purple = 4,
             Red = 5,
             Yellow = 6,
-            Transparent = 7
+            Transparent = 7,
+            normal = None,
+            black = Black,
+            blue = Blue,
+            gray = Gray,
+            green = Green,
+            purple = Purple,
+            red = Red,
+            yellow = Yellow,
+            transparent = Transparent
         }
 
     }

@@ -2,7 +2,7 @@ using Xamarin.Forms;
 
 namespace NorroTec.Core.Custom
 {
-    public class LabelHtmlCustom : Label
+    public class LabelHtmlCustom : LabelHtml
     {
         public LabelHtmlCustom()
         {

@@ -7,7 +7,7 @@ namespace NorroTec.Core.Custom
     /// </summary>
     public class NavigationPageCustom : NavigationPage
     {
-        public NavigationPageCustom(Page page) : base(page)
+        public NavigationPageCustom(Xamarin.Forms.Page page) : base(page)
         {
         }
     }

@@ -83,27 +83,40 @@ namespace NorroTec.Core.Helpers
 
         /// <summary>
         /// A new object is built on every read, so changing the returned object saves nothing;
-        /// assign a whole PerformaLogUser instead.
+        /// assign a whole ValberioLogUser instead.
         /// </summary>
-        public static PerformaLogUser UserInfo
+        public static ValberioLogUser UserInfo
         {
             // UserId reads as 0 when absent. A stored non-numeric value makes int.Parse throw.
-            get => new PerformaLogUser
+            get => new ValberioLogUser
             {
-                UserId = int.Parse(AppSettings.GetValueOrDefault(nameof(PerformaLogUser.UserId), "0")),
-                UserName = AppSettings.GetValueOrDefault(nameof(PerformaLogUser.UserName), null),
-                AvatarUrl = AppSettings.GetValueOrDefault(nameof(PerformaLogUser.AvatarUrl), null),
-                OccupationDescription = AppSettings.GetValueOrDefault(nameof(PerformaLogUser.OccupationDescription), null),
-                UserNameManager = AppSettings.GetValueOrDefault(nameof(PerformaLogUser.UserNameManager), null)
+                UserId = int.Parse(AppSettings.GetValueOrDefault(nameof(ValberioLogUser.UserId), "0")),
+                UserName = AppSettings.GetValueOrDefault(nameof(ValberioLogUser.UserName), null),
+                AvatarUrl = AppSettings.GetValueOrDefault(nameof(ValberioLogUser.AvatarUrl), null),
+                OccupationDescription = AppSettings.GetValueOrDefault(nameof(ValberioLogUser.OccupationDescription), null),
+                UserNameManager = AppSettings.GetValueOrDefault(nameof(ValberioLogUser.UserNameManager), null)
             };
             // A null user writes null to all five keys.
             set
             {
-                AppSettings.AddOrUpdateValue(nameof(PerformaLogUser.UserId), value?.UserId.ToString());
-                AppSettings.AddOrUpdateValue(nameof(PerformaLogUser.UserName), value?.UserName);
-                AppSettings.AddOrUpdateValue(nameof(PerformaLogUser.AvatarUrl), value?.AvatarUrl);
-                AppSettings.AddOrUpdateValue(nameof(PerformaLogUser.OccupationDescription), value?.OccupationDescription);
-                AppSettings.AddOrUpdateValue(nameof(PerformaLogUser.UserNameManager), value?.UserNameManager);
+                AppSettings.AddOrUpdateValue(nameof(ValberioLogUser.UserId), value?.UserId.ToString());
+                AppSettings.AddOrUpdateValue(nameof(ValberioLogUser.UserName), value?.UserName);
+                AppSettings.AddOrUpdateValue(nameof(ValberioLogUser.AvatarUrl), value?.AvatarUrl);
+                AppSettings.AddOrUpdateValue(nameof(ValberioLogUser.OccupationDescription), value?.OccupationDescription);
+                AppSettings.AddOrUpdateValue(nameof(ValberioLogUser.UserNameManager), value?.UserNameManager);
+            }
+        }
+
+        public static UserData User
+        {
+            get => new UserData { UserId = int.Parse(AppSettings.GetValueOrDefault(nameof(UserData.UserId), "0")), UserName = AppSettings.GetValueOrDefault(nameof(UserData.UserName), null), AvatarUrl = AppSettings.GetValueOrDefault(nameof(UserData.AvatarUrl), null), OccupationDescription = AppSettings.GetValueOrDefault(nameof(UserData.OccupationDescription), null), UserNameManager = AppSettings.GetValueOrDefault(nameof(UserData.UserNameManager), null) };
+            set
+            {
+                AppSettings.AddOrUpdateValue(nameof(UserData.UserId), value?.UserId.ToString());
+                AppSettings.AddOrUpdateValue(nameof(UserData.UserName), value?.UserName);
+                AppSettings.AddOrUpdateValue(nameof(UserData.AvatarUrl), value?.AvatarUrl);
+                AppSettings.AddOrUpdateValue(nameof(UserData.OccupationDescription), value?.OccupationDescription);
+                AppSettings.AddOrUpdateValue(nameof(UserData.UserNameManager), value?.UserNameManager);
             }
         }
         #endregion

@@ -728,7 +728,7 @@ namespace NorroTec.Core.Page
         /// With an onOpenDocument handler the detail overlay is not shown, and the handler receives
         /// a null document.
         /// </summary>
-        public void Details(View header, View details)
+        public void Details(Xamarin.Forms.View header, Xamarin.Forms.View details)
         {
             if (onOpenDocument != null)
             {
