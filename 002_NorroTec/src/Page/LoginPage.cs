@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 
 using CoreData = NorroTec.Core.Data;
-using CoreModel = NorroTec.Data.Model;
 using CorePage = NorroTec.Core.Page;
 
 using Plugin.FirebasePushNotification;

@@ -65,7 +65,7 @@ namespace NorroTec.Api
             {
                 // An empty result yields an empty list; non-empty text is expected to be a JSON
                 // array of courses.
-                foreach (var item in JsonValue.Parse(result))
+                foreach (JsonValue item in JsonValue.Parse(result))
                 {
                     var course = new Course
                     {
@@ -94,7 +94,7 @@ namespace NorroTec.Api
 
                         // Re-parses the nested value from its text form before walking its class
                         // entries.
-                        foreach (var enrollItem in JsonValue.Parse(item["listEnrollClass"].ToString()))
+                        foreach (JsonValue enrollItem in JsonValue.Parse(item["listEnrollClass"].ToString()))
                         {
                             course.ListEnrollClass.Add(new EnrollClass
                             {

@@ -3,7 +3,6 @@ using NorroTec.Base;
 using NorroTec.Core.Base;
 using NorroTec.Core.Data;
 using System;
-using NorroTec.Core.Dialog;
 using NorroTec.Core.Model;
 using NorroTec.Core.Resource;
 using System.Json;
@@ -62,17 +61,17 @@ namespace NorroTec.Page
                 // Opens the privacy-policy address in the device's external handler; a malformed
                 // Client.AboutPrivacyPolicy throws from the Uri constructor inside the tap
                 // handler.
-                Device.OpenUri(new Uri(Client.AboutPrivacyPolicy));
+                Device.OpenUri(new Uri(NorroTec.Base.Client.AboutPrivacyPolicy));
             };
 
             // The label has no built-in click behaviour, so this recognizer is the only way the
             // policy link becomes tappable.
             mobileTechnologi.GestureRecognizers.Add(tapGesture);
 
-            // Stays null unless the InGest functionality is enabled, and the licence label below
+            // Stays null unless the SysInfo functionality is enabled, and the licence label below
             // shows an empty string in that case.
             SysInfoData sysInfo = null;
-            if (Functionality.ValidateFunctionality(NorroTec.Core.Enum.TypeFunctionality.InGest))
+            if (Functionality.ValidateFunctionality(NorroTec.Core.Enum.TypeFunctionality.SysInfo))
             {
                 // The data object is disposed as soon as the record is read; only the returned
                 // SysInfoData is kept.

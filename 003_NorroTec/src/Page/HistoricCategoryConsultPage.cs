@@ -245,7 +245,7 @@ namespace NorroTec.Page
         /// Wraps the view in a full-size AbsoluteLayout using proportional bounds 0,0,1,1, so it
         /// always fills the page.
         /// </summary>
-        protected void createLayout(View view)
+        protected void createLayout(Xamarin.Forms.View view)
         {
             AbsoluteLayout.SetLayoutFlags(view, AbsoluteLayoutFlags.All);
             AbsoluteLayout.SetLayoutBounds(view, new Rectangle(0d, 0d, 1d, 1d));

@@ -4,7 +4,7 @@ using Xamarin.Forms;
 using NorroTec.Core.Base;
 using NorroTec.CellView;
 using NorroTec.Core.Resource;
-using NorroTec.Core.Page.FilterCoursesPage;
+using static NorroTec.Core.Page.FilterCoursesPage;
 using NorroTec.Core.Page;
 using NorroTec.Core.Model;
 

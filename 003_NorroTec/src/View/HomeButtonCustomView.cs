@@ -2,7 +2,7 @@ using System;
 
 using Xamarin.Forms;
 
-using NorroTec.Core.Page.HomePage;
+using static NorroTec.Core.Page.HomePage;
 
 namespace NorroTec.View
 {
@@ -118,11 +118,11 @@ namespace NorroTec.View
             // does nothing beyond the dim, even if Filter is set.
             if (this.TargetType != null && this.Filter != null)
             {
-                delegateHomePage.OpenPage(typePage: this.TargetType, filter: this.Filter);
+                delegateHomePage.OpenPage(this.TargetType, this.Filter);
             }
             else if (this.TargetType != null)
             {
-                delegateHomePage.OpenPage(typePage: this.TargetType);
+                delegateHomePage.OpenPage(this.TargetType);
             }
         }
     }

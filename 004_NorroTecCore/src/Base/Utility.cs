@@ -167,6 +167,14 @@ namespace NorroTec.Core.Base
         }
 
         /// <summary>
+        /// ValJson without a default: a string falls back to empty, any other type to its default value.
+        /// </summary>
+        public static T ValJson<T>(System.Json.JsonValue json, string field) where T : IConvertible
+        {
+            return ValJson(json, field, typeof(T) == typeof(string) ? (T)(object)string.Empty : default(T));
+        }
+
+        /// <summary>
         /// Converter object to string
         /// </summary>
         /// <param name="value"></param>
