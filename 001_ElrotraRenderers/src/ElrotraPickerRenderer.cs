@@ -1,9 +1,11 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Elrotra.UI;
+using Elrotra.Renderers;
 
 using System.ComponentModel;
 
+[assembly: ExportRenderer(typeof(ElrotraPicker), typeof(ElrotraPickerRenderer))]
 namespace Elrotra.Renderers
 {
     /// <summary>

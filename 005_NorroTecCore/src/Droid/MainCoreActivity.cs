@@ -31,7 +31,7 @@ namespace NorroTec.Core.Droid
                 string host = uri.Host;
                 string path = (uri.PathSegments?.Count > 0) ? uri.PathSegments[0] : "";
 
-                if (scheme == "valberio" && host == AppInfo.PackageName && !string.IsNullOrEmpty(path))
+                if (scheme == "performa" && host == AppInfo.PackageName && !string.IsNullOrEmpty(path))
                 {
                     Settings.URLTicket = path;
                 }

@@ -92,13 +92,13 @@ namespace NorroTec.Droid.PushNotification
             var sPush = new DataPushNotification().GetPushNotification();
             if (sPush != null && sPush.IsActive)
             {
-                var notificationIntent = new Intent(this, typeof(SplashActivity));
+                var notificationIntent = new Intent(this, typeof(MainActivity));
                 // The tag travels with the intent, so the app can open the related content when
                 // the notification is tapped.
                 notificationIntent.PutExtra("notificationContent", tag);
 
                 var stackBuilder = TaskStackBuilder.Create(this);
-                stackBuilder.AddParentStack(Java.Lang.Class.FromType(typeof(SplashActivity)));
+                stackBuilder.AddParentStack(Java.Lang.Class.FromType(typeof(MainActivity)));
 
                 // Add the intent, which inflates the back stack
                 stackBuilder.AddNextIntent(notificationIntent);

@@ -5,6 +5,7 @@ using ZXing;
 using ZXing.Mobile;
 using MobileBarcodeScanner = ZXing.Mobile.MobileBarcodeScanner;
 
+[assembly: Xamarin.Forms.Dependency(typeof(NorroTec.Core.Droid.Base.BarCodeScanner))]
 namespace NorroTec.Core.Droid.Base
 {
     public class BarCodeScanner : IBarCodeScanner

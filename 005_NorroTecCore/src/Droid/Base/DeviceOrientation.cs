@@ -3,9 +3,10 @@ using Android.Content;
 using Android.Content.Res;
 using Android.Runtime;
 using Android.Views;
-using NorroTec.Core.Base.DeviceOrientation;
+using static NorroTec.Core.Base.DeviceOrientation;
 using Orientation = Android.Content.Res.Orientation;
 
+[assembly: Xamarin.Forms.Dependency(typeof(NorroTec.Core.Droid.Base.DeviceOrientation))]
 namespace NorroTec.Core.Droid.Base
 {
     public class DeviceOrientation : IDeviceOrientation
@@ -26,7 +27,7 @@ namespace NorroTec.Core.Droid.Base
             if (!landscape)
                 return DeviceOrientationType.Portrait;
             else
-                return DeviceOrientationType.LandscapeLeft;
+                return DeviceOrientationType.Landscape;
         }
     }
 }

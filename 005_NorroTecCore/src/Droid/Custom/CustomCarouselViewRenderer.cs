@@ -1,6 +1,9 @@
 using Android.Content;
 using CarouselView.FormsPlugin.Android;
+using NorroTec.Core.View;
+using NorroTec.Core.Droid.Custom;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CustomCarouselView), typeof(CustomCarouselViewRenderer))]
 namespace NorroTec.Core.Droid.Custom
 {
     /// <summary>

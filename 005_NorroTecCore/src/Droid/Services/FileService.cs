@@ -34,9 +34,9 @@ namespace NorroTec.Core.Droid.Services
             activity.StartActivityForResult(Intent.CreateChooser(intent, "Selecione o arquivo"), 0);
         }
 
-        private void ChooserCallback(int requestCode, Result resultCode, Intent data)
+        private void ChooserCallback(int requestCode, Android.App.Result resultCode, Intent data)
         {
-            if (resultCode == Result.Ok && (FileSelectedNewFile != null || FileSelectedMoreFile != null))
+            if (resultCode == Android.App.Result.Ok && (FileSelectedNewFile != null || FileSelectedMoreFile != null))
             {
                 Android.Net.Uri uri = data.Data;
                 if (uri != null)

@@ -20,7 +20,7 @@ namespace NorroTec.Core.Droid.Services
             {
                 string packageName = global::Android.App.Application.Context.ApplicationInfo.PackageName;
 
-                string assemblyName = "NorroTec.dll";
+                string assemblyName = "NorroTec";
 
                 var assemblyType = Assembly.Load(assemblyName);
 

@@ -2,7 +2,7 @@ using System;
 using Android.Content;
 using Java.Lang;
 using Android.Content.PM;
-using NorroTec.Core.Services.Version;
+using static NorroTec.Core.Services.Version;
 using NorroTec.Core;
 using NorroTec.Core.Droid;
 
