@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials: the app-data folder shared by Preferences and FileSystem (not a member of the real library).
+// Stand-in for Xamarin.Essentials: the app-data folder used by FileSystem (not a member of the real library).
 using System;
 using System.IO;
 
