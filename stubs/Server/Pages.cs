@@ -45,6 +45,8 @@ namespace StandInServer
                     return Reply.Html("Política de Privacidade", "<h1>Política de Privacidade</h1><p>Os dados de uso do aplicativo são tratados somente para fins de treinamento corporativo.</p>");
             }
 
+            if (segs.Length == 6 && path.StartsWith("web/cds/library/files/") && int.TryParse(segs[4], out var fileId)) return Document(c, fileId, download: true);
+
             switch (path)
             {
                 case "": return Reply.Html("Servidor local", "<h1>Portal de Aprendizagem (servidor local)</h1><p>API em /api/{Controller}/{Method}.</p>");
@@ -150,6 +152,9 @@ namespace StandInServer
             var x = s.Document(id);
             if (x == null) return Reply.NotFound();
             var ext = (x.Ext ?? "").ToLowerInvariant();
+            // The viewer shows a PDF as a page that links to the file (an address ending in .pdf, which the app downloads and opens).
+            if (ext == "pdf" && !download)
+                return Reply.Html(x.Title, $"<h1>{H(x.Title)}</h1><p>{H(x.Description)}</p><p><a href=\"{H(c.Base)}/Web/Cds/Library/Files/{x.Id}/{Safe(x.Title)}.pdf\">{H(x.Title)} (PDF)</a></p>");
             if (ext == "pdf")
                 return Reply.Bytes(Files.Pdf(x.Title, new[] { x.Description ?? "", $"Autor: {x.Author}", $"Publicado em {s.D(x.PublishDate):dd/MM/yyyy}" }), "application/pdf", download ? Safe(x.Title) + ".pdf" : null);
             if (ext == "zip")

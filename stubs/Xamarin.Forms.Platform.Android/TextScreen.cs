@@ -20,7 +20,7 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         public int Number { get; }
-        /// <summary>title, menu, toolbar, label, entry, editor, search, button, switch, picker, date, image, busy, web, text, list, header, row, tap.</summary>
+        /// <summary>title, menu, toolbar, label, entry, editor, search, button, switch, radio, picker, date, image, busy, web, text, list, header, row, tap.</summary>
         public string Kind { get; }
         public string Text { get; }
         /// <summary>The element the line stands for: a View, ToolbarItem, Cell (row/header) or FlyoutPage (menu).</summary>
@@ -294,6 +294,11 @@ namespace Xamarin.Forms.Platform.Android
                 case WebView web: AddWeb(web, depth); return;
                 case ListView list: WalkList(list, depth); return;
             }
+            if (NativeCheck(e) is global::Android.Widget.CompoundButton check)
+            {
+                Add("radio", $"({(check.Checked ? "x" : " ")}) {check.Text}", e, depth); // a project view drawn as a native radio button/check box
+                return;
+            }
             if (tap)
             {
                 Add("tap", Summary(e), e, depth);
@@ -303,8 +308,12 @@ namespace Xamarin.Forms.Platform.Android
                     return;
                 }
             }
-            foreach (var child in Children(e)) Walk(child, depth, inRow);
+            foreach (var child in Children(e).ToList()) Walk(child, depth, inRow); // a renderer made on the way may change the children
         }
+
+        // The native control of an exported renderer (ViewRenderer.Control), when it is a check box or radio button.
+        object NativeCheck(Element e) =>
+            e is VisualElement ve && RendererOf(ve) is object r ? r.GetType().GetProperty("Control")?.GetValue(r) as global::Android.Widget.CompoundButton : null;
 
         // Makes the renderers of a subtree that has no lines of its own.
         void Hidden(Element e)
@@ -464,7 +473,7 @@ namespace Xamarin.Forms.Platform.Android
             return current[number - 1];
         }
 
-        /// <summary>Taps line N: button, toolbar item, tappable view, list row, switch (toggles) or the menu line.</summary>
+        /// <summary>Taps line N: button, toolbar item, tappable view, list row, switch (toggles), radio (checks) or the menu line.</summary>
         public void Tap(int number) => Do(() => TapLine(Line(number)));
 
         /// <summary>Taps an element: Button, ImageButton, ToolbarItem/MenuItem, Cell (row tap), Switch, or a view with a TapGestureRecognizer.</summary>
@@ -490,6 +499,9 @@ namespace Xamarin.Forms.Platform.Android
                 case Cell cell when cell.Parent is ListView list:
                     var position = ((ITemplatedItemsView<Cell>)list).TemplatedItems.GetGroupAndIndexOfItem(cell.BindingContext);
                     TapRow(list, cell, list.IsGroupingEnabled ? position.Item1 : 0, position.Item2);
+                    return;
+                case View view when NativeCheck(view) is global::Android.Widget.CompoundButton check:
+                    check.Checked = check is global::Android.Widget.RadioButton || !check.Checked; // a radio button only checks
                     return;
                 case View view when Tappable(view):
                     foreach (var recognizer in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) recognizer.SendTapped(view);

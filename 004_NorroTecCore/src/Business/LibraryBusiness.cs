@@ -98,7 +98,7 @@ namespace NorroTec.Core.Business
 
                 // Zip files are not shown in the viewer. They are fetched through the mobile login
                 // page, with the target document URL passed URL-encoded in the u parameter, and
-                // written as text to MyDocuments under "Title.zip".
+                // written to MyDocuments under "Title.zip".
                 if (item.DocExt == "zip")
                 {
                     try
@@ -108,14 +108,14 @@ namespace NorroTec.Core.Business
                         // The download completes asynchronously. Its failures are reported inside
                         // the handler, not by the outer catch blocks.
                         CookieAwareWebClient client = new CookieAwareWebClient();
-                        client.DownloadStringCompleted += (s, e) =>
+                        client.DownloadDataCompleted += (s, e) =>
                         {
                             try
                             {
                                 var resources = e.Result;
                                 var folder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
                                 var filename = string.Format("{0}.{1}", item.Title, item.DocExt);
-                                File.WriteAllText(Path.Combine(folder, filename), resources);
+                                File.WriteAllBytes(Path.Combine(folder, filename), resources);
                                 page.DisplayAlert("Documento baixado.", AppResource.Success, AppResource.OK);
                             }
                             catch
@@ -134,7 +134,7 @@ namespace NorroTec.Core.Business
                         client.Encoding = Encoding.UTF8;
                         string authorization = new AuthenticationHeaderValue("PerformaToken", new DataAuthentication().GetAuthentication().Ticket).ToString();
                         client.Headers["Authorization"] = authorization;
-                        client.DownloadStringAsync(queryUri);
+                        client.DownloadDataAsync(queryUri);
                     }
                     catch
                     {
