@@ -150,10 +150,17 @@ namespace NorroTec.Tests
             Assert.NotNull(screen.Find("Especialista", "row"));
             Assert.NotNull(screen.Find("Vale-livro de R$ 100", "row"));
 
-            screen.Tap(screen.Find("Uso correto de EPIs", "row").Number);
-            Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Core.Page.WebPage), screen.Render());
+            screen.Tap(screen.Find("ic_action_help", "toolbar").Number);
+            WaitFor(screen, "Como jogar: Desafio Segurança", "text");
+            screen.Back();
+
+            screen.Tap(WaitFor(screen, "Uso correto de EPIs", "row").Number);
+            Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Core.Page.WebPage && screen.CurrentPage.Title != "Ajuda"), screen.Render());
             Assert.Equal("Uso correto de EPIs", screen.CurrentPage.Title);
             WaitFor(screen, "DocumentViewer.aspx?id=3", "web");
+
+            screen.Back(); // the server counted the reading: the object is done and its points are won
+            Assert.True(Forms.WaitUntil(() => screen.Find("Uso correto de EPIs", "row")?.Text.Contains("Pontos: 50 | Concluído") == true), screen.Render());
         }
 
         [Fact]
@@ -275,6 +282,17 @@ namespace NorroTec.Tests
         }
 
         // ---------- J58: publish a video ----------
+
+        [Theory]
+        [InlineData("ana.souza", "senha123", true)]
+        [InlineData("gestor", "gestor123", false)]
+        public void TheMenuOffersVideoPublishingOnlyToUsersTheServerAllows(string user, string password, bool offered)
+        {
+            var screen = App.Login(user, password);
+            screen.Menu();
+            WaitFor(screen, "Extrato de milhas", "row");
+            Assert.Equal(offered, screen.Find("Publicar vídeo", "row") != null);
+        }
 
         [Fact]
         public void PublishingAVideoUploadsItInChunksAndConfirmsIt()
