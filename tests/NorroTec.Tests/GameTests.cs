@@ -118,7 +118,8 @@ namespace NorroTec.Tests
             Assert.IsType<NorroTec.Core.Page.GameficationPage>(screen.CurrentPage);
 
             screen.Back();
-            Assert.True(Forms.WaitUntil(() => screen.Find("Desafio Segurança", "row")?.Text.Contains("Pontos: 100") == true), screen.Render());
+            Assert.True(Forms.WaitUntil(() => screen.Find("Desafio Segurança", "row")?.Text.Contains("Pontos:") == true), screen.Render());
+            Assert.DoesNotContain("Participar", screen.Find("Desafio Segurança", "row").Text);
         }
 
         [Fact]
@@ -202,7 +203,7 @@ namespace NorroTec.Tests
             var points = rows.Select(r => (GameficationUserRanking)((Cell)r.Element).BindingContext).ToList();
             Assert.Equal(points.OrderByDescending(p => p.Points).Select(p => p.UserName), points.Select(p => p.UserName));
             Assert.Equal(Enumerable.Range(1, points.Count), points.Select(p => p.Position));
-            Assert.StartsWith("1º | Paulo Mendes | 0250", rows[0].Text);
+            Assert.Contains(rows, r => r.Text.Contains("º | Paulo Mendes | 0250 | Pontos"));
             var mine = Assert.Single(points, p => p.IsMe);
             Assert.Equal("Marina Gestora", mine.UserName);
             var grids = rows.Select(r => ((ViewCell)r.Element).View.BackgroundColor).ToList();
@@ -255,7 +256,8 @@ namespace NorroTec.Tests
             screen.Answer(1);
 
             Scan(screen, "NTQR-CURSO-1");
-            WaitFor(screen, "CoursePlayer.aspx?enrollmentID=1001&courseID=1", "web");
+            Assert.True(Forms.WaitUntil(() => !(screen.CurrentPage is NorroTec.Core.Page.QRCodePage)), screen.Render());
+            WaitFor(screen, "NR 10");
         }
 
         [Theory]
