@@ -28,6 +28,8 @@ namespace NorroTec.Start
             System.IO.Directory.CreateDirectory(appData);
             Environment.SetEnvironmentVariable("NORROTEC_APPDATA", appData);
             Environment.SetEnvironmentVariable("HOME", appData);
+            // MyDocuments is $HOME/Documents here and reads as "" while that folder is missing.
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(appData, "Documents"));
             Intent intent = deepLink == null ? null : new Intent(Intent.ActionView, Android.Net.Uri.Parse(deepLink));
             Forms.InvokeAndWait(() => Android.App.Activity.Launch(typeof(NorroTec.Droid.MainActivity), intent));
             Forms.WaitIdle();

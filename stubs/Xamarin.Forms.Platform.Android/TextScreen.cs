@@ -303,7 +303,7 @@ namespace Xamarin.Forms.Platform.Android
                     return;
                 }
             }
-            foreach (var child in Children(e)) Walk(child, depth, inRow);
+            foreach (var child in Children(e).ToList()) Walk(child, depth, inRow); // a renderer made on the way may change the children
         }
 
         // Makes the renderers of a subtree that has no lines of its own.

@@ -41,7 +41,7 @@ namespace NorroTec.Core.Services
 
 
 
-                                   var _connection = new SQLiteConnection(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "PerformaDB.db3"), true);
+                                   var _connection = new SQLiteConnection(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "ValberioDB.db3"), true);
                                    _connection.CreateTable<State>();
                                    if (_connection.Table<State>().Count() > 0)
                                    {
