@@ -123,8 +123,12 @@ namespace NorroTec.Tests
 
         static void OpenMenu(TextScreen screen, string item)
         {
-            screen.Menu();
-            Assert.True(Forms.WaitUntil(() => screen.Find(item, "row") != null), screen.Render());
+            // Opens the menu again when it shows closed (it can close once more just after the login).
+            Assert.True(Forms.WaitUntil(() =>
+            {
+                if (screen.Find("open menu", "menu") != null) screen.Menu();
+                return screen.Find(item, "row") != null;
+            }), screen.Render());
             screen.Tap(screen.Find(item, "row").Number);
         }
 
