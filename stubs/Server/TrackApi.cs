@@ -328,7 +328,7 @@ namespace StandInServer
             {
                 TrackId = r.T.Id, ExternalCode = r.T.ExternalCode ?? "", TrackName = r.T.Name, CategoryName = r.T.Category ?? "", EnrollDate = Store.F(r.E?.EnrollDate),
                 IconUrl = $"{c.Base}/Web/Lms/Track/GetIcon.ashx?i={r.T.Id}&t=2", Status = r.Status, AllowCertificate = cert,
-                UrlCertificateView = cert ? $"Web/Lms/Track/TrackCertificate.aspx?{q}" : "", UrlCertificateDownload = cert ? $"Web/Lms/Track/TrackCertificateDownload.ashx?{q}" : ""
+                UrlCertificateView = cert ? $"Web/Lms/Track/TrackCertificate.aspx?{q}&Token={c.Ticket?.Value}" : "", UrlCertificateDownload = cert ? $"Web/Lms/Track/TrackCertificateDownload.ashx?{q}" : ""
             };
         }
 
