@@ -152,5 +152,177 @@ namespace NorroTec.Tests
             Wait(screen, () => screen.CurrentPage is NorroTec.Core.Page.DetailCoursePage && screen.Find("Turma Online Contínua") != null);
         }
 
+
+        /// <summary>Opens the contents of ana's enrolled track, Trilha de Segurança.</summary>
+        static TextScreen OpenSafetyTrackContents()
+        {
+            var screen = OpenTracks();
+            TapRow(screen, "Trilha de Segurança | Detalhes | Inscrito");
+            WaitFor(screen, "Módulo 1 - Fundamentos", "header");
+            return screen;
+        }
+
+        // J49: each element type opens its own page: a document, a sub-track (nested contents), a track (its detail,
+        // in a sub-structure reached through its header).
+        [Theory]
+        [InlineData(null, "Uso correto de EPIs", "Uso correto de EPIs", "Uso correto de EPIs")]
+        [InlineData(null, "Complementos", "Complementos", "Política de Segurança da Informação")]
+        [InlineData("Módulo 2 - Prática", "Trilha de Liderança", "Detalhes", "Trilha de Liderança")]
+        public void TrackElementOpensItsPage(string structure, string element, string title, string shown)
+        {
+            var screen = OpenSafetyTrackContents();
+            if (structure != null)
+            {
+                screen.Tap(WaitFor(screen, structure, "header").Number + 1); // the header's sub-structure arrow
+                Wait(screen, () => screen.CurrentPage?.Title == structure && screen.Find("", "row") != null);
+            }
+            TapRow(screen, element);
+            Wait(screen, () => screen.CurrentPage?.Title == title && screen.Find(shown) != null);
+        }
+
+        // J49: in a closed (approved) track an element that was worked on opens after a read-only warning.
+        [Fact]
+        public void ElementOfAnApprovedTrackOpensAfterTheReadOnlyWarning()
+        {
+            var screen = OpenTracks();
+            screen.Tap(WaitFor(screen, "Detalhes", "tap").Number); // Liderança, approved
+            WaitFor(screen, "Aprovado", "label");
+            screen.Tap(screen.Find("Trilha de Liderança", "label").Number + 1); // the arrow to the contents
+            TapRow(screen, "Liderança Situacional");
+            Wait(screen, () => screen.Dialog?.Message == "Esta trilha já foi encerrada. O item está disponível apenas para consulta.");
+            screen.Answer(1);
+            Wait(screen, () => screen.CurrentPage is NorroTec.Core.Page.DetailCoursePage && screen.Find("Turma São Paulo") != null);
+        }
+
+        static int EnrollInClass(string login, int classId) =>
+            JsonDocument.Parse(Server(login, "Course/CreateEnrollStudent?classId=" + classId)).RootElement.GetProperty("enrollID").GetInt32();
+
+        /// <summary>A user enrolled in Trilha de Segurança with two enrollments in its course "Primeiros Socorros em Vídeo":
+        /// a canceled one and a newer one (canceled too when asked).</summary>
+        static string UserWithTwoEnrollmentsInATrackCourse(bool cancelBoth)
+        {
+            var login = NewUser();
+            Server(login, "Track/TrackEnroll?trackId=1");
+            Server(login, "Course/CancelEnrollment?enrollmentID=" + EnrollInClass(login, 201));
+            int second = EnrollInClass(login, 201);
+            if (cancelBoth) Server(login, "Course/CancelEnrollment?enrollmentID=" + second);
+            return login;
+        }
+
+        /// <summary>Track contents → the "change enrollment" page of the course element Primeiros Socorros.</summary>
+        static TextScreen OpenEnrollmentsForChange(string login)
+        {
+            var screen = OpenTracks(login, Password);
+            TapRow(screen, "Trilha de Segurança | Detalhes | Inscrito");
+            screen.Tap(WaitFor(screen, "Primeiros Socorros", "row").Number + 1); // the element type bar with the change icon
+            Wait(screen, () => screen.CurrentPage?.Title == "Trocar inscrição" && screen.Find("Turma Vídeo 2024", "row") != null);
+            return screen;
+        }
+
+        // J50: the canceled enrollment is chosen to count for the element; the page closes and the element shows it.
+        [Fact]
+        public void EnrollmentThatCountsForATrackElementIsChanged()
+        {
+            var screen = OpenEnrollmentsForChange(UserWithTwoEnrollmentsInATrackCourse(false));
+            Assert.Null(screen.Find("Nova inscrição", "button"));
+            TapRow(screen, "Cancelado");
+            Wait(screen, () => screen.Dialog?.Message == "Deseja passar para esta inscrição?");
+            screen.Answer(1);
+            Wait(screen, () => screen.CurrentPage?.Title == "Trilha de Segurança");
+            WaitFor(screen, "Primeiros Socorros em Vídeo | 0% | Progresso | Situação: Cancelado", "row");
+        }
+
+        // J50: "new enrollment" is offered only when no enrollment of the element is in progress; it opens the course's classes.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void NewEnrollmentIsOfferedOnlyWithoutOneInProgress(bool noneInProgress)
+        {
+            var screen = OpenEnrollmentsForChange(UserWithTwoEnrollmentsInATrackCourse(noneInProgress));
+            Forms.WaitIdle();
+            var button = screen.Find("Nova inscrição", "button");
+            Assert.Equal(noneInProgress, button != null);
+            if (!noneInProgress) return;
+            screen.Tap(button.Number);
+            Wait(screen, () => screen.CurrentPage is NorroTec.Core.Page.ListCoursesClassPage && screen.Find("Turma Vídeo 2024") != null);
+        }
+
+        // J51: the history of a track lists the earlier enrollments; one opens read-only.
+        [Fact]
+        public void EarlierEnrollmentOpensFromTheTrackHistory()
+        {
+            var login = NewUser();
+            Server(login, "Track/TrackEnroll?trackId=1");
+            var first = DateTime.Parse(JsonDocument.Parse(Server(login, "Track/GetTrackItem?trackId=1")).RootElement.GetProperty("EnrollDate").GetString(),
+                System.Globalization.CultureInfo.InvariantCulture);
+            Server(login, $"Track/TrackCancel?trackId=1&enrollDateTicks={first.Ticks}");
+            Server(login, "Track/TrackEnroll?trackId=1");
+
+            var screen = OpenTracks(login, Password);
+            screen.Tap(WaitFor(screen, "Trilha de Segurança | Detalhes | Inscrito", "row").Number + 1); // its "Detalhes"
+            WaitFor(screen, "Finalizar trilha", "button");
+            screen.Tap(screen.Find("history", "toolbar").Number);
+            Wait(screen, () => screen.CurrentPage is NorroTec.Core.Page.ListTrackEnrolledHistoryPage && screen.Find("", "row") != null);
+            Assert.Single(screen.Lines, l => l.Kind == "row");
+            TapRow(screen, "Cancelado");
+            Wait(screen, () => screen.CurrentPage is NorroTec.Core.Page.TrackDetailPage && screen.Find("Cancelado", "label") != null);
+            Forms.WaitIdle();
+            Assert.Null(screen.Find("Nova inscrição", "button"));
+            Assert.Null(screen.Find("history", "toolbar"));
+        }
+
+        // J46: the list opens from the home tile and from the menu.
+        [Fact]
+        public void TrackListOpensFromTheMenu()
+        {
+            var screen = App.Login();
+            screen.Menu();
+            TapRow(screen, "Trilha");
+            Wait(screen, () => screen.CurrentPage is NorroTec.Core.Page.ListTrackPage && screen.Find("Trilha de Excel", "row") != null);
+        }
+
+        // J46: a track in progress opens its contents, any other its detail; "Detalhes" always opens the detail.
+        [Theory]
+        [InlineData("Trilha de Segurança | Detalhes | Inscrito", 0, typeof(NorroTec.Core.Page.ListTrackItemPage))]
+        [InlineData("Trilha de Segurança | Detalhes | Inscrito", 1, typeof(NorroTec.Core.Page.TrackDetailPage))]
+        [InlineData("Trilha de Excel | Detalhes | Disponível", 0, typeof(NorroTec.Core.Page.TrackDetailPage))]
+        [InlineData("Trilha de Liderança | Detalhes | Disponível", 0, typeof(NorroTec.Core.Page.TrackDetailPage))]
+        public void TappedTrackOpensItsContentsOrItsDetail(string row, int line, Type page)
+        {
+            var screen = OpenTracks();
+            screen.Tap(WaitFor(screen, row, "row").Number + line);
+            Wait(screen, () => page.IsInstanceOfType(screen.CurrentPage));
+        }
+
+        // J46: the status filter asks for past, current and available enrollments: a canceled enrollment is listed
+        // with the track available again, and one awaiting approval counts as current.
+        [Fact]
+        public void TrackListShowsPastCurrentAndAvailableEnrollments()
+        {
+            var login = NewUser();
+            Server(login, "Track/TrackEnroll?trackId=3");
+            Server(login, "Track/TrackEnroll?trackId=1");
+            var enrolled = DateTime.Parse(JsonDocument.Parse(Server(login, "Track/GetTrackItem?trackId=1")).RootElement.GetProperty("EnrollDate").GetString(),
+                System.Globalization.CultureInfo.InvariantCulture);
+            Server(login, $"Track/TrackCancel?trackId=1&enrollDateTicks={enrolled.Ticks}");
+
+            var screen = OpenTracks(login, Password);
+            Assert.Equal(new[] { "Trilha de Liderança | Detalhes | Disponível", "Trilha de Segurança | Detalhes | Cancelado",
+                "Trilha de Segurança | Detalhes | Disponível", "Trilha de Excel | Detalhes | Aguardando aprovação" },
+                screen.Lines.Where(l => l.Kind == "row").Select(l => l.Text));
+        }
+
+        // J49: the search of the contents keeps the matching elements under their structure.
+        [Fact]
+        public void TrackContentsAreSearched()
+        {
+            var screen = OpenSafetyTrackContents();
+            screen.Type(screen.Find("Pesquisar", "search").Number, "epi");
+            Wait(screen, () => screen.Find("Segurança em Instalações", "row") == null);
+            Assert.Equal("Módulo 1 - Fundamentos", Assert.Single(screen.Lines, l => l.Kind == "header").Text);
+            Assert.StartsWith("Documento | Uso correto de EPIs |", Assert.Single(screen.Lines, l => l.Kind == "row").Text);
+            screen.Type(screen.Find("Pesquisar", "search").Number, "");
+            WaitFor(screen, "Segurança em Instalações", "row");
+        }
     }
 }
