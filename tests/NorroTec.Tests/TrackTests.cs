@@ -247,23 +247,23 @@ namespace NorroTec.Tests
             Wait(screen, () => screen.CurrentPage is NorroTec.Core.Page.ListCoursesClassPage && screen.Find("Turma Vídeo 2024") != null);
         }
 
-        // J51: the history of a track lists the earlier enrollments; one opens read-only.
+        // J51: the history of a track lists the earlier enrollments; one opens read-only (no new enrollment, no history),
+        // while the current one, canceled too, offers a new enrollment.
         [Fact]
-        public void EarlierEnrollmentOpensFromTheTrackHistory()
+        public void EarlierEnrollmentOpensReadOnlyFromTheTrackHistory()
         {
             var login = NewUser();
-            Server(login, "Track/TrackEnroll?trackId=1");
-            var first = DateTime.Parse(JsonDocument.Parse(Server(login, "Track/GetTrackItem?trackId=1")).RootElement.GetProperty("EnrollDate").GetString(),
-                System.Globalization.CultureInfo.InvariantCulture);
-            Server(login, $"Track/TrackCancel?trackId=1&enrollDateTicks={first.Ticks}");
-            Server(login, "Track/TrackEnroll?trackId=1");
-
+            for (int i = 0; i < 2; i++)
+            {
+                Server(login, "Track/TrackEnroll?trackId=1");
+                Server(login, $"Track/TrackCancel?trackId=1&enrollDateTicks={EnrollDate(login, 1).Ticks}");
+            }
             var screen = OpenTracks(login, Password);
-            screen.Tap(WaitFor(screen, "Trilha de Segurança | Detalhes | Inscrito", "row").Number + 1); // its "Detalhes"
-            WaitFor(screen, "Finalizar trilha", "button");
+            TapRow(screen, "Trilha de Segurança | Detalhes | Cancelado"); // the latest
+            WaitFor(screen, "Nova inscrição", "button");
             screen.Tap(screen.Find("history", "toolbar").Number);
             Wait(screen, () => screen.CurrentPage is NorroTec.Core.Page.ListTrackEnrolledHistoryPage && screen.Find("", "row") != null);
-            Assert.Single(screen.Lines, l => l.Kind == "row");
+            Assert.Contains("Cancelado", Assert.Single(screen.Lines, l => l.Kind == "row").Text);
             TapRow(screen, "Cancelado");
             Wait(screen, () => screen.CurrentPage is NorroTec.Core.Page.TrackDetailPage && screen.Find("Cancelado", "label") != null);
             Forms.WaitIdle();
@@ -302,9 +302,7 @@ namespace NorroTec.Tests
             var login = NewUser();
             Server(login, "Track/TrackEnroll?trackId=3");
             Server(login, "Track/TrackEnroll?trackId=1");
-            var enrolled = DateTime.Parse(JsonDocument.Parse(Server(login, "Track/GetTrackItem?trackId=1")).RootElement.GetProperty("EnrollDate").GetString(),
-                System.Globalization.CultureInfo.InvariantCulture);
-            Server(login, $"Track/TrackCancel?trackId=1&enrollDateTicks={enrolled.Ticks}");
+            Server(login, $"Track/TrackCancel?trackId=1&enrollDateTicks={EnrollDate(login, 1).Ticks}");
 
             var screen = OpenTracks(login, Password);
             Assert.Equal(new[] { "Trilha de Liderança | Detalhes | Disponível", "Trilha de Segurança | Detalhes | Cancelado",
@@ -323,6 +321,48 @@ namespace NorroTec.Tests
             Assert.StartsWith("Documento | Uso correto de EPIs |", Assert.Single(screen.Lines, l => l.Kind == "row").Text);
             screen.Type(screen.Find("Pesquisar", "search").Number, "");
             WaitFor(screen, "Segurança em Instalações", "row");
+        }
+
+        static DateTime EnrollDate(string login, int trackId) =>
+            DateTime.Parse(JsonDocument.Parse(Server(login, "Track/GetTrackItem?trackId=" + trackId)).RootElement.GetProperty("EnrollDate").GetString(),
+                System.Globalization.CultureInfo.InvariantCulture);
+
+        // J47: when the enrollment changed elsewhere in the meantime, the server's message is shown.
+        [Theory]
+        [InlineData("Trilha de Excel | Detalhes | Disponível", "Inscrever-se", "Você já possui uma matrícula ativa nesta trilha.")]
+        [InlineData("Trilha de Segurança | Detalhes | Inscrito", "Cancelar inscrição", "Somente matrículas ativas podem ser canceladas.")]
+        [InlineData("Trilha de Segurança | Detalhes | Inscrito", "Finalizar trilha", "Somente matrículas em andamento podem ser finalizadas.")]
+        public void TrackActionShowsTheServersMessage(string row, string button, string message)
+        {
+            var login = NewUser();
+            bool enroll = button == "Inscrever-se";
+            if (!enroll) Server(login, "Track/TrackEnroll?trackId=1");
+            var screen = OpenTracks(login, Password);
+            screen.Tap(WaitFor(screen, row, "row").Number + 1); // its "Detalhes"
+            var line = WaitFor(screen, button, "button");
+            Forms.WaitIdle();
+            Server(login, enroll ? "Track/TrackEnroll?trackId=3" : $"Track/TrackCancel?trackId=1&enrollDateTicks={EnrollDate(login, 1).Ticks}");
+            screen.Tap(line.Number);
+            Confirm(screen);
+            Wait(screen, () => screen.Dialog?.Message == message);
+        }
+
+        // J49: in a track in progress, an element that the server marks as not for mobile is not opened.
+        [Theory]
+        [InlineData("Excel Avançado", false)]
+        [InlineData("Planilhas de Exemplo", false)]
+        [InlineData("Avaliação de Conhecimentos em Excel", true)]
+        public void ElementNotForMobileIsNotOpened(string element, bool mobile)
+        {
+            var screen = OpenTracks("gestor", "gestor123");
+            TapRow(screen, "Trilha de Excel | Detalhes | Inscrito");
+            TapRow(screen, element);
+            if (mobile) Wait(screen, () => screen.CurrentPage is NorroTec.Core.Page.DetailCoursePage);
+            else
+            {
+                Wait(screen, () => screen.Dialog?.Message == "Este item não está disponível no aplicativo.");
+                Assert.IsType<NorroTec.Core.Page.ListTrackItemPage>(screen.CurrentPage);
+            }
         }
     }
 }
