@@ -364,5 +364,28 @@ namespace NorroTec.Tests
                 Assert.IsType<NorroTec.Core.Page.ListTrackItemPage>(screen.CurrentPage);
             }
         }
+
+        // J46: past the first page (25 tracks) the end of the list loads the next page, whose tracks join their
+        // category's group.
+        [Fact]
+        public void NextPageOfTracksJoinsTheirGroups()
+        {
+            var login = NewUser();
+            for (int i = 0; i < 8; i++) // 8 canceled enrollments in each track; the server dates an enrollment to the second
+            {
+                for (var second = DateTime.Now.Second; i > 0 && DateTime.Now.Second == second;) System.Threading.Thread.Sleep(20);
+                foreach (var track in new[] { 1, 2, 3 })
+                {
+                    Server(login, "Track/TrackEnroll?trackId=" + track);
+                    Server(login, $"Track/TrackCancel?trackId={track}&enrollDateTicks={EnrollDate(login, track).Ticks}");
+                }
+            }
+            var screen = OpenTracks(login, Password);
+            Assert.True(25 == screen.Lines.Count(l => l.Kind == "row"), screen.Render());
+            screen.Scroll(screen.Find("", "list").Number);
+            Wait(screen, () => screen.Lines.Count(l => l.Kind == "row") == 27);
+            Assert.Equal(new[] { "GESTÃO", "SEGURANÇA", "TECNOLOGIA" }, screen.Lines.Where(l => l.Kind == "header").Select(l => l.Text));
+            Assert.Equal(9, screen.Lines.Count(l => l.Kind == "row" && l.Text.StartsWith("Trilha de Excel")));
+        }
     }
 }
