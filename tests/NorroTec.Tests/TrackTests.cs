@@ -153,24 +153,26 @@ namespace NorroTec.Tests
         }
 
 
-        /// <summary>Opens the contents of ana's enrolled track, Trilha de Segurança.</summary>
-        static TextScreen OpenSafetyTrackContents()
+        /// <summary>Opens the contents of the enrolled track Trilha de Segurança (ana's, or the user's given).</summary>
+        static TextScreen OpenSafetyTrackContents(string login = null)
         {
-            var screen = OpenTracks();
+            var screen = login == null ? OpenTracks() : OpenTracks(login, Password);
             TapRow(screen, "Trilha de Segurança | Detalhes | Inscrito");
             WaitFor(screen, "Módulo 1 - Fundamentos", "header");
             return screen;
         }
 
         // J49: each element type opens its own page: a document, a sub-track (nested contents), a track (its detail,
-        // in a sub-structure reached through its header).
+        // in a sub-structure reached through its header). A user of its own, as opening a document marks it read.
         [Theory]
         [InlineData(null, "Uso correto de EPIs", "Uso correto de EPIs", "Uso correto de EPIs")]
         [InlineData(null, "Complementos", "Complementos", "Política de Segurança da Informação")]
         [InlineData("Módulo 2 - Prática", "Trilha de Liderança", "Detalhes", "Trilha de Liderança")]
         public void TrackElementOpensItsPage(string structure, string element, string title, string shown)
         {
-            var screen = OpenSafetyTrackContents();
+            var login = NewUser();
+            Server(login, "Track/TrackEnroll?trackId=1");
+            var screen = OpenSafetyTrackContents(login);
             if (structure != null)
             {
                 screen.Tap(WaitFor(screen, structure, "header").Number + 1); // the header's sub-structure arrow
