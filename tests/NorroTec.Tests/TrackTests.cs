@@ -67,10 +67,10 @@ namespace NorroTec.Tests
         /// <summary>Taps the first row holding the text (a row of the list, not a line inside it).</summary>
         static void TapRow(TextScreen screen, string text) => screen.Tap(WaitFor(screen, text, "row").Number);
 
-        static void Confirm(TextScreen screen, int button = 1)
+        static void Confirm(TextScreen screen)
         {
             Wait(screen, () => screen.Dialog != null);
-            screen.Answer(button);
+            screen.Answer(1);
         }
 
         // J46: the list, grouped by category, and the search.
