@@ -75,6 +75,8 @@ namespace Xamarin.Forms.Platform.Android
         List<Page> shown = new List<Page>();
         List<Page> path = new List<Page>();
         List<ScreenLine> lines = new List<ScreenLine>(), building;
+        // The lines last shown to the user or handed to a caller: line numbers given to Tap, Type etc. refer to these.
+        List<ScreenLine> seen;
         string lastPrinted;
 
         internal TextScreen(FormsAppCompatActivity activity, Application application)
@@ -144,7 +146,7 @@ namespace Xamarin.Forms.Platform.Android
         // ---------- rendering ----------
 
         /// <summary>Refreshes and returns the screen text: numbered lines, then the open dialog.</summary>
-        public string Render() => Forms.InvokeAndWait(RefreshNow);
+        public string Render() => Forms.InvokeAndWait(() => { var text = RefreshNow(); seen = lines; return text; });
 
         /// <summary>Renders and returns the first line whose text contains the given text (ignoring case), or null.</summary>
         public ScreenLine Find(string text, string kind = null)
@@ -152,6 +154,7 @@ namespace Xamarin.Forms.Platform.Android
             return Forms.InvokeAndWait(() =>
             {
                 RefreshNow();
+                seen = lines;
                 return lines.FirstOrDefault(l => (kind == null || l.Kind == kind) && l.Text.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
             });
         }
@@ -166,6 +169,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             lock (Out) { Out.WriteLine(); Out.WriteLine(text); Out.Flush(); }
             lastPrinted = text;
+            seen = lines;
         }
 
         void OnIdle()
@@ -468,7 +472,7 @@ namespace Xamarin.Forms.Platform.Android
 
         ScreenLine Line(int number)
         {
-            var current = lines;
+            var current = seen ?? lines;
             if (number < 1 || number > current.Count) throw new ArgumentException($"There is no line {number}.");
             return current[number - 1];
         }
