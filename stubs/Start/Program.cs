@@ -13,6 +13,8 @@ namespace NorroTec.Start
     {
         public static int Main(string[] args)
         {
+            // The camera: "scan path" gives the scanner an image file to read, then tap the page's scan button.
+            TextScreen.Commands["scan"] = path => ZXing.Mobile.MobileBarcodeScanner.NextImagePath = path;
             Launch(args.Length > 0 ? args[0] : "http://127.0.0.1:5099", args.Length > 1 ? args[1] : null);
             TextScreen.Current.RunConsole();
             return 0;

@@ -63,7 +63,10 @@ namespace Xamarin.Forms.Platform.Android
     public sealed class TextScreen
     {
         const int VisibleRows = 10;
-        static readonly string[] Help = { "tap N", "type N text", "enter N", "pick N [option]", "back", "menu", "refresh [N]", "scroll N", "link N url", "alert K [text]", "show", "quit" };
+        static readonly string[] Help = { "tap N", "type N text", "enter N", "pick N [option]", "back", "menu", "refresh [N]", "scroll N", "link N url", "alert K [text]", "file path", "show", "quit" };
+
+        /// <summary>Commands that the host adds (name → action on the rest of the line), e.g. the start program's "scan path".</summary>
+        public static readonly Dictionary<string, Action<string>> Commands = new Dictionary<string, Action<string>>();
 
         readonly FormsAppCompatActivity activity;
         readonly ConditionalWeakTable<VisualElement, object> renderers = new ConditionalWeakTable<VisualElement, object>();
@@ -681,9 +684,12 @@ namespace Xamarin.Forms.Platform.Android
                     case "scroll": Scroll(N(1)); break;
                     case "link": Link(N(1), Rest(2)); break;
                     case "alert": Answer(N(1), words.Length > 2 ? words[2] : null); break;
+                    case "file": Do(() => global::Android.App.Activity.AnswerActivityResult(command.Trim().Substring(4).Trim())); break;
                     case "show": Print(); break;
                     case "quit": Forms.Quit(); return false;
-                    default: lock (Out) Out.WriteLine("commands: " + string.Join(", ", Help)); break;
+                    default:
+                        if (Commands.TryGetValue(words[0].ToLowerInvariant(), out var extra)) Do(() => extra(command.Trim().Substring(words[0].Length).Trim()));
+                        else lock (Out) Out.WriteLine("commands: " + string.Join(", ", Help.Concat(Commands.Keys.Select(k => k + " ...")))); break;
                 }
             }
             catch (Exception e) when (e is ArgumentException || e is InvalidOperationException || e is FormatException)
