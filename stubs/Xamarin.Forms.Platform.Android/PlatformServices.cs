@@ -55,7 +55,7 @@ namespace Xamarin.Forms.Platform.Android
 
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri, cancellationToken);
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("No isolated storage in the text host.");
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppDataStorage();
 
         public void OpenUriAction(Uri uri) => Console.WriteLine("[browser] " + uri);
 
@@ -79,6 +79,30 @@ namespace Xamarin.Forms.Platform.Android
             double width = Math.Max(text.Length * 8, 40);
             if (!double.IsInfinity(widthConstraint)) width = Math.Min(width, widthConstraint);
             return new SizeRequest(new Size(width, 20));
+        }
+    }
+
+    /// <summary>The app's isolated storage (UriImageSource's image cache): a folder under the app-data folder, found on every call.</summary>
+    internal sealed class AppDataStorage : IIsolatedStorageFile
+    {
+        static string Full(string path)
+        {
+            string root = Path.Combine(Environment.GetEnvironmentVariable("NORROTEC_APPDATA")
+                ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "NorroTec"), "IsolatedStorage");
+            return Path.Combine(root, path);
+        }
+
+        public Task CreateDirectoryAsync(string path) { Directory.CreateDirectory(Full(path)); return Task.CompletedTask; }
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+        {
+            string full = Full(path);
+            if (access != FileAccess.Read) Directory.CreateDirectory(Path.GetDirectoryName(full));
+            return Task.FromResult<Stream>(new FileStream(full, mode, access, share));
         }
     }
 
