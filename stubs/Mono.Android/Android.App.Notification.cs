@@ -3,6 +3,7 @@
 // Hook for a host (the text screen, tests): NotificationManager.Notify prints "[notification] title: text" and keeps the
 // notification; NotificationManager.Posted lists those kept by id, and NotificationManager.Tap(id) taps one: its content
 // intent is sent (PendingIntent.Send, which starts the activity it names) and an auto-cancel notification is removed.
+// A tap that starts an activity must come from the main thread (the activity's OnCreate runs there).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -86,14 +87,24 @@ namespace Android.App
     {
         readonly Context context;
         readonly Intent intent;
+        readonly bool newTask;
 
-        internal PendingIntent(Context context, Intent intent)
+        internal PendingIntent(Context context, Intent intent, bool newTask = false)
         {
             this.context = context;
             this.intent = intent;
+            this.newTask = newTask;
         }
 
-        public void Send() => context.StartActivity(intent);
+        // A pending intent of a TaskStackBuilder starts its activity afresh in a new, cleared task (as Android's
+        // FLAG_ACTIVITY_NEW_TASK | FLAG_ACTIVITY_CLEAR_TASK do); the caller runs on the main thread.
+        public void Send()
+        {
+            if (newTask && intent.Component?.Type != null && typeof(Activity).IsAssignableFrom(intent.Component.Type))
+                Activity.Launch(intent.Component.Type, intent);
+            else
+                context.StartActivity(intent);
+        }
     }
 
     public sealed class TaskStackBuilder : Java.Lang.Object
@@ -122,7 +133,7 @@ namespace Android.App
         {
             if (intents.Count == 0)
                 throw new Java.Lang.IllegalStateException("No intents added to TaskStackBuilder; cannot getPendingIntent");
-            return new PendingIntent(context, intents[intents.Count - 1]);
+            return new PendingIntent(context, intents[intents.Count - 1], newTask: true);
         }
     }
 }

@@ -171,6 +171,8 @@ namespace Xamarin.Forms.Platform.Android
 
     public class WebViewRenderer : ViewRenderer<WebView, global::Android.Webkit.WebView>
     {
+        public const string AssetBaseUrl = "file:///android_asset/";
+
         [Obsolete] public WebViewRenderer() { }
         public WebViewRenderer(Context context) : base(context) { }
 
@@ -194,7 +196,7 @@ namespace Xamarin.Forms.Platform.Android
             if (Element.Source is UrlWebViewSource url && !string.IsNullOrEmpty(url.Url))
                 Control.LoadUrl(url.Url);
             else if (Element.Source is HtmlWebViewSource html)
-                Control.LoadDataWithBaseURL(html.BaseUrl, html.Html, "text/html", "UTF-8", null);
+                Control.LoadDataWithBaseURL(html.BaseUrl ?? AssetBaseUrl, html.Html, "text/html", "UTF-8", null);
         }
     }
 

@@ -201,6 +201,8 @@ namespace Xamarin.Forms.Platform.Android
                 if (flyout != null) Add("menu", flyout.IsPresented ? "close menu" : "open menu", flyout, 0);
                 foreach (var item in path.SelectMany(p => p.ToolbarItems))
                     Add("toolbar", item.Text ?? Source(item.IconImageSource), item, 0);
+                var titleView = NavigationPage.GetTitleView(visible);
+                if (titleView != null) Walk(titleView, 0, false);
                 Walk(visible, 0, false);
             }
             lines = building;
@@ -303,7 +305,8 @@ namespace Xamarin.Forms.Platform.Android
                     return;
                 }
             }
-            foreach (var child in Children(e)) Walk(child, depth, inRow);
+            // A snapshot: making a renderer may run the page's code (a web view's page-finished), which may change the children.
+            foreach (var child in Children(e).ToList()) Walk(child, depth, inRow);
         }
 
         // Makes the renderers of a subtree that has no lines of its own.

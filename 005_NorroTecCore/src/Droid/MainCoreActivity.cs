@@ -37,6 +37,10 @@ namespace NorroTec.Core.Droid
                 }
             }
 
+            // A tapped notification of the app brings its tag in the intent that starts it.
+            if (!String.IsNullOrEmpty(Intent?.GetStringExtra("notificationContent")))
+                DataPushNotification.Tag = Intent.GetStringExtra("notificationContent");
+
             if (!String.IsNullOrEmpty(DataPushNotification.Tag))
             {
                 String tag = DataPushNotification.Tag;
