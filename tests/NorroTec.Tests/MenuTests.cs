@@ -45,6 +45,9 @@ namespace NorroTec.Tests
             Assert.Equal("Deseja realmente sair?", screen.Dialog?.Message);
             screen.Answer(1);
             Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Page.LoginPage), screen.Render());
+            Forms.WaitIdle();
+            Assert.Null(screen.Dialog);
+            Assert.Null(new DataAuthentication().GetAuthentication()?.Ticket);
         }
 
         [Theory]
@@ -147,6 +150,16 @@ namespace NorroTec.Tests
             var screen = TextScreen.Current;
             Assert.True(Forms.WaitUntil(() => screen.CurrentPage is Pages.DetailNotificationPage), screen.Render());
             Assert.NotNull(screen.Find("Bem-vindo ao portal de aprendizagem", "title"));
+        }
+
+        [Fact]
+        public void RegistrationMessageRegistersItsTokenAtTheServer()
+        {
+            App.Login("gestor", "gestor123");
+            var registration = new Intent { Action = "com.google.android.c2dm.intent.REGISTRATION" };
+            registration.PutExtra("registration_id", "gcm-" + Guid.NewGuid().ToString("N"));
+            NorroTec.Droid.PushNotification.NorroTecIntentService.RunIntentInService(Android.App.Application.Context, registration);
+            Assert.True(Forms.WaitUntil(() => Unregister(registration.GetStringExtra("registration_id")) == "true"));
         }
 
         // ---------- J18 the meeting-alert bell ----------
