@@ -75,16 +75,9 @@ namespace NorroTec.Core.Base
 
             }
 
-            // The Authorization header is reset on every call because the client is shared.
-            // Otherwise a ticket from an earlier call would be sent with a call that has none.
-            if (!string.IsNullOrEmpty(ticket))
-            {
-                AuthenticationHeaderValue authenticationHeaderValue = new AuthenticationHeaderValue("PerformaToken", ticket);
-                httpClient.DefaultRequestHeaders.Authorization = authenticationHeaderValue;
-            }
-            else {
-                httpClient.DefaultRequestHeaders.Authorization = null;
-            }
+            // The Authorization header goes with each request, not on the shared client: calls on
+            // other threads use the same client at the same time.
+            AuthenticationHeaderValue authorization = string.IsNullOrEmpty(ticket) ? null : new AuthenticationHeaderValue("PerformaToken", ticket);
 
 
             // Any network state other than full internet access goes straight to the offline
@@ -109,12 +102,12 @@ namespace NorroTec.Core.Base
                             var content = jsonparameters == null ? (
                                             (parameters == null) ? null : new FormUrlEncodedContent(parameters)
                                         ) : (HttpContent)new StringContent(jsonparameters, Encoding.UTF8, "application/json");
-                            response = httpClient.PostAsync($"{applicationInstance}{serviceUrl}/{controller}/{method}", content).Result;
+                            response = httpClient.SendAsync(new HttpRequestMessage(HttpMethod.Post, $"{applicationInstance}{serviceUrl}/{controller}/{method}") { Content = content, Headers = { Authorization = authorization } }).Result;
                         }
                         else
                         {
 
-                            response = httpClient.GetAsync($"{applicationInstance}{serviceUrl}/{controller}/{method}{GetParameters(parameters)}").Result;
+                            response = httpClient.SendAsync(new HttpRequestMessage(HttpMethod.Get, $"{applicationInstance}{serviceUrl}/{controller}/{method}{GetParameters(parameters)}") { Headers = { Authorization = authorization } }).Result;
                             
                         }
 
