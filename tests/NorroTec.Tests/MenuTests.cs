@@ -128,10 +128,10 @@ namespace NorroTec.Tests
         {
             App.Login("gestor", "gestor123");
             string token = Firebase.Messaging.FirebaseMessaging.Instance.GetToken();
-            Assert.True(Forms.WaitUntil(() => new DataPushNotification().GetPushNotification()?.Token == token));
             // The server says whether it holds the token: unregistering answers true only for a registered one.
-            Assert.Equal("true", Unregister(token));
+            Assert.True(Forms.WaitUntil(() => Unregister(token) == "true"));
             Assert.Equal("false", Unregister(token));
+            Assert.Equal(token, new DataPushNotification().GetPushNotification()?.Token);
         }
 
         [Fact]
