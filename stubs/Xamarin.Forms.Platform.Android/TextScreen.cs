@@ -208,6 +208,8 @@ namespace Xamarin.Forms.Platform.Android
                 if (flyout != null) Add("menu", flyout.IsPresented ? "close menu" : "open menu", flyout, 0);
                 foreach (var item in path.SelectMany(p => p.ToolbarItems))
                     Add("toolbar", item.Text ?? Source(item.IconImageSource), item, 0);
+                var titleView = NavigationPage.GetTitleView(visible);
+                if (titleView != null) Walk(titleView, 0, false);
                 Walk(visible, 0, false);
             }
             lines = building;
