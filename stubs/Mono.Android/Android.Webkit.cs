@@ -181,6 +181,12 @@ namespace Android.Webkit
             WebViewClient?.OnPageFinished(this, url);
         }
 
+        // Loads the page shown again, with the headers it was loaded with.
+        public void Reload()
+        {
+            if (Url != null) LoadUrl(Url, RequestHeaders);
+        }
+
         // Shows the given page text as if loaded from baseUrl ("about:blank" when none).
         public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl)
         {

@@ -388,7 +388,7 @@ namespace StandInServer
                 courseTerminatePendingsToVerbose = active && k.AllowTerminate && e.Progress >= k.MinProgress && pending.Count > 0
                     ? "Avaliações obrigatórias pendentes: " + string.Join(", ", pending.Select(a => a.Description)) : "",
                 waitingApproval = false,
-                canVisiblePosTest = k.Assessments.Any(a => a.Type == "P"), canRealizePosTest = active && k.Assessments.Any(a => a.Type == "P"),
+                canVisiblePosTest = k.Assessments.Any(a => a.Type == "C"), canRealizePosTest = active && k.Assessments.Any(a => a.Type == "C"),
                 hasCertificate = cert,
                 certificateContentURL = cert ? $"Web/Lms/Certificate/CertificateView.aspx?enrollmentID={e.Id}" : "",
                 certificateDownloadURL = cert ? $"Web/Lms/Certificate/CertificateDownload.ashx?enrollmentID={e.Id}" : ""

@@ -179,6 +179,8 @@ namespace Xamarin.Forms.Platform.Android
             base.OnElementChanged(e);
             if (e.NewElement == null) return;
             if (Control == null) SetNativeControl(new global::Android.Webkit.WebView(Context));
+            if (e.OldElement is IWebViewController old) old.ReloadRequested -= OnReloadRequested;
+            ((IWebViewController)e.NewElement).ReloadRequested += OnReloadRequested;
             Load();
         }
 
@@ -187,6 +189,8 @@ namespace Xamarin.Forms.Platform.Android
             base.OnElementPropertyChanged(sender, e);
             if (e.PropertyName == WebView.SourceProperty.PropertyName) Load();
         }
+
+        void OnReloadRequested(object sender, EventArgs e) => Control?.Reload();
 
         void Load()
         {

@@ -1,0 +1,335 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace NorroTec.Tests
+{
+    // J19–J33, J36, J37: courses, enrollments, assessments and certificates.
+    // lia.campos (only these tests) has NR 10 in progress (2001), Primeiros Socorros approved (2002),
+    // Liderança Presencial not started (2003) and Excel Avançado at 100% (2004); rui.matos has
+    // Primeiros Socorros in progress (2005).
+    public class CourseTests
+    {
+        const string Lia = "lia.campos", Rui = "rui.matos", Password = "cursos123";
+
+        static void WaitFor(TextScreen screen, Func<bool> condition) =>
+            Assert.True(Forms.WaitUntil(condition), screen.Render());
+
+        static ScreenLine WaitLine(TextScreen screen, string text, string kind = null)
+        {
+            ScreenLine line = null;
+            WaitFor(screen, () => (line = screen.Find(text, kind)) != null);
+            return line;
+        }
+
+        static void WaitDialog(TextScreen screen) => WaitFor(screen, () => screen.Dialog != null);
+
+        /// <summary>Logs in and opens "Meus cursos" from the menu; returns once the list shows its rows.</summary>
+        static TextScreen MyCourses(string user = Lia)
+        {
+            var screen = App.Login(user, Password);
+            screen.Menu();
+            screen.Tap(WaitLine(screen, "Meus cursos", "row").Number);
+            WaitLine(screen, "NR 10 Online", "row");
+            return screen;
+        }
+
+        /// <summary>Opens the detail of the course whose row holds the text ("Detalhes" of that card).</summary>
+        static void OpenDetail(TextScreen screen, string course)
+        {
+            var row = WaitLine(screen, course, "row");
+            var detail = screen.Lines.First(l => l.Number > row.Number && l.Kind == "tap" && l.Text == "Detalhes");
+            screen.Tap(detail.Number);
+            WaitFor(screen, () => screen.CurrentPage is NorroTec.Core.Page.DetailCoursePage && screen.Find("Aguarde", "busy") == null);
+        }
+
+        /// <summary>Waits for an alert or action sheet and answers it with the button that holds the text; returns the dialog.</summary>
+        static ScreenDialog Answer(TextScreen screen, string button)
+        {
+            WaitDialog(screen);
+            var dialog = screen.Dialog;
+            int index = dialog.Buttons.ToList().FindIndex(b => b.Contains(button));
+            Assert.True(index >= 0, dialog.ToString());
+            screen.Answer(index + 1);
+            return dialog;
+        }
+
+        /// <summary>Taps the body of a course card (name and category), not its "Detalhes" link.</summary>
+        static void TapCard(TextScreen screen, string course)
+        {
+            var row = WaitLine(screen, course, "row");
+            screen.Tap(screen.Lines.First(l => l.Number > row.Number && l.Kind == "tap" && !l.Text.Contains("Detalhes")).Number);
+        }
+
+        /// <summary>What the app prints after the action, until a line holds the expected text (the stand-ins print "[open] …", "[share] …").</summary>
+        static string Printed(Action action, string expected)
+        {
+            var old = Console.Out;
+            var text = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(text));
+            try { action(); Forms.WaitUntil(() => text.ToString().Contains(expected)); }
+            finally { Console.SetOut(old); }
+            return text.ToString();
+        }
+
+        // ---- J19 list and search my courses ----
+        [Fact]
+        public void MyCoursesListsTheFreeCoursesAndSearchesOnTheServer()
+        {
+            var screen = MyCourses();
+            Assert.IsType<NorroTec.Page.ListCoursesCustomPage>(screen.CurrentPage);
+            Assert.NotNull(screen.Find("Excel Avançado", "row"));
+            Assert.NotNull(screen.Find("Primeiros Socorros", "row"));
+            Assert.Null(screen.Find("Teste de Excel", "row"));   // not a free course
+
+            var search = screen.Find("Pesquisar", "search");
+            screen.Type(search.Number, "socorros");
+            screen.Enter(search.Number);
+            WaitFor(screen, () => screen.Find("NR 10 Online", "row") == null);
+            Assert.NotNull(screen.Find("Primeiros Socorros", "row"));
+        }
+
+        // ---- J22 open a course from its card ----
+        [Fact]
+        public void TappingAnApprovedCourseCardOpensItsDetail()
+        {
+            var screen = MyCourses();
+            TapCard(screen, "Primeiros Socorros");
+            WaitFor(screen, () => screen.CurrentPage is NorroTec.Page.DetailCourseCustomPage);
+            WaitLine(screen, "Aprovado");
+            Assert.NotNull(screen.Find("Turma Vídeo 2024"));
+        }
+
+        // ---- J24 the course detail with assessments and class history ----
+        [Fact]
+        public void CourseDetailShowsEnrollmentAndAssessments()
+        {
+            var screen = MyCourses();
+            OpenDetail(screen, "NR 10 Online");
+            Assert.IsType<NorroTec.Page.DetailCourseCustomPage>(screen.CurrentPage);
+            WaitLine(screen, "AVALIAÇÕES", "header");
+            Assert.NotNull(screen.Find("Turma Online Contínua"));
+            Assert.NotNull(screen.Find("60%"));
+            Assert.NotNull(screen.Find("Pós-teste NR 10", "row"));
+            Assert.NotNull(screen.Find("Arquivos do curso", "button"));
+        }
+
+        // ---- J25 launch an enrolled course ----
+        [Fact]
+        public void ExecuteOpensTheCoursePlayerInAWebPage()
+        {
+            var screen = MyCourses();
+            OpenDetail(screen, "NR 10 Online");
+            var execute = screen.Find("Executar");
+            screen.Tap(screen.Lines.Last(l => l.Number < execute.Number && l.Kind == "button").Number);
+            var web = WaitLine(screen, "CoursePlayer.aspx", "web");
+            Assert.Contains("enrollmentID=2001", web.Text);
+        }
+
+        // ---- J30 cover information ----
+        [Fact]
+        public void CoverInfoShowsTheCourseObjectives()
+        {
+            var screen = MyCourses();
+            OpenDetail(screen, "NR 10 Online");
+            screen.Tap(screen.Find("ic_info.png", "button").Number);
+            WaitLine(screen, "Conhecer os riscos elétricos");
+        }
+
+        // ---- J31 course files ----
+        [Fact]
+        public void CourseFileIsDownloadedAndOpened()
+        {
+            var screen = MyCourses();
+            OpenDetail(screen, "NR 10 Online");
+            screen.Tap(WaitLine(screen, "Arquivos do curso", "button").Number);
+            var file = WaitLine(screen, "Lista de verificação", "row");
+            var printed = Printed(() => screen.Tap(file.Number), "[open]");
+            var path = printed.Split('\n').First(l => l.StartsWith("[open] ")).Substring(7).Trim();
+            Assert.EndsWith("checklist_nr10.txt", path);
+            Assert.True(File.Exists(path), printed);
+        }
+
+        // ---- J32 certificate ----
+        [Fact]
+        public void CertificateIsShownAndShared()
+        {
+            var screen = MyCourses();
+            OpenDetail(screen, "Primeiros Socorros");
+            screen.Tap(WaitLine(screen, "Certificado", "button").Number);
+            WaitLine(screen, "CertificateView.aspx", "web");
+            var share = screen.Lines.First(l => l.Kind == "toolbar" && l.Text.Contains("share"));
+            var printed = Printed(() => screen.Tap(share.Number), "[share]");
+            Assert.Contains("[share] Primeiros Socorros:", printed);
+        }
+
+        // ---- J33 take an assessment from the detail ----
+        [Fact]
+        public void CurrentAssessmentOpensItsTest()
+        {
+            var screen = MyCourses();
+            OpenDetail(screen, "NR 10 Online");
+            screen.Tap(WaitLine(screen, "Avaliação de Reação", "tap").Number);
+            var web = Uri.UnescapeDataString(WaitLine(screen, "TestContainer.aspx", "web").Text);
+            Assert.Contains("assessmentID=A11&enrollmentID=2001", web);
+            Assert.Contains("&tmp=", web);
+        }
+
+        // ---- J36 list of certificates ----
+        [Fact]
+        public void CertificatesListsOnlyApprovedCourses()
+        {
+            var screen = App.Login(Lia, Password);
+            screen.Tap(WaitLine(screen, "Certificados", "tap").Number);
+            WaitLine(screen, "Primeiros Socorros", "row");
+            Assert.Null(screen.Find("NR 10 Online", "row"));
+        }
+
+        // ---- J37 pending assessments ----
+        [Fact]
+        public void PendingAssessmentsListsAndOpensATest()
+        {
+            var screen = App.Login(Lia, Password);
+            screen.Menu();
+            screen.Tap(WaitLine(screen, "Minhas avaliações", "row").Number);
+            var header = WaitLine(screen, "AVALIAÇÃO DE CONHECIMENTO", "header");
+            screen.Tap(screen.Lines.First(l => l.Number > header.Number && l.Kind == "tap").Number);
+            WaitLine(screen, "TestContainer.aspx", "web");
+        }
+
+        // ---- J20 filter by type, status, category and subcategory ----
+        [Fact]
+        public void FilterByTypeCategoryAndSubcategory()
+        {
+            var screen = MyCourses();
+            screen.Tap(screen.Find("filter", "toolbar").Number);
+            screen.Tap(WaitLine(screen, "Tipo de curso", "tap").Number);
+            Answer(screen, "Web");
+            screen.Tap(screen.Find("Categoria", "tap").Number);
+            screen.Tap(WaitLine(screen, "Tecnologia", "row").Number);
+            screen.Tap(WaitLine(screen, "Subcategoria", "tap").Number);
+            screen.Tap(WaitLine(screen, "Ferramentas de Escritório", "row").Number);
+            WaitLine(screen, "Subcategoria | Ferramentas de Escritório", "tap");
+            Assert.NotNull(screen.Find("Categoria | Tecnologia", "tap"));
+            screen.Tap(screen.Find("Filtrar", "button").Number);
+            WaitFor(screen, () => screen.Find("NR 10 Online", "row") == null && screen.Find("Excel Avançado", "row") != null);
+            Assert.Null(screen.Find("Primeiros Socorros", "row"));
+        }
+
+        [Theory]
+        [InlineData("Aprovado", "Primeiros Socorros", "NR 10 Online")]
+        [InlineData("Disponível", "Comunicação", "NR 10 Online")]
+        [InlineData("Não iniciado", "Liderança Presencial", "Excel Avançado")]
+        public void FilterByStatusKeepsTheCoursesInThatStatus(string status, string shown, string hidden)
+        {
+            var screen = MyCourses();
+            screen.Tap(screen.Find("filter", "toolbar").Number);
+            screen.Tap(WaitLine(screen, "Situação", "tap").Number);
+            Answer(screen, status);
+            screen.Tap(screen.Find("Filtrar", "button").Number);
+            WaitFor(screen, () => screen.Find(hidden, "row") == null && screen.Find(shown, "row") != null);
+        }
+
+        // ---- J22 the enroll/approval branches of a card with no enrollment ----
+        [Fact]
+        public void CardOfACourseWithOneClassEnrollsAfterConfirmingAndOpensIt()
+        {
+            var screen = MyCourses(Rui);
+            TapCard(screen, "NR 10 Online");
+            Assert.Contains("Turma Online Contínua", Answer(screen, "Sim").Message);
+            WaitLine(screen, "CoursePlayer.aspx", "web");
+            WaitFor(screen, () => screen.Find("Aguarde", "tap") == null);
+            screen.Back();
+            WaitFor(screen, () => screen.Find("NR 10 Online | Normas Regulamentadoras | Detalhes | Em andamento", "row") != null);
+        }
+
+        [Fact]
+        public void CardOfAClassThatNeedsApprovalSendsTheRequest()
+        {
+            var screen = MyCourses(Rui);
+            TapCard(screen, "Comunicação");
+            Assert.Contains("exige aprovação", Answer(screen, "Sim").Message);
+            var sent = Answer(screen, "OK");
+            Assert.Contains("enviada para aprovação de Marina Gestora", sent.Message);
+            Assert.DoesNotContain("<b>", sent.Message);
+            WaitLine(screen, "Comunicação | Comunicação | Detalhes | Aguardando aprovação", "row");
+        }
+
+        // ---- J23 choose a class and enroll ----
+        [Fact]
+        public void ClassListEnrollsInTheChosenClass()
+        {
+            var screen = MyCourses(Rui);
+            TapCard(screen, "Excel Avançado");
+            var open = WaitLine(screen, "Turma Contínua");
+            Assert.NotNull(screen.Find("Turma Março (encerrada)"));
+            screen.Tap(open.Number);
+            Answer(screen, "Sim");
+            WaitLine(screen, "CoursePlayer.aspx", "web");
+        }
+
+        [Fact]
+        public void ClosedClassShowsWhyItCantBeTaken()
+        {
+            var screen = MyCourses(Rui);
+            TapCard(screen, "Excel Avançado");
+            screen.Tap(WaitLine(screen, "Turma Março (encerrada)").Number);
+            WaitLine(screen, "As inscrições desta turma estão encerradas");
+            Assert.Null(screen.Dialog);
+        }
+
+        // ---- J26 classroom enrollment info with meetings; J27 the address on the map ----
+        [Fact]
+        public void ClassroomCourseOpensEnrollmentInfoWithMeetings()
+        {
+            var screen = MyCourses();
+            TapCard(screen, "Liderança Presencial");
+            WaitLine(screen, "Encontro 1 - Estilos de liderança");
+            Assert.NotNull(screen.Find("Turma São Paulo - Agosto"));
+            Assert.NotNull(screen.Find("Não iniciado"));
+            Assert.NotNull(screen.Find("Encontro 2 - Feedback e delegação"));
+        }
+
+        [Fact]
+        public void ClassAddressOpensOnTheMap()
+        {
+            var screen = MyCourses();
+            TapCard(screen, "Liderança Presencial");
+            WaitLine(screen, "Encontro 1 - Estilos de liderança");
+            screen.Tap(screen.Lines.First(l => l.Text.Contains("map")).Number);
+            WaitFor(screen, () => screen.CurrentPage is NorroTec.Core.Page.MapPage);
+            WaitLine(screen, "Av. Paulista, 1000");
+        }
+
+        // ---- J28 cancel an enrollment with a reason ----
+        [Fact]
+        public void CancelEnrollmentWithAReason()
+        {
+            var screen = MyCourses(Rui);
+            OpenDetail(screen, "Primeiros Socorros");
+            screen.Tap(WaitLine(screen, "Cancelar inscrição", "button").Number);
+            Answer(screen, "Sim");
+            Answer(screen, "Falta de tempo");
+            Assert.Contains("Matrícula cancelada", Answer(screen, "OK").Message);
+            WaitFor(screen, () => screen.CurrentPage is NorroTec.Page.ListCoursesCustomPage);
+            WaitLine(screen, "Primeiros Socorros | Primeiros Socorros | Detalhes | Cancelado", "row");
+        }
+
+        // ---- J29 finish a course ----
+        [Fact]
+        public void FinishACompletedCourse()
+        {
+            var screen = MyCourses();
+            OpenDetail(screen, "Excel Avançado");
+            screen.Tap(WaitLine(screen, "Finalizar inscrição", "button").Number);
+            Answer(screen, "Sim");
+            Assert.Contains("Situação: Aprovado", Answer(screen, "OK").Message);
+            WaitLine(screen, "Aprovado");
+            Assert.NotNull(screen.Find("Certificado", "button"));
+            Assert.Null(screen.Find("Finalizar inscrição", "button"));
+        }
+    }
+}
