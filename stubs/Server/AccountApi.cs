@@ -35,7 +35,16 @@ namespace StandInServer
             }, anonymous: true);
 
             // ---- SysInfo / CustomizationApp ----
-            d.Get("SysInfo/GetSysInfoData", c => Reply.Text(c.S.Data.SysInfo.ToJsonString()), anonymous: true);
+            d.Get("SysInfo/GetSysInfoData", c =>
+            {
+                // An instance may run an older portal version (its "version" in data.json).
+                var old = c.S.Data.Servers.FirstOrDefault(x => x.Version != null && string.Equals(x.Instance, c.Instance, StringComparison.OrdinalIgnoreCase));
+                if (old == null) return Reply.Text(c.S.Data.SysInfo.ToJsonString());
+                var info = c.S.Data.SysInfo.DeepClone().AsObject();
+                info["version"] = old.Version;
+                info["versionNumeric"] = int.Parse(old.Version.Replace(".", ""));
+                return Reply.Text(info.ToJsonString());
+            }, anonymous: true);
             d.Get("SysInfo/GetParam", c =>
             {
                 var key = c.Str("key") ?? "";

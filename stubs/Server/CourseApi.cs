@@ -286,7 +286,7 @@ namespace StandInServer
         static int TypeOrder(string t) => t switch { "WEB" => 1, "VID" => 2, "ASS" => 3, "PRE" => 4, "PRC" => 5, _ => 9 };
         public static string TypeDescription(string t) => t switch
         {
-            "WEB" => "Curso Online", "VID" => "Vídeo", "ASS" => "Avaliação", "PRE" => "Presencial", "PRC" => "Presencial Contínuo", _ => t
+            "WEB" => "Web", "VID" => "Vídeo", "ASS" => "Avaliação", "PRE" => "Presencial", "PRC" => "Presencial on-line", _ => t
         };
 
         static Reply ListAllEnrollments(Ctx c)

@@ -39,7 +39,7 @@ namespace StandInServer
         public List<HistoricCategoryRec> HistoricCategories = new();
     }
 
-    public class ServerRec { public string Id, Pin, Http, Https, Instance; }
+    public class ServerRec { public string Id, Pin, Http, Https, Instance, Version; }
     public class IdText { public int Id; public string Description; }
     public class LoginId { public string Login; public int Id; }
 

@@ -8,7 +8,7 @@ using Xunit;
 namespace NorroTec.Tests
 {
     // J19–J33, J36, J37: courses, enrollments, assessments and certificates.
-    // lia.campos (only these tests) has NR 10 in progress (2001), Primeiros Socorros approved (2002),
+    // lia.campos (only these tests) has NR 10 in progress (2001, and 2000 cancelled long ago), Primeiros Socorros approved (2002),
     // Liderança Presencial not started (2003) and Excel Avançado at 100% (2004); rui.matos has
     // Primeiros Socorros in progress (2005).
     public class CourseTests
@@ -115,6 +115,8 @@ namespace NorroTec.Tests
             Assert.NotNull(screen.Find("60%"));
             Assert.NotNull(screen.Find("Pós-teste NR 10", "row"));
             Assert.NotNull(screen.Find("Arquivos do curso", "button"));
+            WaitLine(screen, "HISTÓRICO", "header");
+            Assert.Contains("Cancelado", screen.Lines.Last(l => l.Kind == "row").Text);
         }
 
         // ---- J25 launch an enrolled course ----
@@ -330,6 +332,42 @@ namespace NorroTec.Tests
             WaitLine(screen, "Aprovado");
             Assert.NotNull(screen.Find("Certificado", "button"));
             Assert.Null(screen.Find("Finalizar inscrição", "button"));
+        }
+
+        // ---- J21 the plain list of all courses (a portal older than 3.6.2: PIN LEGADO) ----
+        static TextScreen AllCourses()
+        {
+            var screen = App.Start().SignIn(Lia, Password, "LEGADO");
+            WaitFor(screen, () => screen.Find("Início", "title") != null);
+            screen.Menu();
+            screen.Tap(WaitLine(screen, "Meus cursos", "row").Number);
+            WaitLine(screen, "NR 10 Online", "row");
+            Assert.IsType<NorroTec.Core.Page.ListCoursesAllPage>(screen.CurrentPage);
+            return screen;
+        }
+
+        [Fact]
+        public void AllCoursesListSearchesOnTheDeviceAndOpensTheClasses()
+        {
+            var screen = AllCourses();
+            Assert.NotNull(screen.Find("Teste de Excel", "row"));   // every course, not only the free ones
+            screen.Type(screen.Find("Pesquisar", "search").Number, "excel");
+            WaitFor(screen, () => screen.Find("NR 10 Online", "row") == null);
+            Assert.NotNull(screen.Find("Excel Avançado", "row"));
+            screen.Tap(screen.Find("Teste de Excel", "row").Number);
+            WaitLine(screen, "Avaliação Permanente");
+        }
+
+        [Fact]
+        public void AllCoursesFilterByTypeMatchesTheTypeNames()
+        {
+            var screen = AllCourses();
+            screen.Tap(screen.Find("filter", "toolbar").Number);
+            screen.Tap(WaitLine(screen, "Tipo de curso", "tap").Number);
+            Answer(screen, "Web");
+            screen.Tap(screen.Find("Filtrar", "button").Number);
+            WaitFor(screen, () => screen.Find("Primeiros Socorros", "row") == null);
+            Assert.NotNull(screen.Find("NR 10 Online", "row"));
         }
     }
 }
