@@ -34,18 +34,22 @@ namespace StandInServer
                 var e = c.S.EnrollmentOf(c.User.Id, c.Int("enrollmentID") ?? 0);
                 if (e == null) return Reply.NotFound();
                 var k = c.S.Course(e.CourseId);
-                bool currentSet = false;
+                // The current assessment (the first still to take) is named on every row: the client shows it when another row is tapped.
+                var currentOne = !Store.IsActive(e) ? null : k.Assessments.FirstOrDefault(a =>
+                {
+                    var tries = c.S.Attempts.Where(t => t.EnrollmentId == e.Id && t.AssessmentId == a.Id).ToList();
+                    return AssessmentStatus(a, tries) != 3 && tries.Count < a.MaxTry;
+                });
                 return Reply.List(k.Assessments.Select(a =>
                 {
                     var tries = c.S.Attempts.Where(t => t.EnrollmentId == e.Id && t.AssessmentId == a.Id).ToList();
                     int status = AssessmentStatus(a, tries);
-                    bool current = !currentSet && status != 3 && tries.Count < a.MaxTry && Store.IsActive(e);
-                    if (current) currentSet = true;
+                    bool current = a == currentOne;
                     return new
                     {
                         assessmentID = a.Id, description = a.Description, assessmentType = a.Type, required = a.Required, passingScore = a.PassingScore,
                         score = tries.Count == 0 ? 0 : tries.Max(t => t.Score), lastTryNumber = tries.Count, maxTryNumber = a.MaxTry,
-                        statusCode = status, statusName = AssessmentStatusName(status), isCurrentAssessment = current, currentAssessment = current ? a.Id : "",
+                        statusCode = status, statusName = AssessmentStatusName(status), isCurrentAssessment = current, currentAssessment = currentOne?.Description ?? "",
                         enrollmentGuid = e.Guid
                     };
                 }), dc: false);

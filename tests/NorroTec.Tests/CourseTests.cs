@@ -180,6 +180,17 @@ namespace NorroTec.Tests
             Assert.Contains("&tmp=", web);
         }
 
+        [Fact]
+        public void AssessmentAfterTheCurrentOneNamesThePendingOne()
+        {
+            var screen = MyCourses();
+            OpenDetail(screen, "NR 10 Online");
+            screen.Tap(WaitLine(screen, "Pós-teste NR 10", "tap").Number);
+            WaitDialog(screen);
+            Assert.Contains("conclua a avaliação pendente", screen.Dialog.Message);
+            Assert.Contains("● Avaliação de Reação", screen.Dialog.Message);
+        }
+
         // ---- J36 list of certificates ----
         [Fact]
         public void CertificatesListsOnlyApprovedCourses()
@@ -190,16 +201,20 @@ namespace NorroTec.Tests
             Assert.Null(screen.Find("NR 10 Online", "row"));
         }
 
-        // ---- J37 pending assessments ----
-        [Fact]
-        public void PendingAssessmentsListsAndOpensATest()
+        // ---- J37 pending assessments: a reaction assessment asks for its test container, a graded one has it in the list ----
+        [Theory]
+        [InlineData("AVALIAÇÃO DE REAÇÃO", "A11")]
+        [InlineData("AVALIAÇÃO DE CONHECIMENTO", "A12")]
+        public void PendingAssessmentOpensItsTest(string group, string assessment)
         {
             var screen = App.Login(Lia, Password);
             screen.Menu();
             screen.Tap(WaitLine(screen, "Minhas avaliações", "row").Number);
-            var header = WaitLine(screen, "AVALIAÇÃO DE CONHECIMENTO", "header");
+            var header = WaitLine(screen, group, "header");
+            Assert.Contains("NR 10 Online", screen.Lines.First(l => l.Number > header.Number && l.Kind == "row").Text);
             screen.Tap(screen.Lines.First(l => l.Number > header.Number && l.Kind == "tap").Number);
-            WaitLine(screen, "TestContainer.aspx", "web");
+            var web = Uri.UnescapeDataString(WaitLine(screen, "TestContainer.aspx", "web").Text);
+            Assert.Contains($"assessmentID={assessment}&enrollmentID=2001", web);
         }
 
         // ---- J20 filter by type, status, category and subcategory ----
@@ -258,6 +273,8 @@ namespace NorroTec.Tests
             Assert.Contains("enviada para aprovação de Marina Gestora", sent.Message);
             Assert.DoesNotContain("<b>", sent.Message);
             WaitLine(screen, "Comunicação | Comunicação | Detalhes | Aguardando aprovação", "row");
+            TapCard(screen, "Comunicação");   // now the request waits: the card only tells so
+            Assert.Contains("Aguardando aprovação do gestor", Answer(screen, "OK").Message);
         }
 
         // ---- J23 choose a class and enroll ----
