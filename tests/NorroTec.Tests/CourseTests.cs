@@ -131,14 +131,17 @@ namespace NorroTec.Tests
             Assert.Contains("enrollmentID=2001", web.Text);
         }
 
-        // ---- J30 cover information ----
-        [Fact]
-        public void CoverInfoShowsTheCourseObjectives()
+        // ---- J30 cover information (a course without one says so) ----
+        [Theory]
+        [InlineData("NR 10 Online", "Conhecer os riscos elétricos")]
+        [InlineData("Primeiros Socorros", "Nenhum registro encontrado.")]
+        public void CoverInfoShowsTheCourseObjectives(string course, string shown)
         {
             var screen = MyCourses();
-            OpenDetail(screen, "NR 10 Online");
+            OpenDetail(screen, course);
             screen.Tap(screen.Find("ic_info.png", "button").Number);
-            WaitLine(screen, "Conhecer os riscos elétricos");
+            WaitFor(screen, () => screen.CurrentPage is NorroTec.Core.Page.DetailCourseCoverInfo);
+            WaitLine(screen, shown);
         }
 
         // ---- J31 course files ----
@@ -197,8 +200,11 @@ namespace NorroTec.Tests
         {
             var screen = App.Login(Lia, Password);
             screen.Tap(WaitLine(screen, "Certificados", "tap").Number);
-            WaitLine(screen, "Primeiros Socorros", "row");
+            var row = WaitLine(screen, "Primeiros Socorros", "row");
             Assert.Null(screen.Find("NR 10 Online", "row"));
+            screen.Tap(screen.Lines.First(l => l.Number > row.Number && l.Text == "Detalhes").Number);
+            WaitLine(screen, "Certificado", "button");
+            Assert.NotNull(screen.Find("Aprovado"));
         }
 
         // ---- J37 pending assessments: a reaction assessment asks for its test container, a graded one has it in the list ----
@@ -312,15 +318,18 @@ namespace NorroTec.Tests
             Assert.NotNull(screen.Find("Encontro 2 - Feedback e delegação"));
         }
 
-        [Fact]
-        public void ClassAddressOpensOnTheMap()
+        [Theory]
+        [InlineData(true, "Av. Paulista, 1000 10º andar")]   // the class address (top of the page)
+        [InlineData(false, "Av. Paulista, 1000 Térreo")]     // the second meeting's own address
+        public void AddressOpensOnTheMap(bool classAddress, string address)
         {
             var screen = MyCourses();
             TapCard(screen, "Liderança Presencial");
             WaitLine(screen, "Encontro 1 - Estilos de liderança");
-            screen.Tap(screen.Lines.First(l => l.Text.Contains("map")).Number);
+            var maps = screen.Lines.Where(l => l.Kind == "tap" && l.Text.Contains("ic_action_map")).ToList();
+            screen.Tap((classAddress ? maps.First() : maps.Last()).Number);
             WaitFor(screen, () => screen.CurrentPage is NorroTec.Core.Page.MapPage);
-            WaitLine(screen, "Av. Paulista, 1000");
+            WaitLine(screen, address);
         }
 
         // ---- J28 cancel an enrollment with a reason ----
