@@ -394,7 +394,8 @@ namespace StandInServer
                 waitingApproval = false,
                 canVisiblePosTest = k.Assessments.Any(a => a.Type == "C"), canRealizePosTest = active && k.Assessments.Any(a => a.Type == "C"),
                 hasCertificate = cert,
-                certificateContentURL = cert ? $"Web/Lms/Certificate/CertificateView.aspx?enrollmentID={e.Id}" : "",
+                // The app opens the view as an outside page, without its ticket: the link carries the caller's.
+                certificateContentURL = cert ? $"Web/Lms/Certificate/CertificateView.aspx?enrollmentID={e.Id}&Token={c.Ticket?.Value}" : "",
                 certificateDownloadURL = cert ? $"Web/Lms/Certificate/CertificateDownload.ashx?enrollmentID={e.Id}" : ""
             };
         }

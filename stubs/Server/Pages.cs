@@ -18,7 +18,7 @@ namespace StandInServer
 
         public Reply Handle(Ctx c, string[] segs)
         {
-            // Caller: the ticket header (an unknown or expired one is refused), else the session cookie set by LoginMobile.aspx, else a ticket in the query.
+            // Caller: the ticket header (an unknown or expired one is refused), else a ticket in the query, else the session cookie set by LoginMobile.aspx.
             var (present, value) = Dispatcher.HeaderTicket(c.Http.Request);
             if (present)
             {
@@ -27,9 +27,9 @@ namespace StandInServer
             }
             else
             {
-                c.Ticket = s.ValidTicket(c.Http.Request.Cookies[SessionCookie]);
                 foreach (var k in new[] { "Token", "authticket", "p" })
                     if (c.Ticket == null && c.Has(k)) c.Ticket = s.ValidTicket(c.Str(k));
+                c.Ticket ??= s.ValidTicket(c.Http.Request.Cookies[SessionCookie]);
             }
             if (c.Ticket != null) c.User = s.Users[c.Ticket.UserId];
 

@@ -166,6 +166,7 @@ namespace NorroTec.Tests
             OpenDetail(screen, "Primeiros Socorros");
             screen.Tap(WaitLine(screen, "Certificado", "button").Number);
             WaitLine(screen, "CertificateView.aspx", "web");
+            WaitLine(screen, "Certificamos que Lia Campos concluiu");
             var share = screen.Lines.First(l => l.Kind == "toolbar" && l.Text.Contains("share"));
             var printed = Printed(() => screen.Tap(share.Number), "[share]");
             Assert.Contains("[share] Primeiros Socorros:", printed);
