@@ -10,7 +10,7 @@ namespace NorroTec.Tests
     // J19–J33, J36, J37: courses, enrollments, assessments and certificates.
     // lia.campos (only these tests) has NR 10 in progress (2001, and 2000 cancelled long ago), Primeiros Socorros approved (2002),
     // Liderança Presencial not started (2003) and Excel Avançado at 100% (2004); rui.matos has
-    // Primeiros Socorros in progress (2005).
+    // Primeiros Socorros in progress (2005) and the Excel test (2006, not a free course).
     public class CourseTests
     {
         const string Lia = "lia.campos", Rui = "rui.matos", Password = "cursos123";
@@ -195,6 +195,25 @@ namespace NorroTec.Tests
             Assert.Contains("● Avaliação de Reação", screen.Dialog.Message);
         }
 
+        // ---- J33/J37 taking a test records the attempt: an assessment course opens from the pending list to its detail ----
+        [Fact]
+        public void TakingTheTestOfAnAssessmentCourseRecordsTheAttempt()
+        {
+            var screen = App.Login(Rui, Password);
+            screen.Menu();
+            screen.Tap(WaitLine(screen, "Minhas avaliações", "row").Number);
+            var header = WaitLine(screen, "AVALIAÇÃO", "header");
+            screen.Tap(screen.Lines.First(l => l.Number > header.Number && l.Kind == "tap" && l.Text.Contains("Teste de Excel")).Number);
+            WaitFor(screen, () => screen.CurrentPage is NorroTec.Core.Page.DetailCoursePage);
+            screen.Tap(WaitLine(screen, "Teste de nivelamento em Excel", "tap").Number);
+            var web = WaitLine(screen, "TestContainer.aspx", "web");
+            screen.Link(web.Number, ServerFixture.Shared.Address + "/norrotec/Web/Lms/Assessment/TestContainer.aspx?assessmentID=A31&enrollmentID=2006&score=80");
+            WaitLine(screen, "Resultado: aprovado.");
+            screen.Back();
+            WaitLine(screen, "Teste de nivelamento em Excel | Aprovado", "row");
+            Assert.Contains("Tentativa 1/2", screen.Find("Teste de nivelamento em Excel", "row").Text);
+        }
+
         // ---- J36 list of certificates ----
         [Fact]
         public void CertificatesListsOnlyApprovedCourses()
@@ -284,27 +303,21 @@ namespace NorroTec.Tests
             Assert.Contains("Aguardando aprovação do gestor", Answer(screen, "OK").Message);
         }
 
-        // ---- J23 choose a class and enroll ----
+        // ---- J23 choose a class and enroll (a closed class only tells why) ----
         [Fact]
         public void ClassListEnrollsInTheChosenClass()
-        {
-            var screen = MyCourses(Rui);
-            TapCard(screen, "Excel Avançado");
-            var open = WaitLine(screen, "Turma Contínua");
-            Assert.NotNull(screen.Find("Turma Março (encerrada)"));
-            screen.Tap(open.Number);
-            Answer(screen, "Sim");
-            WaitLine(screen, "CoursePlayer.aspx", "web");
-        }
-
-        [Fact]
-        public void ClosedClassShowsWhyItCantBeTaken()
         {
             var screen = MyCourses(Rui);
             TapCard(screen, "Excel Avançado");
             screen.Tap(WaitLine(screen, "Turma Março (encerrada)").Number);
             WaitLine(screen, "As inscrições desta turma estão encerradas");
             Assert.Null(screen.Dialog);
+            screen.Back();   // closes the pop-up
+            WaitFor(screen, () => screen.Find("encerradas") == null);
+            screen.Tap(screen.Find("Turma Contínua").Number);
+            Assert.Contains("Turma Contínua", Answer(screen, "Sim").Message);
+            WaitLine(screen, "CoursePlayer.aspx", "web");
+            Assert.Contains("courseID=6", screen.Find("CoursePlayer.aspx", "web").Text);
         }
 
         // ---- J26 classroom enrollment info with meetings; J27 the address on the map ----
@@ -317,6 +330,8 @@ namespace NorroTec.Tests
             Assert.NotNull(screen.Find("Turma São Paulo - Agosto"));
             Assert.NotNull(screen.Find("Não iniciado"));
             Assert.NotNull(screen.Find("Encontro 2 - Feedback e delegação"));
+            screen.Tap(screen.Find("Observações", "tap").Number);   // the first meeting's notes
+            WaitLine(screen, "Levar notebook");
         }
 
         [Theory]
