@@ -90,6 +90,9 @@ namespace NorroTec.Tests
             screen.Enter(search.Number);
             WaitFor(screen, () => screen.Find("NR 10 Online", "row") == null);
             Assert.NotNull(screen.Find("Primeiros Socorros", "row"));
+
+            screen.Type(search.Number, "");   // clearing the search lists everything again
+            WaitLine(screen, "NR 10 Online", "row");
         }
 
         // ---- J22 open a course from its card ----
