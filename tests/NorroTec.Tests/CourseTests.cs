@@ -323,6 +323,25 @@ namespace NorroTec.Tests
             Assert.Contains("courseID=6", screen.Find("CoursePlayer.aspx", "web").Text);
         }
 
+        // ---- J22/J23 from the detail of a course with no enrollment: enroll, choose the class, the classroom info opens ----
+        [Fact]
+        public void DetailOfAnAvailableCourseEnrollsThroughItsClassList()
+        {
+            var screen = MyCourses(Rui);
+            OpenDetail(screen, "Liderança Presencial");
+            screen.Tap(WaitLine(screen, "Inscrever-se", "button").Number);
+            screen.Tap(WaitLine(screen, "Turma São Paulo - Agosto", "row").Number);
+            Answer(screen, "Sim");
+            WaitLine(screen, "Encontro 1 - Estilos de liderança");
+            Assert.IsType<NorroTec.Core.Page.EnrollInfoPage>(screen.CurrentPage);
+            Assert.NotNull(screen.Find("Não iniciado"));
+            screen.Back();   // the detail now shows the new enrollment
+            WaitFor(screen, () => screen.CurrentPage is NorroTec.Page.DetailCourseCustomPage);
+            WaitLine(screen, "Cancelar inscrição", "button");
+            Assert.NotNull(screen.Find("Turma São Paulo - Agosto"));
+            Assert.Null(screen.Find("Inscrever-se", "button"));
+        }
+
         // ---- J26 classroom enrollment info with meetings; J27 the address on the map ----
         [Fact]
         public void ClassroomCourseOpensEnrollmentInfoWithMeetings()
