@@ -263,6 +263,13 @@ namespace NorroTec.Tests
             screen.Tap(screen.Find("Filtrar", "button").Number);
             WaitFor(screen, () => screen.Find("NR 10 Online", "row") == null && screen.Find("Excel Avançado", "row") != null);
             Assert.Null(screen.Find("Primeiros Socorros", "row"));
+            Assert.NotNull(screen.Find("filter_selected", "toolbar"));
+
+            screen.Tap(screen.Find("filter", "toolbar").Number);   // the filter page keeps the choices and can clear them
+            WaitLine(screen, "Tipo de curso | Web", "tap");
+            screen.Tap(WaitLine(screen, "remove", "toolbar").Number);
+            WaitLine(screen, "NR 10 Online", "row");
+            Assert.Null(screen.Find("filter_selected", "toolbar"));
         }
 
         [Theory]
