@@ -177,9 +177,9 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnElementChanged(ElementChangedEventArgs<WebView> e)
         {
             base.OnElementChanged(e);
+            if (e.OldElement is IWebViewController old) old.ReloadRequested -= OnReloadRequested;
             if (e.NewElement == null) return;
             if (Control == null) SetNativeControl(new global::Android.Webkit.WebView(Context));
-            if (e.OldElement is IWebViewController old) old.ReloadRequested -= OnReloadRequested;
             ((IWebViewController)e.NewElement).ReloadRequested += OnReloadRequested;
             Load();
         }
