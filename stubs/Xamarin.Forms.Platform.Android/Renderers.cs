@@ -179,8 +179,10 @@ namespace Xamarin.Forms.Platform.Android
         protected override void OnElementChanged(ElementChangedEventArgs<WebView> e)
         {
             base.OnElementChanged(e);
+            if (e.OldElement is IWebViewController old) old.ReloadRequested -= OnReloadRequested;
             if (e.NewElement == null) return;
             if (Control == null) SetNativeControl(new global::Android.Webkit.WebView(Context));
+            ((IWebViewController)e.NewElement).ReloadRequested += OnReloadRequested;
             Load();
         }
 
@@ -189,6 +191,8 @@ namespace Xamarin.Forms.Platform.Android
             base.OnElementPropertyChanged(sender, e);
             if (e.PropertyName == WebView.SourceProperty.PropertyName) Load();
         }
+
+        void OnReloadRequested(object sender, EventArgs e) => Control?.Reload();
 
         void Load()
         {
