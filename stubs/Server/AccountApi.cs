@@ -79,7 +79,7 @@ namespace StandInServer
                 var l = new List<int>();
                 if (c.User.MustChangePassword) l.Add(0);
                 if (c.User.AgreementPending) l.Add(2);
-                return l.Count == 0 ? Reply.NotFound() : Reply.Text("[" + string.Join(",", l) + "]");
+                return Reply.Text("[" + string.Join(",", l) + "]");
             });
             d.Get("User/GetUserMobile", c => Reply.Json(new
             {

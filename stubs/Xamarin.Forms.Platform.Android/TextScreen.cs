@@ -84,15 +84,16 @@ namespace Xamarin.Forms.Platform.Android
             RootView = new global::Android.Views.ViewGroup(activity);
             Current?.Detach();
             Current = this;
-            MessagingCenter.Subscribe<Page, AlertArguments>(this, "Xamarin.SendAlert", (page, a) => Open(new ScreenDialog
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, "Xamarin.SendAlert", (page, a) => { if (!Mine(page)) a.SetResult(false); else Open(new ScreenDialog
             {
                 Kind = "alert", Title = a.Title, Message = a.Message,
                 Buttons = a.Accept != null ? new[] { a.Accept, a.Cancel } : new[] { a.Cancel },
                 CancelButton = a.Accept != null ? 2 : 1,
                 Answer = (k, _) => a.SetResult(a.Accept != null && k == 1),
-            }));
+            }); });
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, "Xamarin.ShowActionSheet", (page, a) =>
             {
+                if (!Mine(page)) { a.SetResult(a.Cancel); return; }
                 var buttons = new List<string>();
                 if (a.Destruction != null) buttons.Add(a.Destruction);
                 buttons.AddRange(a.Buttons.Where(b => b != null));
@@ -103,11 +104,11 @@ namespace Xamarin.Forms.Platform.Android
                     Answer = (k, _) => a.SetResult(k >= 1 && k <= buttons.Count ? buttons[k - 1] : a.Cancel),
                 });
             });
-            MessagingCenter.Subscribe<Page, PromptArguments>(this, "Xamarin.SendPrompt", (page, a) => Open(new ScreenDialog
+            MessagingCenter.Subscribe<Page, PromptArguments>(this, "Xamarin.SendPrompt", (page, a) => { if (!Mine(page)) a.SetResult(null); else Open(new ScreenDialog
             {
                 Kind = "prompt", Title = a.Title, Message = a.Message, Buttons = new[] { a.Accept, a.Cancel }, CancelButton = 2,
                 Answer = (k, text) => a.SetResult(k == 1 ? text ?? a.InitialValue ?? "" : null),
-            }));
+            }); });
             MainLoop.Idle += OnIdle;
         }
 
@@ -126,6 +127,15 @@ namespace Xamarin.Forms.Platform.Android
         public IReadOnlyList<ScreenLine> Lines => lines;
         /// <summary>The open alert/action sheet/prompt, or null.</summary>
         public ScreenDialog Dialog => dialogs.FirstOrDefault();
+
+        // As Android's popup manager does, a dialog is shown only for a page of this activity's application;
+        // one asked for by a page of an application that an earlier start left behind is dismissed.
+        bool Mine(Page page)
+        {
+            Element e = page;
+            while (e != null && !(e is Application)) e = e.Parent;
+            return e == null || e == Application;
+        }
 
         void Detach()
         {
@@ -299,11 +309,11 @@ namespace Xamarin.Forms.Platform.Android
                 Add("tap", Summary(e), e, depth);
                 if (!Children(e).Any(Interactive))
                 {
-                    foreach (var child in Children(e)) Hidden(child);
+                    foreach (var child in Children(e).ToList()) Hidden(child);
                     return;
                 }
             }
-            foreach (var child in Children(e)) Walk(child, depth, inRow);
+            foreach (var child in Children(e).ToList()) Walk(child, depth, inRow);
         }
 
         // Makes the renderers of a subtree that has no lines of its own.

@@ -40,8 +40,7 @@ namespace NorroTec.Core.Base
         /// <returns></returns>
         public virtual async Task TaskUnregistration(Server server)
         {
-            // StartNew with an async lambda returns Task<Task>; awaiting it waits only until the
-            // first await inside, not for the whole unregistration.
+            // StartNew with an async lambda returns Task<Task>; Unwrap waits for the whole unregistration.
             await System.Threading.Tasks.Task.Factory.StartNew(async () =>
             {
                 try
@@ -95,7 +94,7 @@ namespace NorroTec.Core.Base
                 {
                     throw (ex2);
                 }
-            });
+            }).Unwrap();
         }
     }
 }

@@ -1,0 +1,370 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using NorroTec.Core.Api;
+using NorroTec.Core.Base;
+using NorroTec.Core.Data;
+using NorroTec.Core.Enum;
+using NorroTec.Core.Interfaces;
+using NorroTec.Core.Model;
+using NorroTec.Core.Resource;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace NorroTec.Tests
+{
+    // J01–J11, J17, J60: start, sign-in and session, and the rules they rest on.
+    public class SignInTests
+    {
+        // ---------- helpers ----------
+
+        static ScreenDialog WaitDialog(TextScreen screen)
+        {
+            Assert.True(Forms.WaitUntil(() => screen.Dialog != null), screen.Render());
+            return screen.Dialog;
+        }
+
+        static void WaitTitle(TextScreen screen, string title) =>
+            Assert.True(Forms.WaitUntil(() => screen.Find(title, "title") != null), screen.Render());
+
+        static void TapButton(TextScreen screen, string text)
+        {
+            screen.Render();
+            screen.Tap(System.Linq.Enumerable.First(screen.Lines, l => l.Kind == "button" && l.Text == text).Number);
+        }
+
+        static void TypeEntry(TextScreen screen, string label, string text) => screen.Type(screen.Find(label, "entry").Number, text);
+
+        // A ticket that the portal issues for a user, as a QR code or link carries it ("<ticket><DDD>").
+        static string PortalTicket(string user, string password)
+        {
+            using var http = new HttpClient();
+            var server = JsonNode.Parse(http.GetStringAsync($"{ServerFixture.Shared.Address}/api/Pin/GetPin?code=NORROTEC").Result);
+            var instance = (string)server["instance"];
+            var url = $"{server["http"]}{(string.IsNullOrEmpty(instance) ? "" : "/" + instance)}/api/Authentication/GetAuthLoginTicket?user={user}&password={password}";
+            return (string)JsonNode.Parse(http.GetStringAsync(url).Result);
+        }
+
+        // The QR code as the camera would see it: a binary PGM image of the code.
+        static string QrImage(string text)
+        {
+            var matrix = new ZXing.QrCode.QRCodeWriter().encode(text, ZXing.BarcodeFormat.QR_CODE, 300, 300);
+            var path = Path.Combine(Directory.CreateTempSubdirectory("qr").FullName, "code.pgm");
+            using var file = File.Create(path);
+            var header = System.Text.Encoding.ASCII.GetBytes($"P5\n{matrix.Width} {matrix.Height}\n255\n");
+            file.Write(header);
+            for (int y = 0; y < matrix.Height; y++)
+                for (int x = 0; x < matrix.Width; x++) file.WriteByte(matrix[x, y] ? (byte)0 : (byte)255);
+            return path;
+        }
+
+        static Authentication StoredAuthentication() => new DataAuthentication().GetAuthentication();
+
+        // ---------- jobs ----------
+
+        // J01 (+J14): the start opens the login page; a stored notification tag is handed to the app and,
+        // after login, the page that the tag names opens instead of Home.
+        [Fact]
+        public void J01_StartOpensLoginAndAStoredNotificationTagOpensItsPage()
+        {
+            var screen = App.Start();
+            Assert.IsType<NorroTec.Page.LoginPage>(screen.CurrentPage);
+
+            DataPushNotification.Tag = "N:2";
+            screen = App.Start(App.DataFolder).SignIn("ana.souza", "senha123");
+            Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Core.Page.ListNotificationAppPage), screen.Render());
+            Assert.True(string.IsNullOrEmpty(DataPushNotification.Tag));
+        }
+
+        // J02: a new start signs in with the stored ticket; the ticket is renewed only near its end.
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void J02_ResumeSignsInWithTheStoredTicketAndRenewsItNearItsEnd(bool nearEnd)
+        {
+            App.Login();
+            var stored = StoredAuthentication();
+            if (nearEnd) new DataAuthentication().Save(new Authentication { Ticket = stored.Ticket, Duration = stored.Duration, Create = DateTime.UtcNow.AddHours(-(stored.Duration - 1)) });
+
+            var screen = App.Start(App.DataFolder);
+            WaitTitle(screen, "Início");
+            Assert.Equal(nearEnd, StoredAuthentication().Ticket != stored.Ticket);
+        }
+
+        // J03: right user, password and PIN open Home; a wrong one or an empty field is refused.
+        [Theory]
+        [InlineData("ana.souza", "senha123", "NORROTEC", null)]
+        [InlineData("ana.souza", "errada", "NORROTEC", "AuthenticationUserNotFound")]
+        [InlineData("ninguem", "senha123", "NORROTEC", "AuthenticationUserNotFound")]
+        [InlineData("ana.souza", "senha123", "XYZ", "PinNotFound")]
+        public void J03_LoginWithPinUserAndPassword(string user, string password, string pin, string alert)
+        {
+            var screen = App.Start().SignIn(user, password, pin);
+            if (alert == null)
+            {
+                WaitTitle(screen, "Início");
+                Assert.IsType<NorroTec.Page.HomePage>(screen.CurrentPage);
+                return;
+            }
+            Assert.Equal(typeof(AppResource).GetProperty(alert).GetValue(null), WaitDialog(screen).Message);
+            Assert.IsType<NorroTec.Page.LoginPage>(screen.CurrentPage);
+        }
+
+        // J03: an empty field is marked on the form and nothing is sent.
+        [Fact]
+        public void J03_AnEmptyFieldIsMarkedAndNoLoginHappens()
+        {
+            var screen = App.Start().SignIn("ana.souza", "", "NORROTEC");
+            Assert.True(Forms.WaitUntil(() => screen.Find("ic_attention.png") != null), screen.Render());
+            Assert.Null(screen.Dialog);
+            Assert.Null(StoredAuthentication().Ticket);
+        }
+
+        // J04: a QR code scanned through IBarCodeScanner signs in; an expired and an invalid code are refused.
+        [Theory]
+        [InlineData("valid", null)]
+        [InlineData("expired", "QrCodeExpired")]
+        [InlineData("unknown", "QrCodeInvalid")]
+        [InlineData("nopin", "QrCodeInvalid")]
+        public void J04_LoginWithQrCode(string kind, string alert)
+        {
+            var ticket = PortalTicket("ana.souza", "senha123");
+            string text = kind switch
+            {
+                "valid" => "QR:" + ticket + "||NORROTEC",
+                "expired" => "QR:" + ticket.Substring(0, ticket.Length - 3) + "000||NORROTEC",
+                "unknown" => "QR:0123456789abcdef024||NORROTEC",
+                _ => "QR:" + ticket,
+            };
+            var screen = App.Start();
+            ZXing.Mobile.MobileBarcodeScanner.NextImagePath = QrImage(text);
+            TapButton(screen, "Entrar com QR Code");
+            if (alert == null)
+            {
+                WaitTitle(screen, "Início");
+                return;
+            }
+            Assert.Equal(typeof(AppResource).GetProperty(alert).GetValue(null), WaitDialog(screen).Message);
+            Assert.IsType<NorroTec.Page.LoginPage>(screen.CurrentPage);
+        }
+
+        // J04: the deep link that MainActivity declares signs in, and is used once.
+        [Fact]
+        public void J04_LoginWithTheDeclaredDeepLink()
+        {
+            var screen = App.Start(deepLink: "performa://com.norrotec.app/QR:" + PortalTicket("ana.souza", "senha123") + "||NORROTEC");
+            WaitTitle(screen, "Início");
+            Assert.True(string.IsNullOrEmpty(NorroTec.Core.Helpers.Settings.URLTicket));
+        }
+
+        // J05: after login the server's state for the user decides: access period, password change, agreements, or Home.
+        [Theory]
+        [InlineData("ana.souza", "senha123", typeof(NorroTec.Page.HomePage))]
+        [InlineData("diego.rocha", "acesso123", typeof(NorroTec.Core.Page.AccessRestrictionPeriodPage))]
+        public void J05_GatesAfterLogin(string user, string password, Type page)
+        {
+            var screen = App.Start().SignIn(user, password);
+            Assert.True(Forms.WaitUntil(() => page.IsInstanceOfType(screen.CurrentPage)), screen.Render());
+        }
+
+        // J05 + J06: carla must accept the terms; refusing returns to login (and she's asked again), accepting opens Home
+        // and the server no longer asks.
+        [Fact]
+        public void J06_RefuseThenAcceptTheAgreements()
+        {
+            var screen = App.Start().SignIn("carla.dias", "termos123");
+            Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Core.Page.AgreementsPage), screen.Render());
+            TapButton(screen, "Não concordo");
+            WaitDialog(screen);
+            screen.Answer(1);
+            Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Page.LoginPage), screen.Render());
+            Assert.Null(StoredAuthentication().Ticket);
+
+            screen = App.Start().SignIn("carla.dias", "termos123");
+            Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Core.Page.AgreementsPage), screen.Render());
+            TapButton(screen, "Concordo");
+            WaitTitle(screen, "Início");
+
+            App.Login("carla.dias", "termos123");
+        }
+
+        // J05 + J07: bruno must change the password; the new one then logs in, the old one no longer.
+        [Fact]
+        public void J07_ChangeThePasswordWhenAskedThenLogInWithTheNewOne()
+        {
+            var screen = App.Start().SignIn("bruno.lima", "trocar123");
+            Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Core.Page.UserChangePasswordPage), screen.Render());
+            TypeEntry(screen, "Senha atual", "trocar123");
+            TypeEntry(screen, "Nova senha", "nova4567");
+            TypeEntry(screen, "Confirmar", "nova4567");
+            TapButton(screen, "Enviar");
+            Assert.Equal(AppResource.ChangePasswordSuccess, WaitDialog(screen).Message);
+            screen.Answer(1);
+            Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Page.LoginPage), screen.Render());
+
+            screen = App.Start().SignIn("bruno.lima", "trocar123");
+            Assert.Equal(AppResource.AuthenticationUserNotFound, WaitDialog(screen).Message);
+            App.Login("bruno.lima", "nova4567");
+        }
+
+        // J08: lost password: login and PIN sent, success shown, back on the login page.
+        [Fact]
+        public void J08_LostPassword()
+        {
+            var screen = App.Start();
+            TapButton(screen, "Esqueci minha senha");
+            WaitTitle(screen, "Esqueci minha senha");
+            TypeEntry(screen, "Identificação", "ana.souza");
+            TypeEntry(screen, "PIN", "NORROTEC");
+            TapButton(screen, "Enviar");
+            Assert.Equal(AppResource.LostPasswordSuccess, WaitDialog(screen).Message);
+            screen.Answer(1);
+            Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Page.LoginPage), screen.Render());
+        }
+
+        // J09: the app's Client doesn't allow new users: the login page has no "new user" button, the only way to
+        // the registration page.
+        [Fact]
+        public void J09_NewUserButtonIsAbsentWhereTheClientDoesNotAllowIt()
+        {
+            var screen = App.Start();
+            Assert.False(NorroTec.Base.Client.canCreateUser);
+            Assert.Null(screen.Find(AppResource.NewUser, "button"));
+        }
+
+        // J10: the access-restriction page shows the server's notice, stays after a refresh, and Exit leaves.
+        [Fact]
+        public void J10_AccessRestrictionPageRefreshAndExit()
+        {
+            var screen = App.Start().SignIn("diego.rocha", "acesso123");
+            Assert.True(Forms.WaitUntil(() => screen.Find("Acesso encerrado") != null), screen.Render());
+            screen.Refresh(screen.Find("Acesso encerrado").Number);
+            Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Core.Page.AccessRestrictionPeriodPage && screen.Find("Acesso encerrado") != null), screen.Render());
+
+            screen.Tap(screen.Find("ic_exit", "toolbar").Number);
+            WaitDialog(screen);
+            screen.Answer(1);
+            Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Page.LoginPage), screen.Render());
+            Assert.Null(StoredAuthentication().Ticket);
+            Assert.Null(screen.Dialog);
+        }
+
+        // J11: Exit in the menu clears the stored session and the login page returns; a new start stays there.
+        [Fact]
+        public void J11_LogOutFromTheMenu()
+        {
+            var screen = App.Login();
+            screen.Menu();
+            screen.Pick(screen.Find("Sair", "row").Number);
+            WaitDialog(screen);
+            screen.Answer(1);
+            Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Page.LoginPage), screen.Render());
+            Assert.Null(screen.Dialog);
+            Assert.Null(StoredAuthentication().Ticket);
+            Assert.Null(new DataSysInfo().GetSysInfo());
+
+            screen = App.Start(App.DataFolder);
+            Assert.IsType<NorroTec.Page.LoginPage>(screen.CurrentPage);
+            Assert.Null(screen.Dialog);
+        }
+
+        // J17: the login sends Mobile/SaveMobileUserAccess; the server records it and answers with its tracking id.
+        [Fact]
+        public void J17_LoginIsRecordedByTheServer()
+        {
+            App.Login();
+            Assert.True(Forms.WaitUntil(() => ApiMobile.TrackingId.HasValue));
+            int first = ApiMobile.TrackingId.Value;
+            App.Login();
+            Assert.True(Forms.WaitUntil(() => ApiMobile.TrackingId.HasValue && ApiMobile.TrackingId != first));
+            Assert.True(ApiMobile.TrackingId > first);
+        }
+
+        // J60: About shows the customer and version from the server's sys-info.
+        [Fact]
+        public void J60_AboutShowsCustomerAndVersion()
+        {
+            var screen = App.Login();
+            screen.Menu();
+            screen.Pick(screen.Find("Sobre", "row").Number);
+            Assert.True(Forms.WaitUntil(() => screen.Find("Cylalia Treinamentos - Portal de Aprendizagem 5.2.1") != null), screen.Render());
+        }
+
+        // Issue 5: the running program uses NorroTec.Core.Droid's services and the app's pages.
+        [Fact]
+        public void TheRunningProgramUsesTheDroidServicesAndTheAppsPages()
+        {
+            var screen = App.Login();
+            Assert.IsType<NorroTec.Page.HomePage>(screen.CurrentPage);
+            Assert.IsType<NorroTec.Core.Droid.Services.CryptoService>(Forms.InvokeAndWait(() => DependencyService.Get<ICrypto>()));
+        }
+
+        // ---------- rules ----------
+
+        [Theory]
+        [InlineData("abc123045", "abc123", 45)]
+        [InlineData("f00d000", "f00d", 0)]
+        [InlineData("ab", null, 0)]
+        [InlineData("abcdefxyz", null, 0)]
+        [InlineData(null, null, 0)]
+        public void ParseByTicketSplitsTheLifetimeOffOrFailsWithTheTokenError(string value, string ticket, int hours)
+        {
+            if (ticket == null)
+            {
+                var ex = Assert.Throws<ExceptionBase>(() => Authentication.ParseByTicket(value));
+                Assert.Equal(AppResource.TokenError, ex.Message);
+                return;
+            }
+            var before = DateTime.UtcNow;
+            var a = Authentication.ParseByTicket(value);
+            Assert.Equal(ticket, a.Ticket);
+            Assert.Equal(hours, a.Duration);
+            Assert.InRange(a.Create, before, DateTime.UtcNow);
+        }
+
+        [Theory]
+        [InlineData(null, TypeFunctionality.SysInfo, false)]
+        [InlineData("5.1.9", TypeFunctionality.MeetingAlert, true)]
+        [InlineData("5.1.9", TypeFunctionality.NotificationAppSetClicked, false)]
+        [InlineData("5.1.10", TypeFunctionality.FilterCourseCategoryAndSubCategory, true)]
+        [InlineData("5.1.9", TypeFunctionality.FilterCourseCategoryAndSubCategory, false)]
+        [InlineData("3.6.4", TypeFunctionality.CheckPendencies, false)]
+        public void FunctionalityGatesFollowTheStoredServerVersion(string version, TypeFunctionality functionality, bool expected)
+        {
+            Environment.SetEnvironmentVariable("NORROTEC_APPDATA", Directory.CreateTempSubdirectory("norrotec").FullName);
+            if (version != null) new DataSysInfo().Save(new SysInfoData { Version = version });
+            Assert.Equal(expected, Functionality.ValidateFunctionality(functionality));
+        }
+
+        // The PIN lookup and the sign-in answers are cached: offline, a stored session still opens Home,
+        // while a PIN never looked up online gives the no-connection alert.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void OfflineTheCachedPinAndSessionOpenHome(bool resume)
+        {
+            try
+            {
+                App.Login();
+                var folder = App.DataFolder;
+                Xamarin.Essentials.Connectivity.Override = Xamarin.Essentials.NetworkAccess.None;
+                if (resume)
+                {
+                    var screen = App.Start(folder);
+                    WaitTitle(screen, "Início");
+                }
+                else
+                {
+                    var screen = App.Start().SignIn("ana.souza", "senha123", "OUTROPIN");
+                    Assert.Equal(AppResource.NotConnected, WaitDialog(screen).Message);
+                }
+            }
+            finally
+            {
+                Xamarin.Essentials.Connectivity.Override = null;
+            }
+        }
+    }
+}
