@@ -35,6 +35,13 @@ namespace NorroTec.Tests
             screen.Tap(System.Linq.Enumerable.First(screen.Lines, l => l.Kind == "button" && l.Text == text).Number);
         }
 
+        static void PickMenu(TextScreen screen, string row)
+        {
+            screen.Menu();
+            Assert.True(Forms.WaitUntil(() => screen.Find(row, "row") != null), screen.Render());
+            screen.Pick(screen.Find(row, "row").Number);
+        }
+
         static void TypeEntry(TextScreen screen, string label, string text) => screen.Type(screen.Find(label, "entry").Number, text);
 
         // A ticket that the portal issues for a user, as a QR code or link carries it ("<ticket><DDD>").
@@ -78,19 +85,29 @@ namespace NorroTec.Tests
             Assert.True(string.IsNullOrEmpty(DataPushNotification.Tag));
         }
 
-        // J02: a new start signs in with the stored ticket; the ticket is renewed only near its end.
+        // J02: a new start signs in with the stored ticket and renews it only near its end; a ticket that the
+        // server doesn't know is refused and the login page stays.
         [Theory]
-        [InlineData(false)]
-        [InlineData(true)]
-        public void J02_ResumeSignsInWithTheStoredTicketAndRenewsItNearItsEnd(bool nearEnd)
+        [InlineData("fresh")]
+        [InlineData("nearEnd")]
+        [InlineData("unknown")]
+        public void J02_ResumeSignsInWithTheStoredTicketAndRenewsItNearItsEnd(string stored)
         {
             App.Login();
-            var stored = StoredAuthentication();
-            if (nearEnd) new DataAuthentication().Save(new Authentication { Ticket = stored.Ticket, Duration = stored.Duration, Create = DateTime.UtcNow.AddHours(-(stored.Duration - 1)) });
+            var before = StoredAuthentication();
+            if (stored == "nearEnd") before.Create = DateTime.UtcNow.AddHours(-(before.Duration - 1));
+            if (stored == "unknown") before.Ticket = "0123456789abcdef";
+            new DataAuthentication().Save(before);
 
             var screen = App.Start(App.DataFolder);
+            if (stored == "unknown")
+            {
+                Assert.Equal(AppResource.FailLogin, WaitDialog(screen).Message);
+                Assert.IsType<NorroTec.Page.LoginPage>(screen.CurrentPage);
+                return;
+            }
             WaitTitle(screen, "Início");
-            Assert.Equal(nearEnd, StoredAuthentication().Ticket != stored.Ticket);
+            Assert.Equal(stored == "nearEnd", StoredAuthentication().Ticket != before.Ticket);
         }
 
         // J03: right user, password and PIN open Home; a wrong one or an empty field is refused.
@@ -209,19 +226,22 @@ namespace NorroTec.Tests
             App.Login("bruno.lima", "nova4567");
         }
 
-        // J08: lost password: login and PIN sent, success shown, back on the login page.
-        [Fact]
-        public void J08_LostPassword()
+        // J08: lost password: login and PIN sent; success returns to the login page, an unknown login shows the
+        // server's message and stays.
+        [Theory]
+        [InlineData("ana.souza", null)]
+        [InlineData("ninguem", "Usuário não encontrado. Verifique o login informado.")]
+        public void J08_LostPassword(string login, string serverMessage)
         {
             var screen = App.Start();
             TapButton(screen, "Esqueci minha senha");
             WaitTitle(screen, "Esqueci minha senha");
-            TypeEntry(screen, "Identificação", "ana.souza");
+            TypeEntry(screen, "Identificação", login);
             TypeEntry(screen, "PIN", "NORROTEC");
             TapButton(screen, "Enviar");
-            Assert.Equal(AppResource.LostPasswordSuccess, WaitDialog(screen).Message);
+            Assert.Equal(serverMessage ?? AppResource.LostPasswordSuccess, WaitDialog(screen).Message);
             screen.Answer(1);
-            Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Page.LoginPage), screen.Render());
+            Assert.True(Forms.WaitUntil(() => serverMessage == null ? screen.CurrentPage is NorroTec.Page.LoginPage : screen.CurrentPage is NorroTec.Core.Page.UserLostPasswordPage), screen.Render());
         }
 
         // J09: the app's Client doesn't allow new users: the login page has no "new user" button, the only way to
@@ -256,8 +276,7 @@ namespace NorroTec.Tests
         public void J11_LogOutFromTheMenu()
         {
             var screen = App.Login();
-            screen.Menu();
-            screen.Pick(screen.Find("Sair", "row").Number);
+            PickMenu(screen, "Sair");
             WaitDialog(screen);
             screen.Answer(1);
             Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Page.LoginPage), screen.Render());
@@ -287,8 +306,7 @@ namespace NorroTec.Tests
         public void J60_AboutShowsCustomerAndVersion()
         {
             var screen = App.Login();
-            screen.Menu();
-            screen.Pick(screen.Find("Sobre", "row").Number);
+            PickMenu(screen, "Sobre");
             Assert.True(Forms.WaitUntil(() => screen.Find("Cylalia Treinamentos - Portal de Aprendizagem 5.2.1") != null), screen.Render());
         }
 
