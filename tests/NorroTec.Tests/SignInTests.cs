@@ -207,12 +207,21 @@ namespace NorroTec.Tests
             App.Login("carla.dias", "termos123");
         }
 
-        // J05 + J07: bruno must change the password; the new one then logs in, the old one no longer.
+        // J05 + J07: bruno must change the password; a wrong current one is refused and the page stays; after the
+        // change the new one logs in, the old one no longer.
         [Fact]
         public void J07_ChangeThePasswordWhenAskedThenLogInWithTheNewOne()
         {
             var screen = App.Start().SignIn("bruno.lima", "trocar123");
             Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Core.Page.UserChangePasswordPage), screen.Render());
+            TypeEntry(screen, "Senha atual", "errada1");
+            TypeEntry(screen, "Nova senha", "nova4567");
+            TypeEntry(screen, "Confirmar", "nova4567");
+            TapButton(screen, "Enviar");
+            Assert.Equal(AppResource.ChangePasswordError, WaitDialog(screen).Message);
+            screen.Answer(1);
+            Assert.IsType<NorroTec.Core.Page.UserChangePasswordPage>(screen.CurrentPage);
+
             TypeEntry(screen, "Senha atual", "trocar123");
             TypeEntry(screen, "Nova senha", "nova4567");
             TypeEntry(screen, "Confirmar", "nova4567");
