@@ -28,6 +28,8 @@ namespace NorroTec.Start
             System.IO.Directory.CreateDirectory(appData);
             Environment.SetEnvironmentVariable("NORROTEC_APPDATA", appData);
             Environment.SetEnvironmentVariable("HOME", appData);
+            // .NET gives the documents folder (Personal/MyDocuments) as <home>/Documents only when it exists; Android's always does.
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(appData, "Documents"));
             Intent intent = deepLink == null ? null : new Intent(Intent.ActionView, Android.Net.Uri.Parse(deepLink));
             Forms.InvokeAndWait(() => Android.App.Activity.Launch(typeof(NorroTec.Droid.MainActivity), intent));
             Forms.WaitIdle();
