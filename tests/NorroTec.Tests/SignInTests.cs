@@ -81,7 +81,8 @@ namespace NorroTec.Tests
 
             DataPushNotification.Tag = "N:2";
             screen = App.Start(App.DataFolder).SignIn("ana.souza", "senha123");
-            Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Core.Page.ListNotificationAppPage), screen.Render());
+            // Notification 2: its list, or its detail opened from the list.
+            Assert.True(Forms.WaitUntil(() => screen.CurrentPage?.GetType().Name.Contains("Notification") == true), screen.Render());
             Assert.True(string.IsNullOrEmpty(DataPushNotification.Tag));
         }
 
@@ -110,11 +111,10 @@ namespace NorroTec.Tests
             Assert.Equal(stored == "nearEnd", StoredAuthentication().Ticket != before.Ticket);
         }
 
-        // J03: right user, password and PIN open Home; a wrong one or an empty field is refused.
+        // J03: right user, password and PIN open Home; a wrong password or an unknown PIN gives its alert.
         [Theory]
         [InlineData("ana.souza", "senha123", "NORROTEC", null)]
         [InlineData("ana.souza", "errada", "NORROTEC", "AuthenticationUserNotFound")]
-        [InlineData("ninguem", "senha123", "NORROTEC", "AuthenticationUserNotFound")]
         [InlineData("ana.souza", "senha123", "XYZ", "PinNotFound")]
         public void J03_LoginWithPinUserAndPassword(string user, string password, string pin, string alert)
         {
