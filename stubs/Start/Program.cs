@@ -15,6 +15,18 @@ namespace NorroTec.Start
         {
             // The camera: "scan path" gives the scanner an image file to read, then tap the page's scan button.
             TextScreen.Commands["scan"] = path => ZXing.Mobile.MobileBarcodeScanner.NextImagePath = path;
+            // The push service: "push tag|title|text" hands a message to the app's push service, as the system delivers one;
+            // "notification id" taps a posted notification.
+            TextScreen.Commands["push"] = message =>
+            {
+                var parts = (message + "||").Split('|');
+                var intent = new Intent { Action = "com.google.android.c2dm.intent.RECEIVE" };
+                intent.PutExtra("tag", parts[0]);
+                intent.PutExtra("title", parts[1]);
+                intent.PutExtra("body", parts[2]);
+                NorroTec.Droid.PushNotification.NorroTecIntentService.RunIntentInService(Android.App.Application.Context, intent);
+            };
+            TextScreen.Commands["notification"] = id => Android.App.NotificationManager.Tap(int.Parse(id));
             Launch(args.Length > 0 ? args[0] : "http://127.0.0.1:5099", args.Length > 1 ? args[1] : null);
             TextScreen.Current.RunConsole();
             return 0;

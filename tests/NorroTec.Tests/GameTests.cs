@@ -181,9 +181,11 @@ namespace NorroTec.Tests
         public void AGroupedBadgeOpensTheBadgesOfItsGroup()
         {
             var screen = OpenGame("gestor", "gestor123", "Desafio Segurança");
-            screen.Tap(WaitFor(screen, "Iniciante", "tap").Number);
+            // the group's card counts its badges and shows the one reached (it changes as the game's other tests add points)
+            screen.Tap(WaitFor(screen, "2 | ", "tap").Number);
+            Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Core.Page.ListGameficationBadgePage), screen.Render());
             WaitFor(screen, "Intermediário", "row");
-            Assert.Equal("Iniciante", screen.CurrentPage.Title);
+            Assert.Contains(screen.CurrentPage.Title, new[] { "Iniciante", "Intermediário" });
             var rows = screen.Lines.Where(l => l.Kind == "row").Select(l => l.Text).ToList();
             Assert.Equal(2, rows.Count);
             Assert.Contains("Pontos: 50.00", rows[0]);

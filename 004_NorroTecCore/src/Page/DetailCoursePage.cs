@@ -672,7 +672,9 @@ namespace NorroTec.Core.Page
         {
             try
             {
-                listEnrollClassHeader = new List<EnrollClassHeader>();
+                // A list of this load's own: a Refresh may start another load while this one
+                // awaits, and a list already shown must not change under the ListView.
+                var listEnrollClassHeader = new List<EnrollClassHeader>();
 
                 // Runs on every Refresh as well as at start, and rebuilds the group list from
                 // empty each time.
