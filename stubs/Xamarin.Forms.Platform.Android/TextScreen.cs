@@ -87,6 +87,8 @@ namespace Xamarin.Forms.Platform.Android
             this.activity = activity;
             Application = application;
             RootView = new global::Android.Views.ViewGroup(activity);
+            // A new start of the app (e.g. from a tapped notification) takes over the console of the screen before.
+            if (Current != null) { Out = Current.Out; AutoPrint = Current.AutoPrint; }
             Current?.Detach();
             Current = this;
             MessagingCenter.Subscribe<Page, AlertArguments>(this, "Xamarin.SendAlert", (page, a) => { if (!Mine(page)) a.SetResult(false); else Open(new ScreenDialog
@@ -721,7 +723,7 @@ namespace Xamarin.Forms.Platform.Android
             Print();
             string command;
             while (!Forms.QuitRequested && (command = input.ReadLine()) != null)
-                if (!Execute(command)) break;
+                if (!Current.Execute(command)) break;
         }
     }
 }
