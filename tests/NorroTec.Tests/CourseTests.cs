@@ -4,6 +4,7 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static NorroTec.Tests.App;
 
 namespace NorroTec.Tests
 {
@@ -15,35 +16,25 @@ namespace NorroTec.Tests
     {
         const string Lia = "lia.campos", Rui = "rui.matos", Password = "cursos123";
 
-        static void WaitFor(TextScreen screen, Func<bool> condition) =>
-            Assert.True(Forms.WaitUntil(condition), screen.Render());
-
-        static ScreenLine WaitLine(TextScreen screen, string text, string kind = null)
-        {
-            ScreenLine line = null;
-            WaitFor(screen, () => (line = screen.Find(text, kind)) != null);
-            return line;
-        }
-
-        static void WaitDialog(TextScreen screen) => WaitFor(screen, () => screen.Dialog != null);
+        static void WaitDialog(TextScreen screen) => Wait(screen, () => screen.Dialog != null);
 
         /// <summary>Logs in and opens "Meus cursos" from the menu; returns once the list shows its rows.</summary>
         static TextScreen MyCourses(string user = Lia)
         {
             var screen = App.Login(user, Password);
             screen.Menu();
-            screen.Tap(WaitLine(screen, "Meus cursos", "row").Number);
-            WaitLine(screen, "NR 10 Online", "row");
+            screen.Tap(WaitFor(screen, "Meus cursos", "row").Number);
+            WaitFor(screen, "NR 10 Online", "row");
             return screen;
         }
 
         /// <summary>Opens the detail of the course whose row holds the text ("Detalhes" of that card).</summary>
         static void OpenDetail(TextScreen screen, string course)
         {
-            var row = WaitLine(screen, course, "row");
+            var row = WaitFor(screen, course, "row");
             var detail = screen.Lines.First(l => l.Number > row.Number && l.Kind == "tap" && l.Text == "Detalhes");
             screen.Tap(detail.Number);
-            WaitFor(screen, () => screen.CurrentPage is NorroTec.Core.Page.DetailCoursePage && screen.Find("Aguarde", "busy") == null);
+            Wait(screen, () => screen.CurrentPage is NorroTec.Core.Page.DetailCoursePage && screen.Find("Aguarde", "busy") == null);
         }
 
         /// <summary>Waits for an alert or action sheet and answers it with the button that holds the text; returns the dialog.</summary>
@@ -60,7 +51,7 @@ namespace NorroTec.Tests
         /// <summary>Taps the body of a course card (name and category), not its "Detalhes" link.</summary>
         static void TapCard(TextScreen screen, string course)
         {
-            var row = WaitLine(screen, course, "row");
+            var row = WaitFor(screen, course, "row");
             screen.Tap(screen.Lines.First(l => l.Number > row.Number && l.Kind == "tap" && !l.Text.Contains("Detalhes")).Number);
         }
 
@@ -88,11 +79,11 @@ namespace NorroTec.Tests
             var search = screen.Find("Pesquisar", "search");
             screen.Type(search.Number, "socorros");
             screen.Enter(search.Number);
-            WaitFor(screen, () => screen.Find("NR 10 Online", "row") == null);
+            Wait(screen, () => screen.Find("NR 10 Online", "row") == null);
             Assert.NotNull(screen.Find("Primeiros Socorros", "row"));
 
             screen.Type(search.Number, "");   // clearing the search lists everything again
-            WaitLine(screen, "NR 10 Online", "row");
+            WaitFor(screen, "NR 10 Online", "row");
         }
 
         // ---- J22 open a course from its card ----
@@ -101,8 +92,8 @@ namespace NorroTec.Tests
         {
             var screen = MyCourses();
             TapCard(screen, "Primeiros Socorros");
-            WaitFor(screen, () => screen.CurrentPage is NorroTec.Page.DetailCourseCustomPage);
-            WaitLine(screen, "Aprovado");
+            Wait(screen, () => screen.CurrentPage is NorroTec.Page.DetailCourseCustomPage);
+            WaitFor(screen, "Aprovado");
             Assert.NotNull(screen.Find("Turma Vídeo 2024"));
         }
 
@@ -113,12 +104,12 @@ namespace NorroTec.Tests
             var screen = MyCourses();
             OpenDetail(screen, "NR 10 Online");
             Assert.IsType<NorroTec.Page.DetailCourseCustomPage>(screen.CurrentPage);
-            WaitLine(screen, "AVALIAÇÕES", "header");
+            WaitFor(screen, "AVALIAÇÕES", "header");
             Assert.NotNull(screen.Find("Turma Online Contínua"));
             Assert.NotNull(screen.Find("60%"));
             Assert.NotNull(screen.Find("Pós-teste NR 10", "row"));
             Assert.NotNull(screen.Find("Arquivos do curso", "button"));
-            WaitLine(screen, "HISTÓRICO", "header");
+            WaitFor(screen, "HISTÓRICO", "header");
             Assert.Contains("Cancelado", screen.Lines.Last(l => l.Kind == "row").Text);
         }
 
@@ -130,7 +121,7 @@ namespace NorroTec.Tests
             OpenDetail(screen, "NR 10 Online");
             var execute = screen.Find("Executar");
             screen.Tap(screen.Lines.Last(l => l.Number < execute.Number && l.Kind == "button").Number);
-            var web = WaitLine(screen, "CoursePlayer.aspx", "web");
+            var web = WaitFor(screen, "CoursePlayer.aspx", "web");
             Assert.Contains("enrollmentID=2001", web.Text);
         }
 
@@ -143,8 +134,8 @@ namespace NorroTec.Tests
             var screen = MyCourses();
             OpenDetail(screen, course);
             screen.Tap(screen.Find("ic_info.png", "button").Number);
-            WaitFor(screen, () => screen.CurrentPage is NorroTec.Core.Page.DetailCourseCoverInfo);
-            WaitLine(screen, shown);
+            Wait(screen, () => screen.CurrentPage is NorroTec.Core.Page.DetailCourseCoverInfo);
+            WaitFor(screen, shown);
         }
 
         // ---- J31 course files ----
@@ -153,8 +144,8 @@ namespace NorroTec.Tests
         {
             var screen = MyCourses();
             OpenDetail(screen, "NR 10 Online");
-            screen.Tap(WaitLine(screen, "Arquivos do curso", "button").Number);
-            var file = WaitLine(screen, "Lista de verificação", "row");
+            screen.Tap(WaitFor(screen, "Arquivos do curso", "button").Number);
+            var file = WaitFor(screen, "Lista de verificação", "row");
             var printed = Printed(() => screen.Tap(file.Number), "[open]");
             var path = printed.Split('\n').First(l => l.StartsWith("[open] ")).Substring(7).Trim();
             Assert.EndsWith("checklist_nr10.txt", path);
@@ -167,9 +158,9 @@ namespace NorroTec.Tests
         {
             var screen = MyCourses();
             OpenDetail(screen, "Primeiros Socorros");
-            screen.Tap(WaitLine(screen, "Certificado", "button").Number);
-            WaitLine(screen, "CertificateView.aspx", "web");
-            WaitLine(screen, "Certificamos que Lia Campos concluiu");
+            screen.Tap(WaitFor(screen, "Certificado", "button").Number);
+            WaitFor(screen, "CertificateView.aspx", "web");
+            WaitFor(screen, "Certificamos que Lia Campos concluiu");
             var share = screen.Lines.First(l => l.Kind == "toolbar" && l.Text.Contains("share"));
             var printed = Printed(() => screen.Tap(share.Number), "[share]");
             Assert.Contains("[share] Primeiros Socorros:", printed);
@@ -181,8 +172,8 @@ namespace NorroTec.Tests
         {
             var screen = MyCourses();
             OpenDetail(screen, "NR 10 Online");
-            screen.Tap(WaitLine(screen, "Avaliação de Reação", "tap").Number);
-            var web = Uri.UnescapeDataString(WaitLine(screen, "TestContainer.aspx", "web").Text);
+            screen.Tap(WaitFor(screen, "Avaliação de Reação", "tap").Number);
+            var web = Uri.UnescapeDataString(WaitFor(screen, "TestContainer.aspx", "web").Text);
             Assert.Contains("assessmentID=A11&enrollmentID=2001", web);
             Assert.Contains("&tmp=", web);
         }
@@ -192,7 +183,7 @@ namespace NorroTec.Tests
         {
             var screen = MyCourses();
             OpenDetail(screen, "NR 10 Online");
-            screen.Tap(WaitLine(screen, "Pós-teste NR 10", "tap").Number);
+            screen.Tap(WaitFor(screen, "Pós-teste NR 10", "tap").Number);
             WaitDialog(screen);
             Assert.Contains("conclua a avaliação pendente", screen.Dialog.Message);
             Assert.Contains("● Avaliação de Reação", screen.Dialog.Message);
@@ -204,16 +195,16 @@ namespace NorroTec.Tests
         {
             var screen = App.Login(Rui, Password);
             screen.Menu();
-            screen.Tap(WaitLine(screen, "Minhas avaliações", "row").Number);
-            var header = WaitLine(screen, "AVALIAÇÃO", "header");
+            screen.Tap(WaitFor(screen, "Minhas avaliações", "row").Number);
+            var header = WaitFor(screen, "AVALIAÇÃO", "header");
             screen.Tap(screen.Lines.First(l => l.Number > header.Number && l.Kind == "tap" && l.Text.Contains("Teste de Excel")).Number);
-            WaitFor(screen, () => screen.CurrentPage is NorroTec.Core.Page.DetailCoursePage);
-            screen.Tap(WaitLine(screen, "Teste de nivelamento em Excel", "tap").Number);
-            var web = WaitLine(screen, "TestContainer.aspx", "web");
+            Wait(screen, () => screen.CurrentPage is NorroTec.Core.Page.DetailCoursePage);
+            screen.Tap(WaitFor(screen, "Teste de nivelamento em Excel", "tap").Number);
+            var web = WaitFor(screen, "TestContainer.aspx", "web");
             screen.Link(web.Number, ServerFixture.Shared.Address + "/norrotec/Web/Lms/Assessment/TestContainer.aspx?assessmentID=A31&enrollmentID=2006&score=80");
-            WaitLine(screen, "Resultado: aprovado.");
+            WaitFor(screen, "Resultado: aprovado.");
             screen.Back();
-            WaitLine(screen, "Teste de nivelamento em Excel | Aprovado", "row");
+            WaitFor(screen, "Teste de nivelamento em Excel | Aprovado", "row");
             Assert.Contains("Tentativa 1/2", screen.Find("Teste de nivelamento em Excel", "row").Text);
         }
 
@@ -222,11 +213,11 @@ namespace NorroTec.Tests
         public void CertificatesListsOnlyApprovedCourses()
         {
             var screen = App.Login(Lia, Password);
-            screen.Tap(WaitLine(screen, "Certificados", "tap").Number);
-            var row = WaitLine(screen, "Primeiros Socorros", "row");
+            screen.Tap(WaitFor(screen, "Certificados", "tap").Number);
+            var row = WaitFor(screen, "Primeiros Socorros", "row");
             Assert.Null(screen.Find("NR 10 Online", "row"));
             screen.Tap(screen.Lines.First(l => l.Number > row.Number && l.Text == "Detalhes").Number);
-            WaitLine(screen, "Certificado", "button");
+            WaitFor(screen, "Certificado", "button");
             Assert.NotNull(screen.Find("Aprovado"));
         }
 
@@ -238,11 +229,11 @@ namespace NorroTec.Tests
         {
             var screen = App.Login(Lia, Password);
             screen.Menu();
-            screen.Tap(WaitLine(screen, "Minhas avaliações", "row").Number);
-            var header = WaitLine(screen, group, "header");
+            screen.Tap(WaitFor(screen, "Minhas avaliações", "row").Number);
+            var header = WaitFor(screen, group, "header");
             Assert.Contains("NR 10 Online", screen.Lines.First(l => l.Number > header.Number && l.Kind == "row").Text);
             screen.Tap(screen.Lines.First(l => l.Number > header.Number && l.Kind == "tap").Number);
-            var web = Uri.UnescapeDataString(WaitLine(screen, "TestContainer.aspx", "web").Text);
+            var web = Uri.UnescapeDataString(WaitFor(screen, "TestContainer.aspx", "web").Text);
             Assert.Contains($"assessmentID={assessment}&enrollmentID=2001", web);
         }
 
@@ -252,23 +243,23 @@ namespace NorroTec.Tests
         {
             var screen = MyCourses();
             screen.Tap(screen.Find("filter", "toolbar").Number);
-            screen.Tap(WaitLine(screen, "Tipo de curso", "tap").Number);
+            screen.Tap(WaitFor(screen, "Tipo de curso", "tap").Number);
             Answer(screen, "Web");
             screen.Tap(screen.Find("Categoria", "tap").Number);
-            screen.Tap(WaitLine(screen, "Tecnologia", "row").Number);
-            screen.Tap(WaitLine(screen, "Subcategoria", "tap").Number);
-            screen.Tap(WaitLine(screen, "Ferramentas de Escritório", "row").Number);
-            WaitLine(screen, "Subcategoria | Ferramentas de Escritório", "tap");
+            screen.Tap(WaitFor(screen, "Tecnologia", "row").Number);
+            screen.Tap(WaitFor(screen, "Subcategoria", "tap").Number);
+            screen.Tap(WaitFor(screen, "Ferramentas de Escritório", "row").Number);
+            WaitFor(screen, "Subcategoria | Ferramentas de Escritório", "tap");
             Assert.NotNull(screen.Find("Categoria | Tecnologia", "tap"));
             screen.Tap(screen.Find("Filtrar", "button").Number);
-            WaitFor(screen, () => screen.Find("NR 10 Online", "row") == null && screen.Find("Excel Avançado", "row") != null);
+            Wait(screen, () => screen.Find("NR 10 Online", "row") == null && screen.Find("Excel Avançado", "row") != null);
             Assert.Null(screen.Find("Primeiros Socorros", "row"));
             Assert.NotNull(screen.Find("filter_selected", "toolbar"));
 
             screen.Tap(screen.Find("filter", "toolbar").Number);   // the filter page keeps the choices and can clear them
-            WaitLine(screen, "Tipo de curso | Web", "tap");
-            screen.Tap(WaitLine(screen, "remove", "toolbar").Number);
-            WaitLine(screen, "NR 10 Online", "row");
+            WaitFor(screen, "Tipo de curso | Web", "tap");
+            screen.Tap(WaitFor(screen, "remove", "toolbar").Number);
+            WaitFor(screen, "NR 10 Online", "row");
             Assert.Null(screen.Find("filter_selected", "toolbar"));
         }
 
@@ -280,10 +271,10 @@ namespace NorroTec.Tests
         {
             var screen = MyCourses();
             screen.Tap(screen.Find("filter", "toolbar").Number);
-            screen.Tap(WaitLine(screen, "Situação", "tap").Number);
+            screen.Tap(WaitFor(screen, "Situação", "tap").Number);
             Answer(screen, status);
             screen.Tap(screen.Find("Filtrar", "button").Number);
-            WaitFor(screen, () => screen.Find(hidden, "row") == null && screen.Find(shown, "row") != null);
+            Wait(screen, () => screen.Find(hidden, "row") == null && screen.Find(shown, "row") != null);
         }
 
         // ---- J22 the enroll/approval branches of a card with no enrollment ----
@@ -293,10 +284,10 @@ namespace NorroTec.Tests
             var screen = MyCourses(Rui);
             TapCard(screen, "NR 10 Online");
             Assert.Contains("Turma Online Contínua", Answer(screen, "Sim").Message);
-            WaitLine(screen, "CoursePlayer.aspx", "web");
-            WaitFor(screen, () => screen.Find("Aguarde", "tap") == null);
+            WaitFor(screen, "CoursePlayer.aspx", "web");
+            Wait(screen, () => screen.Find("Aguarde", "tap") == null);
             screen.Back();
-            WaitFor(screen, () => screen.Find("NR 10 Online | Normas Regulamentadoras | Detalhes | Em andamento", "row") != null);
+            Wait(screen, () => screen.Find("NR 10 Online | Normas Regulamentadoras | Detalhes | Em andamento", "row") != null);
         }
 
         [Fact]
@@ -308,7 +299,7 @@ namespace NorroTec.Tests
             var sent = Answer(screen, "OK");
             Assert.Contains("enviada para aprovação de Marina Gestora", sent.Message);
             Assert.DoesNotContain("<b>", sent.Message);
-            WaitLine(screen, "Comunicação | Comunicação | Detalhes | Aguardando aprovação", "row");
+            WaitFor(screen, "Comunicação | Comunicação | Detalhes | Aguardando aprovação", "row");
             TapCard(screen, "Comunicação");   // now the request waits: the card only tells so
             Assert.Contains("Aguardando aprovação do gestor", Answer(screen, "OK").Message);
         }
@@ -319,14 +310,14 @@ namespace NorroTec.Tests
         {
             var screen = MyCourses(Rui);
             TapCard(screen, "Excel Avançado");
-            screen.Tap(WaitLine(screen, "Turma Março (encerrada)").Number);
-            WaitLine(screen, "As inscrições desta turma estão encerradas");
+            screen.Tap(WaitFor(screen, "Turma Março (encerrada)").Number);
+            WaitFor(screen, "As inscrições desta turma estão encerradas");
             Assert.Null(screen.Dialog);
             screen.Back();   // closes the pop-up
-            WaitFor(screen, () => screen.Find("encerradas") == null);
+            Wait(screen, () => screen.Find("encerradas") == null);
             screen.Tap(screen.Find("Turma Contínua").Number);
             Assert.Contains("Turma Contínua", Answer(screen, "Sim").Message);
-            WaitLine(screen, "CoursePlayer.aspx", "web");
+            WaitFor(screen, "CoursePlayer.aspx", "web");
             Assert.Contains("courseID=6", screen.Find("CoursePlayer.aspx", "web").Text);
         }
 
@@ -336,15 +327,15 @@ namespace NorroTec.Tests
         {
             var screen = MyCourses(Rui);
             OpenDetail(screen, "Liderança Presencial");
-            screen.Tap(WaitLine(screen, "Inscrever-se", "button").Number);
-            screen.Tap(WaitLine(screen, "Turma São Paulo - Agosto", "row").Number);
+            screen.Tap(WaitFor(screen, "Inscrever-se", "button").Number);
+            screen.Tap(WaitFor(screen, "Turma São Paulo - Agosto", "row").Number);
             Answer(screen, "Sim");
-            WaitLine(screen, "Encontro 1 - Estilos de liderança");
+            WaitFor(screen, "Encontro 1 - Estilos de liderança");
             Assert.IsType<NorroTec.Core.Page.EnrollInfoPage>(screen.CurrentPage);
             Assert.NotNull(screen.Find("Não iniciado"));
             screen.Back();   // the detail now shows the new enrollment
-            WaitFor(screen, () => screen.CurrentPage is NorroTec.Page.DetailCourseCustomPage);
-            WaitLine(screen, "Cancelar inscrição", "button");
+            Wait(screen, () => screen.CurrentPage is NorroTec.Page.DetailCourseCustomPage);
+            WaitFor(screen, "Cancelar inscrição", "button");
             Assert.NotNull(screen.Find("Turma São Paulo - Agosto"));
             Assert.Null(screen.Find("Inscrever-se", "button"));
         }
@@ -355,12 +346,12 @@ namespace NorroTec.Tests
         {
             var screen = MyCourses();
             TapCard(screen, "Liderança Presencial");
-            WaitLine(screen, "Encontro 1 - Estilos de liderança");
+            WaitFor(screen, "Encontro 1 - Estilos de liderança");
             Assert.NotNull(screen.Find("Turma São Paulo - Agosto"));
             Assert.NotNull(screen.Find("Não iniciado"));
             Assert.NotNull(screen.Find("Encontro 2 - Feedback e delegação"));
             screen.Tap(screen.Find("Observações", "tap").Number);   // the first meeting's notes
-            WaitLine(screen, "Levar notebook");
+            WaitFor(screen, "Levar notebook");
         }
 
         [Theory]
@@ -370,11 +361,11 @@ namespace NorroTec.Tests
         {
             var screen = MyCourses();
             TapCard(screen, "Liderança Presencial");
-            WaitLine(screen, "Encontro 1 - Estilos de liderança");
+            WaitFor(screen, "Encontro 1 - Estilos de liderança");
             var maps = screen.Lines.Where(l => l.Kind == "tap" && l.Text.Contains("ic_action_map")).ToList();
             screen.Tap((classAddress ? maps.First() : maps.Last()).Number);
-            WaitFor(screen, () => screen.CurrentPage is NorroTec.Core.Page.MapPage);
-            WaitLine(screen, address);
+            Wait(screen, () => screen.CurrentPage is NorroTec.Core.Page.MapPage);
+            WaitFor(screen, address);
         }
 
         // ---- J28 cancel an enrollment with a reason ----
@@ -383,12 +374,12 @@ namespace NorroTec.Tests
         {
             var screen = MyCourses(Rui);
             OpenDetail(screen, "Primeiros Socorros");
-            screen.Tap(WaitLine(screen, "Cancelar inscrição", "button").Number);
+            screen.Tap(WaitFor(screen, "Cancelar inscrição", "button").Number);
             Answer(screen, "Sim");
             Answer(screen, "Falta de tempo");
             Assert.Contains("Matrícula cancelada", Answer(screen, "OK").Message);
-            WaitFor(screen, () => screen.CurrentPage is NorroTec.Page.ListCoursesCustomPage);
-            WaitLine(screen, "Primeiros Socorros | Primeiros Socorros | Detalhes | Cancelado", "row");
+            Wait(screen, () => screen.CurrentPage is NorroTec.Page.ListCoursesCustomPage);
+            WaitFor(screen, "Primeiros Socorros | Primeiros Socorros | Detalhes | Cancelado", "row");
         }
 
         // ---- J29 finish a course ----
@@ -397,10 +388,10 @@ namespace NorroTec.Tests
         {
             var screen = MyCourses();
             OpenDetail(screen, "Excel Avançado");
-            screen.Tap(WaitLine(screen, "Finalizar inscrição", "button").Number);
+            screen.Tap(WaitFor(screen, "Finalizar inscrição", "button").Number);
             Answer(screen, "Sim");
             Assert.Contains("Situação: Aprovado", Answer(screen, "OK").Message);
-            WaitLine(screen, "Aprovado");
+            WaitFor(screen, "Aprovado");
             Assert.NotNull(screen.Find("Certificado", "button"));
             Assert.Null(screen.Find("Finalizar inscrição", "button"));
         }
@@ -409,10 +400,10 @@ namespace NorroTec.Tests
         static TextScreen AllCourses()
         {
             var screen = App.Start().SignIn(Lia, Password, "LEGADO");
-            WaitFor(screen, () => screen.Find("Início", "title") != null);
+            Wait(screen, () => screen.Find("Início", "title") != null);
             screen.Menu();
-            screen.Tap(WaitLine(screen, "Meus cursos", "row").Number);
-            WaitLine(screen, "NR 10 Online", "row");
+            screen.Tap(WaitFor(screen, "Meus cursos", "row").Number);
+            WaitFor(screen, "NR 10 Online", "row");
             Assert.IsType<NorroTec.Core.Page.ListCoursesAllPage>(screen.CurrentPage);
             return screen;
         }
@@ -423,10 +414,10 @@ namespace NorroTec.Tests
             var screen = AllCourses();
             Assert.NotNull(screen.Find("Teste de Excel", "row"));   // every course, not only the free ones
             screen.Type(screen.Find("Pesquisar", "search").Number, "excel");
-            WaitFor(screen, () => screen.Find("NR 10 Online", "row") == null);
+            Wait(screen, () => screen.Find("NR 10 Online", "row") == null);
             Assert.NotNull(screen.Find("Excel Avançado", "row"));
             screen.Tap(screen.Find("Teste de Excel", "row").Number);
-            WaitLine(screen, "Avaliação Permanente");
+            WaitFor(screen, "Avaliação Permanente");
         }
 
         [Fact]
@@ -434,10 +425,10 @@ namespace NorroTec.Tests
         {
             var screen = AllCourses();
             screen.Tap(screen.Find("filter", "toolbar").Number);
-            screen.Tap(WaitLine(screen, "Tipo de curso", "tap").Number);
+            screen.Tap(WaitFor(screen, "Tipo de curso", "tap").Number);
             Answer(screen, "Web");
             screen.Tap(screen.Find("Filtrar", "button").Number);
-            WaitFor(screen, () => screen.Find("Primeiros Socorros", "row") == null);
+            Wait(screen, () => screen.Find("Primeiros Socorros", "row") == null);
             Assert.NotNull(screen.Find("NR 10 Online", "row"));
         }
     }

@@ -5,6 +5,7 @@ using NorroTec.Core.Model;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static NorroTec.Tests.App;
 
 namespace NorroTec.Tests
 {
@@ -18,12 +19,6 @@ namespace NorroTec.Tests
             screen.Menu();
             screen.Tap(WaitFor(screen, item, "row").Number);
             return screen;
-        }
-
-        static ScreenLine WaitFor(TextScreen screen, string text, string kind = null)
-        {
-            Assert.True(Forms.WaitUntil(() => screen.Find(text, kind) != null), screen.Render());
-            return screen.Find(text, kind);
         }
 
         /// <summary>Waits until the page's "Aguarde..." overlay is gone.</summary>

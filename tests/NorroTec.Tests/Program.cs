@@ -56,6 +56,17 @@ namespace NorroTec.Tests
             return TextScreen.Current;
         }
 
+        /// <summary>Waits until the condition holds; the screen is the failure message.</summary>
+        public static void Wait(TextScreen screen, Func<bool> condition) => Assert.True(Forms.WaitUntil(condition), screen.Render());
+
+        /// <summary>Waits for the first line holding the text (of the kind given) and returns it.</summary>
+        public static ScreenLine WaitFor(TextScreen screen, string text, string kind = null)
+        {
+            ScreenLine line = null;
+            Wait(screen, () => (line = screen.Find(text, kind)) != null);
+            return line;
+        }
+
         /// <summary>Types user, password and PIN on the login page shown and taps "Entrar".</summary>
         public static TextScreen SignIn(this TextScreen screen, string user, string password, string pin = "NORROTEC")
         {

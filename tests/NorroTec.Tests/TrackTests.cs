@@ -6,6 +6,7 @@ using System.Text.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
+using static NorroTec.Tests.App;
 
 namespace NorroTec.Tests
 {
@@ -44,15 +45,6 @@ namespace NorroTec.Tests
             }
             string ticket = JsonSerializer.Deserialize<string>(Get($"Authentication/GetAuthLoginTicket?user={login}&password={Password}", null));
             return Get(call, ticket.Substring(0, ticket.Length - 3));
-        }
-
-        static void Wait(TextScreen screen, Func<bool> condition) => Assert.True(Forms.WaitUntil(condition), screen.Render());
-
-        static ScreenLine WaitFor(TextScreen screen, string text, string kind = null)
-        {
-            ScreenLine line = null;
-            Wait(screen, () => (line = screen.Find(text, kind)) != null);
-            return line;
         }
 
         /// <summary>Home → the "Trilha" tile → the track list, loaded.</summary>
