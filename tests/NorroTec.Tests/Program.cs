@@ -33,6 +33,12 @@ namespace NorroTec.Tests
             var dll = Directory.GetFiles(Path.Combine(root, "stubs/Server/bin"), "NorroTec.StandInServer.dll", SearchOption.AllDirectories).First();
             process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" {port}") { RedirectStandardOutput = true, UseShellExecute = false });
             process.StandardOutput.ReadLine();
+            // The server prints its address before it listens: wait until it takes connections.
+            for (var until = DateTime.Now.AddSeconds(30); ; System.Threading.Thread.Sleep(100))
+            {
+                try { using var client = new TcpClient("127.0.0.1", port); break; }
+                catch (SocketException) when (DateTime.Now < until) { }
+            }
             Address = $"http://127.0.0.1:{port}";
             AppDomain.CurrentDomain.ProcessExit += (s, e) => Dispose();
         }
