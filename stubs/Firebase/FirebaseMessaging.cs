@@ -26,10 +26,7 @@ namespace Firebase.Messaging
         // The stable push token of this installation.
         public string GetToken()
         {
-            var folder = System.Environment.GetEnvironmentVariable("NORROTEC_APPDATA");
-            if (string.IsNullOrEmpty(folder))
-                folder = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "NorroTec");
-            var file = Path.Combine(folder, "firebase-token");
+            var file = Path.Combine(Android.App.Application.Context.ApplicationInfo.DataDir, "firebase-token");
             lock (gate)
             {
                 if (File.Exists(file))
@@ -38,7 +35,6 @@ namespace Firebase.Messaging
                     if (token.Length > 0)
                         return token;
                 }
-                Directory.CreateDirectory(folder);
                 var made = Guid.NewGuid().ToString("N");
                 File.WriteAllText(file, made);
                 return made;

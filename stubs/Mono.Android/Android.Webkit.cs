@@ -209,9 +209,6 @@ namespace Android.Webkit
             return true;
         }
 
-        // The name the text screen (stubs/Xamarin.Forms.Platform.Android) calls Navigate by.
-        public bool FollowLink(string url) => Navigate(url);
-
         // Reads a page into text; returns false when the reply is a file, which goes to the download listener instead.
         bool Fetch(string url, IDictionary<string, string> headers, out string text)
         {

@@ -37,9 +37,8 @@ namespace NorroTec.Start
         public static void Launch(string server, string deepLink = null)
         {
             Environment.SetEnvironmentVariable("NORROTEC_SERVER", server);
-            string appData = Environment.GetEnvironmentVariable("NORROTEC_APPDATA")
-                ?? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "NorroTec");
-            System.IO.Directory.CreateDirectory(appData);
+            string appData = Android.App.Application.Context.ApplicationInfo.DataDir;
+            // Kept fixed: the default folder lies under HOME, which changes below.
             Environment.SetEnvironmentVariable("NORROTEC_APPDATA", appData);
             Environment.SetEnvironmentVariable("HOME", appData);
             // MyDocuments is $HOME/Documents here and reads as "" while that folder is missing.

@@ -9,7 +9,7 @@ namespace Xamarin.Essentials
         {
             get
             {
-                var folder = Path.Combine(AppData.Folder, "cache");
+                var folder = Path.Combine(Android.App.Application.Context.ApplicationInfo.DataDir, "cache");
                 Directory.CreateDirectory(folder);
                 return folder;
             }

@@ -87,8 +87,7 @@ namespace Xamarin.Forms.Platform.Android
     {
         static string Full(string path)
         {
-            string root = Path.Combine(Environment.GetEnvironmentVariable("NORROTEC_APPDATA")
-                ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "NorroTec"), "IsolatedStorage");
+            string root = Path.Combine(global::Android.App.Application.Context.ApplicationInfo.DataDir, "IsolatedStorage");
             return Path.Combine(root, path);
         }
 

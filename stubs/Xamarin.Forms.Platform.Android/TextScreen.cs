@@ -658,7 +658,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             var web = Line(number).Element as WebView ?? throw new ArgumentException($"Line {number} is not a web view.");
             var native = (RendererOf(web) as WebViewRenderer)?.Control;
-            if (native != null) native.FollowLink(url);
+            if (native != null) native.Navigate(url);
             else web.Source = url;
         });
 
