@@ -225,6 +225,8 @@ namespace Xamarin.Forms.Platform.Android
                 Walk(visible, 0, false);
             }
             lines = building;
+            // A line that still shows what it showed stands for the element behind it now (a list given new rows, a rebuilt page), as a touch on a device would.
+            if (seen != null) seen = seen.Select(l => l.Number <= lines.Count && lines[l.Number - 1].ToString() == l.ToString() ? lines[l.Number - 1] : l).ToList();
             foreach (var action in appearing) MainLoop.Post(action);
             var text = new StringBuilder(string.Join("\n", lines));
             foreach (var dialog in dialogs.Take(1)) text.Append('\n').Append(dialog);

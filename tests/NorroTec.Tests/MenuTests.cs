@@ -24,7 +24,13 @@ namespace NorroTec.Tests
         [Fact]
         public void MenuEntriesOpenTheirPagesAndExitLogsOut()
         {
-            var screen = OpenMenu(App.Login());
+            // Typed commands, as on the console: a line number is one of the screen last printed.
+            var screen = App.Login();
+            screen.Out = TextWriter.Null;
+            screen.AutoPrint = true;
+            var menu = ((FlyoutPage)screen.Application.MainPage).Flyout.Descendants().OfType<ListView>().First();
+            int rebinds = 0;
+            menu.PropertyChanged += (s, e) => rebinds += e.PropertyName == nameof(ListView.ItemsSource) ? 1 : 0;
             var entries = new (string Entry, Type Page)[]
             {
                 ("Meus cursos", typeof(NorroTec.Page.ListCoursesCustomPage)), ("Trilha", typeof(Pages.ListTrackPage)),
@@ -36,10 +42,14 @@ namespace NorroTec.Tests
             };
             foreach (var (entry, page) in entries)
             {
-                screen.Tap(screen.Find(entry, "row").Number);
+                // Each opening gives the menu new rows (its counters reloaded) that print as the old ones.
+                int before = rebinds;
+                screen.Execute("menu");
+                Assert.True(Forms.WaitUntil(() => rebinds >= before + 2));
+                screen.Execute("tap " + screen.Lines.First(l => l.Kind == "row" && l.Text.StartsWith(entry)).Number);
                 Assert.True(Forms.WaitUntil(() => page.IsInstanceOfType(screen.CurrentPage)), entry + "\n" + screen.Render());
-                OpenMenu(screen);
             }
+            OpenMenu(screen);
 
             screen.Tap(screen.Find("Sair", "row").Number);
             Assert.Equal("Deseja realmente sair?", screen.Dialog?.Message);
