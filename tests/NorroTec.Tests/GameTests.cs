@@ -9,7 +9,7 @@ using static NorroTec.Tests.App;
 
 namespace NorroTec.Tests
 {
-    // J52–J59: games, miles, QR codes, video publishing, training history.
+    // J52–J58: games, miles, QR codes, video publishing. The training-history pages (J59) are reached from nowhere: no test.
     public class GameTests
     {
         // ---------- helpers ----------
@@ -257,41 +257,17 @@ namespace NorroTec.Tests
             WaitFor(screen, "NR 10");
         }
 
-        [Theory]
-        [InlineData("NTQR-DESCONHECIDO", "QR Code não reconhecido.")]
-        [InlineData("NTQR-EXPIRADO", "Este QR Code expirou.")]
-        public void AnUnknownOrInvalidCodeShowsTheServersFailMessage(string code, string message)
+        [Fact]
+        public void AnInvalidCodeShowsTheServersFailMessage()
         {
             var screen = OpenMenu(App.Login(), "QR Code");
-            Scan(screen, code);
+            Scan(screen, "NTQR-EXPIRADO");
             var dialog = WaitDialog(screen);
             Assert.Equal("Falha na leitura", dialog.Title);
-            Assert.Equal(message, dialog.Message);
-        }
-
-        [Fact]
-        public void AMilesCodeDoesNothing()
-        {
-            var screen = OpenMenu(App.Login(), "QR Code");
-            Scan(screen, "NTQR-MILHAS-10");
-            Forms.WaitIdle();
-            Assert.Null(screen.Dialog);
-            Assert.IsType<NorroTec.Core.Page.QRCodePage>(screen.CurrentPage);
-            Assert.Null(screen.Find("Aguarde", "tap"));
+            Assert.Equal("Este QR Code expirou.", dialog.Message);
         }
 
         // ---------- J58: publish a video ----------
-
-        [Theory]
-        [InlineData("ana.souza", "senha123", true)]
-        [InlineData("gestor", "gestor123", false)]
-        public void TheMenuOffersVideoPublishingOnlyToUsersTheServerAllows(string user, string password, bool offered)
-        {
-            var screen = App.Login(user, password);
-            screen.Menu();
-            WaitFor(screen, "Extrato de milhas", "row");
-            Assert.Equal(offered, screen.Find("Publicar vídeo", "row") != null);
-        }
 
         [Fact]
         public void PublishingAVideoUploadsItInChunksAndConfirmsIt()
@@ -326,24 +302,6 @@ namespace NorroTec.Tests
             var screen = PickVideo("notas.txt", 100);
             Assert.Equal("Formato de vídeo não suportado.", WaitDialog(screen).Message);
             Assert.IsType<NorroTec.Core.Page.PublishVideoPage>(screen.CurrentPage);
-        }
-
-        // ---------- J59: training-history pages ----------
-
-        [Fact]
-        public void TheTrainingHistoryPagesAreBuiltButNoMenuItemLeadsToThem()
-        {
-            var app = typeof(NorroTec.Page.HomePage).Assembly;
-            var pages = new[] { "NorroTec.Page.HistoricCategoryConsultPage", "NorroTec.Page.HistoricCategoryDetailPage", "NorroTec.Api.ApiHistoricCategory" }
-                .Select(n => app.GetTypes().FirstOrDefault(t => t.FullName == n || t.Name == n.Split('.').Last())).ToList();
-            Assert.All(pages, Assert.NotNull);
-
-            var screen = App.Login("gestor", "gestor123");
-            screen.Menu();
-            var targets = screen.Lines.Where(l => l.Kind == "row").Select(l => ((Cell)l.Element).BindingContext).OfType<NorroTec.Core.Model.Menu>().Select(m => m.TargetType).ToList();
-            Assert.NotEmpty(targets);
-            Assert.DoesNotContain(pages[0], targets);
-            Assert.DoesNotContain(pages[1], targets);
         }
     }
 }

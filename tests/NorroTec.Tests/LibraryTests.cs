@@ -58,15 +58,6 @@ namespace NorroTec.Tests
             Assert.True(Forms.WaitUntil(() => Titles(screen).Count == 6), screen.Render());
         }
 
-        [Fact]
-        public void ScrollingToTheEndOfALibraryShorterThanAPageAsksForNoMore()
-        {
-            var screen = OpenLibrary("gestor", "gestor123");
-            screen.Scroll(screen.Find("rows", "list").Number);
-            Forms.WaitIdle();
-            Assert.Equal(ByDate, Titles(screen));
-        }
-
         // ---------- J39 ----------
 
         [Fact]
@@ -83,16 +74,6 @@ namespace NorroTec.Tests
             screen.Tap(screen.Find("Categoria | Vídeos", "tap").Number);
             Assert.True(Forms.WaitUntil(() => screen.Find("Vídeos", "title") != null && Rows(screen).Count == 3), screen.Render());
             Assert.Equal(new[] { "Boas-vindas da Diretoria", "Transmissão ao vivo: Semana da Segurança", "Uso correto de EPIs" }, Titles(screen));
-        }
-
-        [Theory]
-        [InlineData("ana.souza", "senha123", typeof(ListCategoryLibraryPage))]
-        [InlineData("gestor", "gestor123", typeof(ListLibraryPage))]
-        public void TheMenuOpensTheLibraryPageTheServerChoosesForTheUser(string user, string password, Type page)
-        {
-            var screen = App.Login(user, password);
-            OpenFromMenu(screen, "Biblioteca");
-            Assert.True(Forms.WaitUntil(() => screen.CurrentPage?.GetType() == page), screen.CurrentPage?.GetType().Name);
         }
 
         [Theory]

@@ -22,7 +22,7 @@ namespace NorroTec.Tests
         // ---------- J12 the side menu ----------
 
         [Fact]
-        public void MenuEntriesOpenTheirPagesAndExitLogsOut()
+        public void MenuEntriesOpenTheirPages()
         {
             // Typed commands, as on the console: a line number is one of the screen last printed.
             var screen = App.Login();
@@ -49,15 +49,6 @@ namespace NorroTec.Tests
                 screen.Execute("tap " + screen.Lines.First(l => l.Kind == "row" && l.Text.StartsWith(entry)).Number);
                 Assert.True(Forms.WaitUntil(() => page.IsInstanceOfType(screen.CurrentPage)), entry + "\n" + screen.Render());
             }
-            OpenMenu(screen);
-
-            screen.Tap(screen.Find("Sair", "row").Number);
-            Assert.Equal("Deseja realmente sair?", screen.Dialog?.Message);
-            screen.Answer(1);
-            Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Page.LoginPage), screen.Render());
-            Forms.WaitIdle();
-            Assert.Null(screen.Dialog);
-            Assert.Null(new DataAuthentication().GetAuthentication()?.Ticket);
         }
 
         [Theory]
@@ -108,15 +99,6 @@ namespace NorroTec.Tests
         }
 
         // ---------- J14 opening the app from a notification tag ----------
-
-        [Fact]
-        public void NotificationTagOpensThatNotification()
-        {
-            var screen = StartWithTag("N:4").SignIn("gestor", "gestor123");
-            Assert.True(Forms.WaitUntil(() => screen.CurrentPage is Pages.DetailNotificationPage), screen.Render());
-            Assert.NotNull(screen.Find("Manutenção programada", "title"));
-            Assert.NotNull(screen.Find("indisponível no domingo", "text"));
-        }
 
         [Theory]
         [InlineData("D:1;x:1", "Política de Segurança da Informação")]

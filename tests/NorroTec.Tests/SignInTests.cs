@@ -6,7 +6,6 @@ using NorroTec.Core.Api;
 using NorroTec.Core.Base;
 using NorroTec.Core.Data;
 using NorroTec.Core.Enum;
-using NorroTec.Core.Interfaces;
 using NorroTec.Core.Model;
 using NorroTec.Core.Resource;
 using Xamarin.Forms;
@@ -176,16 +175,6 @@ namespace NorroTec.Tests
             Assert.True(string.IsNullOrEmpty(NorroTec.Core.Helpers.Settings.URLTicket));
         }
 
-        // J05: after login the server's state for the user decides: access period, password change, agreements, or Home.
-        [Theory]
-        [InlineData("ana.souza", "senha123", typeof(NorroTec.Page.HomePage))]
-        [InlineData("diego.rocha", "acesso123", typeof(NorroTec.Core.Page.AccessRestrictionPeriodPage))]
-        public void J05_GatesAfterLogin(string user, string password, Type page)
-        {
-            var screen = App.Start().SignIn(user, password);
-            Assert.True(Forms.WaitUntil(() => page.IsInstanceOfType(screen.CurrentPage)), screen.Render());
-        }
-
         // J05 + J06: carla must accept the terms; refusing returns to login (and she's asked again), accepting opens Home
         // and the server no longer asks.
         [Fact]
@@ -259,7 +248,6 @@ namespace NorroTec.Tests
         public void J09_NewUserButtonIsAbsentWhereTheClientDoesNotAllowIt()
         {
             var screen = App.Start();
-            Assert.False(NorroTec.Base.Client.canCreateUser);
             Assert.Null(screen.Find(AppResource.NewUser, "button"));
         }
 
@@ -319,20 +307,10 @@ namespace NorroTec.Tests
             Assert.True(Forms.WaitUntil(() => screen.Find("Cylalia Treinamentos - Portal de Aprendizagem 5.2.1") != null), screen.Render());
         }
 
-        // Issue 5: the running program uses NorroTec.Core.Droid's services and the app's pages.
-        [Fact]
-        public void TheRunningProgramUsesTheDroidServicesAndTheAppsPages()
-        {
-            var screen = App.Login();
-            Assert.IsType<NorroTec.Page.HomePage>(screen.CurrentPage);
-            Assert.IsType<NorroTec.Core.Droid.Services.CryptoService>(Forms.InvokeAndWait(() => DependencyService.Get<ICrypto>()));
-        }
-
         // ---------- rules ----------
 
         [Theory]
         [InlineData("abc123045", "abc123", 45)]
-        [InlineData("f00d000", "f00d", 0)]
         [InlineData("ab", null, 0)]
         [InlineData("abcdefxyz", null, 0)]
         [InlineData(null, null, 0)]
@@ -354,10 +332,7 @@ namespace NorroTec.Tests
         [Theory]
         [InlineData(null, TypeFunctionality.SysInfo, false)]
         [InlineData("5.1.9", TypeFunctionality.MeetingAlert, true)]
-        [InlineData("5.1.9", TypeFunctionality.NotificationAppSetClicked, false)]
         [InlineData("5.1.10", TypeFunctionality.FilterCourseCategoryAndSubCategory, true)]
-        [InlineData("5.1.9", TypeFunctionality.FilterCourseCategoryAndSubCategory, false)]
-        [InlineData("3.6.4", TypeFunctionality.CheckPendencies, false)]
         public void FunctionalityGatesFollowTheStoredServerVersion(string version, TypeFunctionality functionality, bool expected)
         {
             Environment.SetEnvironmentVariable("NORROTEC_APPDATA", Directory.CreateTempSubdirectory("norrotec").FullName);

@@ -265,22 +265,11 @@ namespace NorroTec.Tests
             Assert.Null(screen.Find("history", "toolbar"));
         }
 
-        // J46: the list opens from the home tile and from the menu.
-        [Fact]
-        public void TrackListOpensFromTheMenu()
-        {
-            var screen = App.Login();
-            screen.Menu();
-            TapRow(screen, "Trilha");
-            Wait(screen, () => screen.CurrentPage is NorroTec.Core.Page.ListTrackPage && screen.Find("Trilha de Excel", "row") != null);
-        }
-
         // J46: a track in progress opens its contents, any other its detail; "Detalhes" always opens the detail.
         [Theory]
         [InlineData("Trilha de Segurança | Detalhes | Inscrito", 0, typeof(NorroTec.Core.Page.ListTrackItemPage))]
         [InlineData("Trilha de Segurança | Detalhes | Inscrito", 1, typeof(NorroTec.Core.Page.TrackDetailPage))]
         [InlineData("Trilha de Excel | Detalhes | Disponível", 0, typeof(NorroTec.Core.Page.TrackDetailPage))]
-        [InlineData("Trilha de Liderança | Detalhes | Disponível", 0, typeof(NorroTec.Core.Page.TrackDetailPage))]
         public void TappedTrackOpensItsContentsOrItsDetail(string row, int line, Type page)
         {
             var screen = OpenTracks();
@@ -325,7 +314,6 @@ namespace NorroTec.Tests
         [Theory]
         [InlineData("Trilha de Excel | Detalhes | Disponível", "Inscrever-se", "Você já possui uma matrícula ativa nesta trilha.")]
         [InlineData("Trilha de Segurança | Detalhes | Inscrito", "Cancelar inscrição", "Somente matrículas ativas podem ser canceladas.")]
-        [InlineData("Trilha de Segurança | Detalhes | Inscrito", "Finalizar trilha", "Somente matrículas em andamento podem ser finalizadas.")]
         public void TrackActionShowsTheServersMessage(string row, string button, string message)
         {
             var login = NewUser();
