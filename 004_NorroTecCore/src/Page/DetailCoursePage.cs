@@ -746,7 +746,7 @@ namespace NorroTec.Core.Page
 
                 // ItemsSource is replaced with a new list, so the ListView rebuilds from scratch
                 // on each load.
-                lstEnrollClassHistory.ItemsSource = listEnrollClassHeader;
+                lstEnrollClassHistory.ItemsSource = this.listEnrollClassHeader = listEnrollClassHeader;
             }
             catch (ExceptionBase e)
             {
