@@ -32,7 +32,7 @@ namespace NorroTec.Core.Base
         /// <summary>
         /// Theme names; theme holds the lower-case name.
         /// </summary>
-        public enum Theme { DEFAULT, DARK, TRANSPARENT }
+        public enum Theme { DEFAULT, DARK }
 
         protected bool _openMainPagesInDetail = true;
         public virtual bool openMainPagesInDetail { get { return true; } }
