@@ -125,7 +125,7 @@ namespace StandInServer
             {
                 int? tracking = int.TryParse(c.BodyStr("TrackingId") ?? c.BodyStr("trackingId"), out var t) ? t : null;
                 if (tracking == null) tracking = c.S.NextTrackingId++;
-                c.S.Accesses.Add(new { user = c.User.Id, tracking, functionality = c.BodyStr("Functionality") ?? c.BodyStr("functionalityName"), when = Store.Now });
+                c.S.Accesses.Add(new { user = c.User.Id, tracking, functionality = c.BodyStr("Functionality") ?? c.BodyStr("functionalityName"), latitude = c.BodyStr("Latitude"), longitude = c.BodyStr("Longitude"), when = Store.Now });
                 return Reply.Str(tracking.Value.ToString());
             });
 

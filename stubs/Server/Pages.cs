@@ -51,6 +51,7 @@ namespace StandInServer
             {
                 case "": return Reply.Html("Servidor local", "<h1>Portal de Aprendizagem (servidor local)</h1><p>API em /api/{Controller}/{Method}.</p>");
                 case "mobile-hub.xml": return MobileHub();
+                case "mobile-accesses.json": return Reply.Json(s.Accesses); // what Mobile/SaveMobileUserAccess recorded, for a look at the usage tracking
                 case "web/portal/main/loginmobile.aspx": return LoginMobile(c);
                 case "web/portal/main/agreementsmobile.aspx":
                     return Reply.Html("Termos de uso", "<h1>Termos de uso do Portal de Aprendizagem</h1><p>Ao aceitar, você concorda em usar o conteúdo apenas para fins de treinamento e em manter sua senha em sigilo.</p>");

@@ -310,6 +310,25 @@ namespace NorroTec.Tests
             Assert.True(ApiMobile.TrackingId > first);
         }
 
+        // J17: with the device's position set, the login's access reaches the server with its Latitude/Longitude.
+        [Fact]
+        public void J17_LoginSendsTheDevicePosition()
+        {
+            Environment.SetEnvironmentVariable("NORROTEC_POSITION", "-23.56,-46.65");
+            try
+            {
+                App.Login();
+                Assert.True(Forms.WaitUntil(() => ApiMobile.TrackingId.HasValue));
+                using var http = new HttpClient();
+                var accesses = JsonNode.Parse(http.GetStringAsync(ServerFixture.Shared.Address + "/mobile-accesses.json").Result).AsArray();
+                Assert.Contains(accesses, a => (int)a["tracking"] == ApiMobile.TrackingId && (string)a["latitude"] == "-23.56" && (string)a["longitude"] == "-46.65");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("NORROTEC_POSITION", null);
+            }
+        }
+
         // J60: About shows the customer and version from the server's sys-info.
         [Fact]
         public void J60_AboutShowsCustomerAndVersion()

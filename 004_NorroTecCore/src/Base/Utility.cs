@@ -728,12 +728,14 @@ namespace NorroTec.Core.Base
         }
 
         /// <summary>
-        /// Device position sent with the usage tracking; null when no position is known, as no
-        /// location source is wired into the app.
+        /// Device position sent with the usage tracking; null when geolocation is unavailable or off.
         /// </summary>
-        public static System.Threading.Tasks.Task<Plugin.Geolocator.Abstractions.Position> GetCurrentLocation()
+        public static async System.Threading.Tasks.Task<Plugin.Geolocator.Abstractions.Position> GetCurrentLocation()
         {
-            return System.Threading.Tasks.Task.FromResult<Plugin.Geolocator.Abstractions.Position>(null);
+            var locator = Plugin.Geolocator.CrossGeolocator.Current;
+            if (!locator.IsGeolocationAvailable || !locator.IsGeolocationEnabled)
+                return null;
+            return await locator.GetPositionAsync(TimeSpan.FromSeconds(10));
         }
     }
 }
