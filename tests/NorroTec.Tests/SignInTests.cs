@@ -286,30 +286,23 @@ namespace NorroTec.Tests
             Assert.Null(screen.Dialog);
         }
 
-        // J17: the login sends Mobile/SaveMobileUserAccess; the server records it and answers with its tracking id.
+        // J17: the login sends Mobile/SaveMobileUserAccess with the device's position; the server records it and answers
+        // with its tracking id.
         [Fact]
-        public void J17_LoginIsRecordedByTheServer()
-        {
-            App.Login();
-            Assert.True(Forms.WaitUntil(() => ApiMobile.TrackingId.HasValue));
-            int first = ApiMobile.TrackingId.Value;
-            App.Login();
-            Assert.True(Forms.WaitUntil(() => ApiMobile.TrackingId.HasValue && ApiMobile.TrackingId != first));
-            Assert.True(ApiMobile.TrackingId > first);
-        }
-
-        // J17: with the device's position set, the login's access reaches the server with its Latitude/Longitude.
-        [Fact]
-        public void J17_LoginSendsTheDevicePosition()
+        public void J17_LoginIsRecordedByTheServerWithTheDevicePosition()
         {
             Environment.SetEnvironmentVariable("NORROTEC_POSITION", "-23.56,-46.65");
             try
             {
                 App.Login();
                 Assert.True(Forms.WaitUntil(() => ApiMobile.TrackingId.HasValue));
+                int first = ApiMobile.TrackingId.Value;
                 using var http = new HttpClient();
                 var accesses = JsonNode.Parse(http.GetStringAsync(ServerFixture.Shared.Address + "/mobile-accesses.json").Result).AsArray();
-                Assert.Contains(accesses, a => (int)a["tracking"] == ApiMobile.TrackingId && (string)a["latitude"] == "-23.56" && (string)a["longitude"] == "-46.65");
+                Assert.Contains(accesses, a => (int)a["tracking"] == first && (string)a["latitude"] == "-23.56" && (string)a["longitude"] == "-46.65");
+                App.Login();
+                Assert.True(Forms.WaitUntil(() => ApiMobile.TrackingId.HasValue && ApiMobile.TrackingId != first));
+                Assert.True(ApiMobile.TrackingId > first);
             }
             finally
             {
