@@ -1,12 +1,14 @@
 // Stand-in for ZXing.Net.Mobile's MobileBarcodeScanner and MobileBarcodeScanningOptions. There is no camera: the picture that
-// the camera would take is an image file, decoded by the ZXing.Net package.
+// the camera would take is an image file, loaded in grey by the StbImageSharp package and decoded by the ZXing.Net package.
 //
-// Hook for a host (the text screen, tests): set MobileBarcodeScanner.NextImagePath to the path of a PNG image (8 or 16 bits,
-// any colour type, not interlaced) or a binary PGM/PPM image (P5/P6) before the scan; Scan takes the path (and clears it),
-// decodes the image and returns the code found, or null when no path was given, the file can't be read or it holds no code.
+// Hook for a host (the text screen, tests): set MobileBarcodeScanner.NextImagePath to the path of an image that StbImageSharp
+// reads (PNG, JPEG, BMP, GIF, TGA, PSD, HDR) before the scan; Scan takes the path (and clears it), decodes the image and returns
+// the code found, or null when no path was given, the file can't be read or it holds no code.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading.Tasks;
+using StbImageSharp;
 using ZXing.Common;
 
 namespace ZXing.Mobile
@@ -50,17 +52,18 @@ namespace ZXing.Mobile
 
         static Result Decode(string path, List<BarcodeFormat> formats)
         {
-            GrayImage image;
+            ImageResult image;
             try
             {
-                image = GrayImage.Read(path);
+                using (var file = File.OpenRead(path))
+                    image = ImageResult.FromStream(file, ColorComponents.Grey);
             }
-            catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException || e is FormatException || e is System.IO.InvalidDataException)
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is InvalidOperationException)
             {
                 Console.Error.WriteLine($"[scanner] {path}: {e.Message}");
                 return null;
             }
-            var source = new RGBLuminanceSource(image.Pixels, image.Width, image.Height, RGBLuminanceSource.BitmapFormat.Gray8);
+            var source = new RGBLuminanceSource(image.Data, image.Width, image.Height, RGBLuminanceSource.BitmapFormat.Gray8);
             var hints = new Dictionary<DecodeHintType, object> { [DecodeHintType.TRY_HARDER] = true };
             if (formats != null && formats.Count > 0)
                 hints[DecodeHintType.POSSIBLE_FORMATS] = formats;

@@ -44,13 +44,12 @@ namespace NorroTec.Tests
         {
             var writer = new ZXing.QrCode.QRCodeWriter();
             var matrix = writer.encode(text, ZXing.BarcodeFormat.QR_CODE, 200, 200);
-            var pgm = new MemoryStream();
-            var header = System.Text.Encoding.ASCII.GetBytes($"P5\n{matrix.Width} {matrix.Height}\n255\n");
-            pgm.Write(header, 0, header.Length);
+            var pixels = new byte[matrix.Width * matrix.Height];
             for (int y = 0; y < matrix.Height; y++)
-                for (int x = 0; x < matrix.Width; x++) pgm.WriteByte(matrix[x, y] ? (byte)0 : (byte)255);
-            var path = Path.Combine(App.DataFolder, $"qr{Guid.NewGuid():N}.pgm");
-            File.WriteAllBytes(path, pgm.ToArray());
+                for (int x = 0; x < matrix.Width; x++) pixels[y * matrix.Width + x] = matrix[x, y] ? (byte)0 : (byte)255;
+            var path = Path.Combine(App.DataFolder, $"qr{Guid.NewGuid():N}.png");
+            using var file = File.Create(path);
+            new StbImageWriteSharp.ImageWriter().WritePng(pixels, matrix.Width, matrix.Height, StbImageWriteSharp.ColorComponents.Grey, file);
             return path;
         }
 

@@ -54,16 +54,16 @@ namespace NorroTec.Tests
             return (string)JsonNode.Parse(http.GetStringAsync(url).Result);
         }
 
-        // The QR code as the camera would see it: a binary PGM image of the code.
+        // The QR code as the camera would see it: a grey PNG image of the code.
         static string QrImage(string text)
         {
             var matrix = new ZXing.QrCode.QRCodeWriter().encode(text, ZXing.BarcodeFormat.QR_CODE, 300, 300);
-            var path = Path.Combine(Directory.CreateTempSubdirectory("qr").FullName, "code.pgm");
-            using var file = File.Create(path);
-            var header = System.Text.Encoding.ASCII.GetBytes($"P5\n{matrix.Width} {matrix.Height}\n255\n");
-            file.Write(header);
+            var path = Path.Combine(Directory.CreateTempSubdirectory("qr").FullName, "code.png");
+            var pixels = new byte[matrix.Width * matrix.Height];
             for (int y = 0; y < matrix.Height; y++)
-                for (int x = 0; x < matrix.Width; x++) file.WriteByte(matrix[x, y] ? (byte)0 : (byte)255);
+                for (int x = 0; x < matrix.Width; x++) pixels[y * matrix.Width + x] = matrix[x, y] ? (byte)0 : (byte)255;
+            using var file = File.Create(path);
+            new StbImageWriteSharp.ImageWriter().WritePng(pixels, matrix.Width, matrix.Height, StbImageWriteSharp.ColorComponents.Grey, file);
             return path;
         }
 
