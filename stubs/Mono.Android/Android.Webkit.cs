@@ -282,9 +282,18 @@ namespace Android.Webkit
             ["jpeg"] = "image/jpeg",
             ["png"] = "image/png",
             ["gif"] = "image/gif",
+            ["bmp"] = "image/bmp",
             ["mp3"] = "audio/mpeg",
+            ["m3u"] = "audio/x-mpegurl",
             ["m4a"] = "audio/mp4",
+            ["wav"] = "audio/wav",
             ["mp4"] = "video/mp4",
+            ["mp4v"] = "video/mp4",
+            ["m4v"] = "video/x-m4v",
+            ["mpg"] = "video/mpeg",
+            ["mpeg"] = "video/mpeg",
+            ["avi"] = "video/x-msvideo",
+            ["mov"] = "video/quicktime",
             ["3gp"] = "video/3gpp",
         };
 
