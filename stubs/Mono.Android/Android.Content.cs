@@ -16,6 +16,7 @@ namespace Android.Content
         public const string WindowService = "window";
         public const string NotificationService = "notification";
         public const string PowerService = "power";
+        public const string ConnectivityService = "connectivity";
 
         // One of each system service for the whole application.
         static readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
@@ -31,6 +32,7 @@ namespace Android.Content
                         WindowService => new WindowManager(),
                         NotificationService => new NotificationManager(this),
                         PowerService => new PowerManager(),
+                        ConnectivityService => new Android.Net.ConnectivityManager(),
                         _ => null,
                     };
                     if (service != null)

@@ -1,7 +1,12 @@
 // Stand-in for Mono.Android's Android.Net.Uri: the string is split into its parts by RFC 3986's regular expression
 // (scheme, authority, path, query, fragment) and the parts are decoded as Android decodes them.
+// And for ConnectivityManager and NetworkInfo: the active network is a non-loopback network interface of the machine that is up.
+//
+// Hook for a host (tests): ConnectivityManager.NetworkOn is the device's network switch; turned off (false), no network is
+// active, as in airplane mode. Every library that asks Android for the network state sees it.
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.NetworkInformation;
 using System.Text.RegularExpressions;
 
 namespace Android.Net
@@ -81,5 +86,33 @@ namespace Android.Net
         public override bool Equals(object obj) => obj is Uri other && other.text == text;
 
         public override int GetHashCode() => text.GetHashCode();
+    }
+
+    public sealed class ConnectivityManager : Java.Lang.Object
+    {
+        internal ConnectivityManager() { }
+
+        // The device's network switch (see the top of this file).
+        public static bool NetworkOn { get; set; } = true;
+
+        // The network in use, or null when there is none.
+        public NetworkInfo ActiveNetworkInfo
+        {
+            get
+            {
+                var network = NetworkOn ? NetworkInterface.GetAllNetworkInterfaces().FirstOrDefault(n =>
+                    n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback) : null;
+                return network == null ? null : new NetworkInfo(network);
+            }
+        }
+    }
+
+    public sealed class NetworkInfo : Java.Lang.Object
+    {
+        readonly NetworkInterface network;
+
+        internal NetworkInfo(NetworkInterface network) => this.network = network;
+
+        public bool IsConnected => network.OperationalStatus == OperationalStatus.Up;
     }
 }

@@ -1,6 +1,6 @@
-// Stand-in for Plugin.Connectivity (CrossConnectivity, Abstractions.IConnectivity): connected when a non-loopback network interface is up.
-using System.Linq;
-using System.Net.NetworkInformation;
+// Stand-in for Plugin.Connectivity (CrossConnectivity, Abstractions.IConnectivity): asks Android's ConnectivityManager, as the real plug-in does.
+using Android.Content;
+using Android.Net;
 using Plugin.Connectivity.Abstractions;
 
 namespace Plugin.Connectivity.Abstractions
@@ -22,7 +22,7 @@ namespace Plugin.Connectivity
 
     internal sealed class MachineConnectivity : IConnectivity
     {
-        public bool IsConnected => NetworkInterface.GetAllNetworkInterfaces().Any(n =>
-            n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback);
+        public bool IsConnected =>
+            ((ConnectivityManager)Android.App.Application.Context.GetSystemService(Context.ConnectivityService)).ActiveNetworkInfo?.IsConnected == true;
     }
 }

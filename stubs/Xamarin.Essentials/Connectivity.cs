@@ -1,6 +1,6 @@
-// Stand-in for Xamarin.Essentials.Connectivity and NetworkAccess: answers from the machine's network interfaces.
-using System.Linq;
-using System.Net.NetworkInformation;
+// Stand-in for Xamarin.Essentials.Connectivity and NetworkAccess: asks Android's ConnectivityManager, as the real library does.
+using Android.Content;
+using Android.Net;
 
 namespace Xamarin.Essentials
 {
@@ -13,13 +13,9 @@ namespace Xamarin.Essentials
 
     public static class Connectivity
     {
-        // Set by a test to simulate a network state; null means: ask the machine.
-        public static NetworkAccess? Override { get; set; }
-
-        // Internet when a non-loopback network interface is up, else None.
+        // Internet when Android has a connected network, else None.
         public static NetworkAccess NetworkAccess =>
-            Override ?? (NetworkInterface.GetAllNetworkInterfaces().Any(n =>
-                n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback)
-                ? NetworkAccess.Internet : NetworkAccess.None);
+            ((ConnectivityManager)Android.App.Application.Context.GetSystemService(Context.ConnectivityService)).ActiveNetworkInfo?.IsConnected == true
+                ? NetworkAccess.Internet : NetworkAccess.None;
     }
 }

@@ -15,7 +15,7 @@ namespace NorroTec.Tests
     {
         const string Player = "http://127.0.0.1:8080";
 
-        public void Dispose() => Connectivity.Override = null;
+        public void Dispose() => Android.Net.ConnectivityManager.NetworkOn = true;
 
         [Fact]
         public void DownloadedCourseIsPlayedOfflineFromTheLocalWebServer()
@@ -38,7 +38,7 @@ namespace NorroTec.Tests
             string sco = "j35" + Guid.NewGuid().ToString("N")[..8], value = "{\"lesson_status\":\"incomplete\",\"suspend_data\":\"" + sco + "\"}";
             Local($"persist/state/{sco}", value);
             Assert.False(Synced(sco));
-            Connectivity.Override = NetworkAccess.Internet;
+            Android.Net.ConnectivityManager.NetworkOn = true;
             Assert.True(Forms.WaitUntil(() => Synced(sco) == true, TimeSpan.FromSeconds(90)), "the row was not synced");
             Assert.True(Forms.WaitUntil(() => ServerApi($"Course/GetScormState?EnrollmentID=1001&scoIdentifier={sco}").Contains(sco)));
         }
@@ -113,7 +113,7 @@ namespace NorroTec.Tests
             OpenMenu(screen, menu);
             Assert.True(Forms.WaitUntil(() => screen.Find("Detalhes") != null), screen.Render());
             OpenMenu(screen, "Início");
-            Connectivity.Override = NetworkAccess.None;
+            Android.Net.ConnectivityManager.NetworkOn = false;
             OpenMenu(screen, menu);
             if (cached != null) Assert.True(Forms.WaitUntil(() => screen.Find(cached, "row") != null), screen.Render());
             else Assert.True(Forms.WaitUntil(() => screen.Dialog?.Message == alert), screen.Render());
@@ -150,7 +150,7 @@ namespace NorroTec.Tests
             Assert.True(Forms.WaitUntil(() => screen.Find("download.png", "tap") != null), screen.Render());
             screen.Tap(screen.Find("download.png", "tap").Number);
             Assert.True(Forms.WaitUntil(() => screen.Find("playoffline.png", "tap") != null), screen.Render());
-            Connectivity.Override = network;
+            Android.Net.ConnectivityManager.NetworkOn = network == NetworkAccess.Internet;
             screen.Tap(screen.Find("playoffline.png", "tap").Number);
             Assert.True(Forms.WaitUntil(() => screen.Find(Player + "/index.html", "web") != null), screen.Render());
             return screen;

@@ -376,7 +376,7 @@ namespace NorroTec.Tests
             {
                 App.Login();
                 var folder = App.DataFolder;
-                Xamarin.Essentials.Connectivity.Override = Xamarin.Essentials.NetworkAccess.None;
+                Android.Net.ConnectivityManager.NetworkOn = false;
                 if (resume)
                 {
                     var screen = App.Start(folder);
@@ -390,7 +390,7 @@ namespace NorroTec.Tests
             }
             finally
             {
-                Xamarin.Essentials.Connectivity.Override = null;
+                Android.Net.ConnectivityManager.NetworkOn = true;
             }
         }
     }
