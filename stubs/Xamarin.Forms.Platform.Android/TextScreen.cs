@@ -20,7 +20,7 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         public int Number { get; }
-        /// <summary>title, menu, toolbar, label, entry, editor, search, button, switch, radio, picker, date, image, busy, web, text, list, header, row, tap.</summary>
+        /// <summary>title, menu, toolbar, label, entry, editor, search, button, switch, radio, picker, date, image, busy, web, text, map, list, header, row, tap.</summary>
         public string Kind { get; }
         public string Text { get; }
         /// <summary>The element the line stands for: a View, ToolbarItem, Cell (row/header) or FlyoutPage (menu).</summary>
@@ -314,6 +314,7 @@ namespace Xamarin.Forms.Platform.Android
                 case ActivityIndicator busy: if (busy.IsRunning) Add("busy", "loading", busy, depth); return;
                 case WebView web: AddWeb(web, depth); return;
                 case ListView list: WalkList(list, depth); return;
+                case Maps.Map map: AddMap(map, depth); return;
             }
             if (NativeCheck(e) is global::Android.Widget.CompoundButton check)
             {
@@ -453,6 +454,14 @@ namespace Xamarin.Forms.Platform.Android
             string content = native?.Text ?? (web.Source as HtmlWebViewSource)?.Html;
             foreach (var text in (content ?? "").Split('\n').Select(Flat).Where(t => t.Length > 0).Take(8))
                 Add("text", text, web, depth + 1);
+        }
+
+        // The map as the native one would draw it: the centre of the region shown and the pins.
+        void AddMap(Maps.Map map, int depth)
+        {
+            string At(Maps.Position p) => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.0000}, {1:0.0000}", p.Latitude, p.Longitude);
+            Add("map", $"centre {At(map.VisibleRegion.Center)}, radius {map.VisibleRegion.Radius.Meters:0} m"
+                + string.Concat(map.Pins.Select(pin => $" | pin {pin.Label}: {pin.Address} at {At(pin.Position)}")), map, depth);
         }
 
         void EnsureRenderer(VisualElement element)

@@ -355,9 +355,9 @@ namespace NorroTec.Tests
         }
 
         [Theory]
-        [InlineData(true, "Av. Paulista, 1000 10º andar")]   // the class address (top of the page)
-        [InlineData(false, "Av. Paulista, 1000 Térreo")]     // the second meeting's own address
-        public void AddressOpensOnTheMap(bool classAddress, string address)
+        [InlineData(true, "Sede Cylalia - Sala 3", "Av. Paulista, 1000 10º andar")]   // the class address (top of the page)
+        [InlineData(false, "Auditório Térreo", "Av. Paulista, 1000 Térreo")]          // the second meeting's own address
+        public void AddressOpensOnTheMap(bool classAddress, string locale, string address)
         {
             var screen = MyCourses();
             TapCard(screen, "Liderança Presencial");
@@ -366,6 +366,10 @@ namespace NorroTec.Tests
             screen.Tap((classAddress ? maps.First() : maps.Last()).Number);
             Wait(screen, () => screen.CurrentPage is NorroTec.Core.Page.MapPage);
             WaitFor(screen, address);
+            var map = WaitFor(screen, $"pin {locale}: {address}", "map").Text;   // pinned at São Paulo (-23.55, -46.63)
+            var at = map.Substring(map.LastIndexOf(" at ") + 4).Split(", ").Select(n => double.Parse(n, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            Assert.InRange(at[0], -23.7, -23.4);
+            Assert.InRange(at[1], -46.8, -46.5);
         }
 
         // ---- J28 cancel an enrollment with a reason ----
