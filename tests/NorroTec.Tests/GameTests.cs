@@ -40,23 +40,10 @@ namespace NorroTec.Tests
             return screen;
         }
 
-        static string QrImage(string text)
-        {
-            var writer = new ZXing.QrCode.QRCodeWriter();
-            var matrix = writer.encode(text, ZXing.BarcodeFormat.QR_CODE, 200, 200);
-            var pixels = new byte[matrix.Width * matrix.Height];
-            for (int y = 0; y < matrix.Height; y++)
-                for (int x = 0; x < matrix.Width; x++) pixels[y * matrix.Width + x] = matrix[x, y] ? (byte)0 : (byte)255;
-            var path = Path.Combine(App.DataFolder, $"qr{Guid.NewGuid():N}.png");
-            using var file = File.Create(path);
-            new StbImageWriteSharp.ImageWriter().WritePng(pixels, matrix.Width, matrix.Height, StbImageWriteSharp.ColorComponents.Grey, file);
-            return path;
-        }
-
         /// <summary>Points the camera at a QR code holding the text and taps "Ler QR Code".</summary>
         static void Scan(TextScreen screen, string text)
         {
-            ZXing.Mobile.MobileBarcodeScanner.NextImagePath = QrImage(text);
+            ZXing.Mobile.MobileBarcodeScanner.NextImagePath = App.QrImage(text);
             screen.Tap(WaitFor(screen, "Ler QR Code", "button").Number);
         }
 

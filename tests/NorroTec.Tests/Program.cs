@@ -73,6 +73,19 @@ namespace NorroTec.Tests
             return line;
         }
 
+        /// <summary>The QR code as the camera would see it: a grey PNG image of the code.</summary>
+        public static string QrImage(string text)
+        {
+            var matrix = new ZXing.QrCode.QRCodeWriter().encode(text, ZXing.BarcodeFormat.QR_CODE, 300, 300);
+            var path = Path.Combine(Directory.CreateTempSubdirectory("qr").FullName, "code.png");
+            var pixels = new byte[matrix.Width * matrix.Height];
+            for (int y = 0; y < matrix.Height; y++)
+                for (int x = 0; x < matrix.Width; x++) pixels[y * matrix.Width + x] = matrix[x, y] ? (byte)0 : (byte)255;
+            using var file = File.Create(path);
+            new StbImageWriteSharp.ImageWriter().WritePng(pixels, matrix.Width, matrix.Height, StbImageWriteSharp.ColorComponents.Grey, file);
+            return path;
+        }
+
         /// <summary>Types user, password and PIN on the login page shown and taps "Entrar".</summary>
         public static TextScreen SignIn(this TextScreen screen, string user, string password, string pin = "NORROTEC")
         {

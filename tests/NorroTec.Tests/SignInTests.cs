@@ -53,19 +53,6 @@ namespace NorroTec.Tests
             return (string)JsonNode.Parse(http.GetStringAsync(url).Result);
         }
 
-        // The QR code as the camera would see it: a grey PNG image of the code.
-        static string QrImage(string text)
-        {
-            var matrix = new ZXing.QrCode.QRCodeWriter().encode(text, ZXing.BarcodeFormat.QR_CODE, 300, 300);
-            var path = Path.Combine(Directory.CreateTempSubdirectory("qr").FullName, "code.png");
-            var pixels = new byte[matrix.Width * matrix.Height];
-            for (int y = 0; y < matrix.Height; y++)
-                for (int x = 0; x < matrix.Width; x++) pixels[y * matrix.Width + x] = matrix[x, y] ? (byte)0 : (byte)255;
-            using var file = File.Create(path);
-            new StbImageWriteSharp.ImageWriter().WritePng(pixels, matrix.Width, matrix.Height, StbImageWriteSharp.ColorComponents.Grey, file);
-            return path;
-        }
-
         static Authentication StoredAuthentication() => new DataAuthentication().GetAuthentication();
 
         // ---------- jobs ----------
@@ -155,7 +142,7 @@ namespace NorroTec.Tests
                 _ => "QR:" + ticket,
             };
             var screen = App.Start();
-            ZXing.Mobile.MobileBarcodeScanner.NextImagePath = QrImage(text);
+            ZXing.Mobile.MobileBarcodeScanner.NextImagePath = App.QrImage(text);
             TapButton(screen, "Entrar com QR Code");
             if (alert == null)
             {
