@@ -190,20 +190,19 @@ namespace NorroTec.Tests
         {
             var screen = App.Start().SignIn("bruno.lima", "trocar123");
             Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Core.Page.UserChangePasswordPage), screen.Render());
-            TypeEntry(screen, "Senha atual", "errada1");
-            TypeEntry(screen, "Nova senha", "nova4567");
-            TypeEntry(screen, "Confirmar", "nova4567");
-            TapButton(screen, "Enviar");
-            Assert.Equal(AppResource.ChangePasswordError, WaitDialog(screen).Message);
-            screen.Answer(1);
+            void Change(string current, string answer)
+            {
+                TypeEntry(screen, "Senha atual", current);
+                TypeEntry(screen, "Nova senha", "nova4567");
+                TypeEntry(screen, "Confirmar", "nova4567");
+                TapButton(screen, "Enviar");
+                Assert.Equal(answer, WaitDialog(screen).Message);
+                screen.Answer(1);
+            }
+            Change("errada1", AppResource.ChangePasswordError);
             Assert.IsType<NorroTec.Core.Page.UserChangePasswordPage>(screen.CurrentPage);
 
-            TypeEntry(screen, "Senha atual", "trocar123");
-            TypeEntry(screen, "Nova senha", "nova4567");
-            TypeEntry(screen, "Confirmar", "nova4567");
-            TapButton(screen, "Enviar");
-            Assert.Equal(AppResource.ChangePasswordSuccess, WaitDialog(screen).Message);
-            screen.Answer(1);
+            Change("trocar123", AppResource.ChangePasswordSuccess);
             Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Page.LoginPage), screen.Render());
 
             screen = App.Start().SignIn("bruno.lima", "trocar123");
