@@ -88,7 +88,7 @@ namespace NorroTec.Api
 
                     // Without this key the course keeps ListEnrollClass as constructed and no
                     // classes are read.
-                    if (item["listEnrollClass"] != null)
+                    if (item.ContainsKey("listEnrollClass") && item["listEnrollClass"] != null)
                     {
                         course.ListEnrollClass = new List<EnrollClass>();
 

@@ -114,7 +114,7 @@ namespace NorroTec.Core.Api
 
                     // When the reply has no "listEnrollClass", ListEnrollClass stays unset instead
                     // of becoming an empty list.
-                    if (item["listEnrollClass"] != null)
+                    if (item.ContainsKey("listEnrollClass") && item["listEnrollClass"] != null)
                     {
                         course.ListEnrollClass = new List<EnrollClass>();
 
@@ -265,7 +265,7 @@ namespace NorroTec.Core.Api
 
                 // As in the list version, a missing "listEnrollClass" leaves the list unset. This
                 // method does not compute CanDownload or DownloadIcon.
-                if (item["listEnrollClass"] != null)
+                if (item.ContainsKey("listEnrollClass") && item["listEnrollClass"] != null)
                 {
                     response.ListEnrollClass = new List<EnrollClass>();
                     var listEnrollClass = JsonValue.Parse(item["listEnrollClass"].ToString());
