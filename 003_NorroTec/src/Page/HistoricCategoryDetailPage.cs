@@ -54,7 +54,7 @@ namespace NorroTec.Page
             if (!ictrl.HasCustom())
                 return new HistoricCategoryDetailPage(login);
             else
-                return ictrl.GetInstance(0, new object[] { login });
+                return ictrl.GetInstance(1, new object[] { login });
         }
 
         /// <summary>
