@@ -127,7 +127,8 @@ namespace NorroTec.Page
                         Orientation = StackOrientation.Vertical,
                         Padding = new Thickness(0, 10),
                         Children = {
-                            btnLogin
+                            btnLogin,
+                            btnLoginQrCode
                         },
                     },
                 }
