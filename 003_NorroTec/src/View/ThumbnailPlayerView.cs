@@ -102,7 +102,7 @@ namespace NorroTec.View
             };
             // In Bar mode the detail strip sits below the player. In Center mode GetPlayer puts it
             // under the play icon instead. With None no detail labels are created, and LoadData
-            // would then fail on them and show the refresh button.
+            // then skips filling them.
             if (typeMediaDetail == TypeMediaDetail.Bar)
             {
                 layContainer.Children.Add(GetMediaDetail(typeMediaDetail));
@@ -406,8 +406,11 @@ namespace NorroTec.View
                             };
                             imgThumbnail.Source = image;
                         }
-                        lblDocumentTitle.Text = videoDetail.DocumentTitle;
-                        lblDocumentMediaTime.Text = videoDetail.MediaTime;
+                        if (lblDocumentTitle != null)
+                        {
+                            lblDocumentTitle.Text = videoDetail.DocumentTitle;
+                            lblDocumentMediaTime.Text = videoDetail.MediaTime;
+                        }
                         // The play button is shown only after the title and time are filled in.
                         layButtonPlay.IsVisible = true;
                     }
