@@ -191,7 +191,8 @@ namespace NorroTec.Core.Api
             {
                 // The database file sits in the user's documents folder, and a new connection is
                 // opened on every call.
-                var sqliteConnection = new SQLiteConnection($"{System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "ValberioDB.db3")}");
+                using (var sqliteConnection = new SQLiteConnection($"{System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "ValberioDB.db3")}"))
+                {
 
                 // CreateTable only creates the table when it is missing, so the queries below work
                 // on a first run when nothing has been saved yet.
@@ -215,13 +216,13 @@ namespace NorroTec.Core.Api
                     }
                 }
                 return null;
+                }
             }
             catch (Exception)
             {
-                // On any exception the method waits one second and then repeats the whole lookup
-                // with the same argument, blocking the calling thread while it waits.
-                System.Threading.Tasks.Task.Delay(1000).Wait();
-                return this.GetEnrollState(response);
+                // On any exception the lookup returns null, the same as when nothing is saved
+                // locally.
+                return null;
             }
         }
 

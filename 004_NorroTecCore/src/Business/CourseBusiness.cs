@@ -878,7 +878,8 @@ namespace NorroTec.Core.Business
         {
             try
             {
-                var database = new SQLiteConnection(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "ValberioDB.db3"));
+                using (var database = new SQLiteConnection(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "ValberioDB.db3")))
+                {
                 database.CreateTable<EnrollState>();
                 if (database.Table<EnrollState>().Count() == 0)
                 {
@@ -896,11 +897,13 @@ namespace NorroTec.Core.Business
                 }
 
                 return null;
+                }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                Task.Delay(1000).Wait();
-                return GetEnrollState(response);
+                // On any exception the lookup returns null, the same as when nothing is saved
+                // locally.
+                return null;
             }
         }
 
