@@ -58,9 +58,13 @@ namespace NorroTec.Core.Api
             string ret = Execute("GetListDocumentLibrary", pars.Count == 0 ? null : pars, ticket);
             if (!string.IsNullOrEmpty(ret))
             {
-                // A non-empty reply is deserialized as-is; a literal "null" reply is not filtered
-                // here, unlike the other list calls.
-                documents.AddRange(JSONSerializer<List<DocumentLibrary>>.DeSerialize(ret));
+                // A non-empty reply is deserialized as-is; a null result, as from a literal "null"
+                // reply, adds nothing.
+                List<DocumentLibrary> list = JSONSerializer<List<DocumentLibrary>>.DeSerialize(ret);
+                if (list != null)
+                {
+                    documents.AddRange(list);
+                }
             }
 
             return documents;

@@ -45,7 +45,7 @@ namespace NorroTec.Core.Api
 
             // excute
             var response = Execute("GetListDocumentLibrary", (parameters.Count == 0 ? null : parameters), ticket);
-            if (!string.IsNullOrEmpty(response))
+            if (!string.IsNullOrEmpty(response) && response != "null")
                 result.AddRange(JSONSerializer<List<DocumentLibrary>>.DeSerialize(response));
 
             // result
