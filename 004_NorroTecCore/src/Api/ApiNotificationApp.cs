@@ -30,7 +30,11 @@ namespace NorroTec.Core.Api
             string ret = Execute("GetListNotificationApp", pars.Count == 0 ? null : pars, ticket);
             if (!string.IsNullOrEmpty(ret))
             {
-                notifications.AddRange(JSONSerializer<List<NotificationApp>>.DeSerialize(ret));
+                List<NotificationApp> received = JSONSerializer<List<NotificationApp>>.DeSerialize(ret);
+                if (received != null)
+                {
+                    notifications.AddRange(received);
+                }
             }
 
             return notifications;
