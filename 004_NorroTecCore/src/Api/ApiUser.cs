@@ -78,8 +78,8 @@ namespace NorroTec.Core.Api
 
 			var res = Execute("LostPasswordWithMessage", param, null, false);
 
-			// Contains("null") also rejects any reply that merely includes that text.
-			if (string.IsNullOrEmpty(res) || res.Contains("null"))
+			// Only an empty reply or the literal "null" counts as no result.
+			if (string.IsNullOrEmpty(res) || res == "null")
 				return null;
 			else
 				return JSONSerializer<Result>.DeSerialize(res);
