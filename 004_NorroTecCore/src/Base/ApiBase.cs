@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using NorroTec.Core.Helpers;
 using NorroTec.Core.Exceptions;
@@ -90,11 +91,16 @@ namespace NorroTec.Core.Base
                 // Runs with tries = 0..3, so four attempts in all. timeOut is indexed by tries, so
                 // it must keep at least triesTotal + 1 entries. The limits go 45 s, 80 s, 120 s,
                 // then 180 s.
+                // Each attempt is bounded by its own token, as the client timeout cannot change
+                // after the first request.
+                httpClient.Timeout = System.Threading.Timeout.InfiniteTimeSpan;
                 while (tries <= triesTotal) {
-                    httpClient.Timeout = TimeSpan.FromSeconds(timeOut[tries]);
                     // makes call to API
                     try {
-                        HttpResponseMessage response = await httpClient.GetAsync(url);
+                        HttpResponseMessage response;
+                        using (CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds(timeOut[tries]))) {
+                            response = await httpClient.GetAsync(url, cts.Token);
+                        }
                         if (response.IsSuccessStatusCode) {
                             return await response.Content.ReadAsStringAsync();
                         }
@@ -325,11 +331,14 @@ namespace NorroTec.Core.Base
                 int tries = 0;
                 int triesTotal = 3;
                 int[] timeOut = new int[] { 45, 80, 120, 180 };
+                httpClient.Timeout = System.Threading.Timeout.InfiniteTimeSpan;
                 while (tries <= triesTotal) {
-                    httpClient.Timeout = TimeSpan.FromSeconds(timeOut[tries]);
                     // makes call to API
                     try {
-                        HttpResponseMessage response = await httpClient.GetAsync(url);
+                        HttpResponseMessage response;
+                        using (CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromSeconds(timeOut[tries]))) {
+                            response = await httpClient.GetAsync(url, cts.Token);
+                        }
                         if (response.IsSuccessStatusCode) {
                             return await response.Content.ReadAsStringAsync();
                         }
@@ -511,7 +520,7 @@ namespace NorroTec.Core.Base
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("ValberioToken", Settings.AuthenticationToken);
 
                 // increase timeout of request
-                httpClient.Timeout = TimeSpan.FromMinutes(99);
+                httpClient.Timeout = System.Threading.Timeout.InfiniteTimeSpan;
 
                 // create JSON content
                 if (parameter != null) {
@@ -544,11 +553,13 @@ namespace NorroTec.Core.Base
                 int triesTotal = 3;
                 int[] timeOut = new int[] { 45, 80, 120, 180 };
                 while (tries <= triesTotal) {
-                    httpClient.Timeout = TimeSpan.FromMinutes(timeOut[tries]);
                     // makes call to API
                     try {
-                        var response = await httpClient.PostAsync(url, form);
-                        var data = response.EnsureSuccessStatusCode();
+                        HttpResponseMessage response;
+                        using (CancellationTokenSource cts = new CancellationTokenSource(TimeSpan.FromMinutes(timeOut[tries]))) {
+                            response = await httpClient.PostAsync(url, form, cts.Token);
+                        }
+                        var data = response;
                         if (data.IsSuccessStatusCode) {
                             return await response.Content.ReadAsStringAsync();
                         }

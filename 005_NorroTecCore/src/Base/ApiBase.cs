@@ -535,8 +535,6 @@ namespace NorroTec.Core.Base
                     {
                         HttpResponseMessage response = await httpClient.PostAsync(url, form);
 
-                        response.EnsureSuccessStatusCode();
-
                         if (response.IsSuccessStatusCode)
                         {
                             return await response.Content.ReadAsStringAsync();
