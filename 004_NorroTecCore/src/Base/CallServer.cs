@@ -257,14 +257,15 @@ namespace NorroTec.Core.Base
         private void SaveReturn(ServerResponse response)
         {
 
-            SQLiteConnection conn = new SQLiteConnection(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "PerformaDB.db3"), true);
-            
-            // CreateTable does nothing if the table already exists. It ensures the table is there
-            // on first use.
-            conn.CreateTable<ServerResponse>();
+            using (SQLiteConnection conn = new SQLiteConnection(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "PerformaDB.db3"), true))
+            {
+                // CreateTable does nothing if the table already exists. It ensures the table is there
+                // on first use.
+                conn.CreateTable<ServerResponse>();
 
-            conn.Delete(response);
-            conn.Insert(response);
+                conn.Delete(response);
+                conn.Insert(response);
+            }
         }
 
         /// <summary>
@@ -273,19 +274,21 @@ namespace NorroTec.Core.Base
         /// </summary>
         private string GetReturn(ServerResponse response)
         {
-            SQLiteConnection conn = new SQLiteConnection(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "PerformaDB.db3"), true);
-            conn.CreateTable<ServerResponse>();
-
-            if (conn.Table<ServerResponse>().Count() == 0)
-                return null;
-
-            foreach (ServerResponse item in conn.Table<ServerResponse>())
+            using (SQLiteConnection conn = new SQLiteConnection(System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "PerformaDB.db3"), true))
             {
-                if (item.MethodAndParameters.ToUpper() == response.MethodAndParameters.ToUpper())
-                    return item.Result;
-            }
+                conn.CreateTable<ServerResponse>();
 
-            return null;
+                if (conn.Table<ServerResponse>().Count() == 0)
+                    return null;
+
+                foreach (ServerResponse item in conn.Table<ServerResponse>())
+                {
+                    if (item.MethodAndParameters.ToUpper() == response.MethodAndParameters.ToUpper())
+                        return item.Result;
+                }
+
+                return null;
+            }
         }
 
         /// <summary>
