@@ -296,7 +296,7 @@ namespace NorroTec.Core.Base
                 // comma culture: "1.5" becomes "1,5", which is 1.5. A value with thousands
                 // separators such as "1,234.5" gets two separators and fails, returning
                 // emptyValue.
-                return Convert.ToDouble(value.ToString().Replace(",", CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator).Replace(".", CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator));
+                return Convert.ToDouble(value.ToString().Replace(",", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator).Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
             }
             catch
             {
