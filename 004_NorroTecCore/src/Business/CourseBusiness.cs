@@ -252,6 +252,8 @@ namespace NorroTec.Core.Business
                                 redirectPage = false;
 
                                 enrollUrl = await getTaskEnrollUrl(enrollmentID);
+                                if (enrollUrl?.Url == null)
+                                    return;
                                 // Only WEB courses that do not use the PowerPoint player get the
                                 // mobile flag and the authentication ticket appended. All other
                                 // courses are sent the server's Params.
@@ -758,10 +760,10 @@ namespace NorroTec.Core.Business
                         if (item.EnrollID == response.EnrollID)
                         {
                             database.Update(response);
+                            return;
                         }
                     }
-                    // This insert runs after the loop in every case, including when a matching row
-                    // was just updated.
+                    // This insert runs after the loop only when no matching row was updated.
                     database.Insert(response);
                 }
             }
