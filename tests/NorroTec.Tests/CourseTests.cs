@@ -164,6 +164,11 @@ namespace NorroTec.Tests
             var share = screen.Lines.First(l => l.Kind == "toolbar" && l.Text.Contains("share"));
             var printed = Printed(() => screen.Tap(share.Number), "[share]");
             Assert.Contains("[share] Primeiros Socorros:", printed);
+            // a download that the server refuses (the ticket has expired) is not shared as the certificate
+            NorroTec.Core.Helpers.Settings.AppSettings.AddOrUpdateValue("Authentication.Ticket", "expirado");
+            screen.Tap(share.Number);
+            WaitDialog(screen);
+            Assert.Equal(NorroTec.Core.Resource.AppResource.ErrorGenericMessage, screen.Dialog.Message);
         }
 
         // ---- J33 take an assessment from the detail ----

@@ -506,6 +506,7 @@ namespace NorroTec.Core.Business
 
                                 using (HttpResponseMessage response = await client.GetAsync($"{Utility.GetServerInstance(new DataServer().GetServer(), true)}/{enrollClass.CertificateDownloadURL}"))
                                 {
+                                    response.EnsureSuccessStatusCode();
                                     var bytes = await response.Content.ReadAsByteArrayAsync();
                                     await File.WriteAllBytesAsync(file, bytes);
                                 }

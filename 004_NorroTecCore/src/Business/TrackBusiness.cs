@@ -107,6 +107,7 @@ namespace NorroTec.Core.Business
 
                             using (var response = await httpClient.GetAsync(urlPdf))
                             {
+                                response.EnsureSuccessStatusCode();
                                 var buffer = await response.Content.ReadAsByteArrayAsync();
                                 await File.WriteAllBytesAsync(file, buffer);
                             }

@@ -1194,8 +1194,8 @@ namespace NorroTec.Core.Page
 
                                 using (var result = await http.GetAsync(Utility.GetServerInstance(getServer(), true, true) + "/" + enrollClassHistory.CertificateDownloadURL))
                                 {
-                                    // The body is written whatever the HTTP status, since the
-                                    // status code is not checked.
+                                    // Only a successful reply is written as the certificate.
+                                    result.EnsureSuccessStatusCode();
                                     var bytes = await result.Content.ReadAsByteArrayAsync();
                                     await File.WriteAllBytesAsync(downloadFile, bytes);
                                 }
