@@ -72,6 +72,11 @@ namespace NorroTec.Core.CellView
                     // A slash is always inserted between the server instance and CourseIconUrl.
                     var imageSource = await ImageUtility.SourceAsync($"{Utility.GetServerInstance(server, false, true)}/{bindingContext.CourseIconUrl}");
 
+                    if (!ReferenceEquals(BindingContext, bindingContext))
+                    {
+                        return;
+                    }
+
                     // Falls back to the bundled course icon when no source comes back.
                     assessmentCardView.CourseIcon = imageSource ?? "ic_course.png";
                 });

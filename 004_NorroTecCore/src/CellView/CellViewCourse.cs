@@ -116,9 +116,10 @@ namespace NorroTec.Core.CellView
                     // the course's relative icon path.
                     var serverUrl = Utility.GetServerInstance((new DataServer()).GetServer(), false, true);
                     var source = await ImageUtility.SourceAsync($"{serverUrl}/{c.CourseIconUrl}");
-                    // Falls back to the bundled default icon when no image source is returned. A
-                    // fast rebind can let an earlier load finish last and set an icon from the
-                    // previous course.
+                    // A load that ends after the cell was rebound leaves the icon alone.
+                    if (!ReferenceEquals(this.BindingContext, c))
+                        return;
+                    // Falls back to the bundled default icon when no image source is returned.
                     this.courseCardView.CourseIcon = source ?? "ic_course.png";
                 });
             }

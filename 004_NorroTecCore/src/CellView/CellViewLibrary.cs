@@ -270,7 +270,9 @@ namespace NorroTec.Core.CellView
             if (item != null)
             {
                 Device.BeginInvokeOnMainThread(async () => {
-                    imgIcon.Source = await ImageUtility.SourceAsync(Utility.GetServerInstance(new DataServer().GetServer(), false, false) + item.IconURL);
+                    var imageSource = await ImageUtility.SourceAsync(Utility.GetServerInstance(new DataServer().GetServer(), false, false) + item.IconURL);
+                    if (ReferenceEquals(BindingContext, item))
+                        imgIcon.Source = imageSource;
                 });              
             }
         }
