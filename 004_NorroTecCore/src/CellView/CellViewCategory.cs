@@ -33,8 +33,8 @@ namespace NorroTec.Core.CellView
 		}
 
 		/// <summary>
-		/// Every context change builds a new layout and a new Image, so LoadImages always targets
-		/// the imgIcon that is currently shown.
+		/// Every context change builds a new layout and a new Image, so each LoadImages writes only
+		/// to the Image built for its own context.
 		/// </summary>
 		protected override void OnBindingContextChanged()
 		{
@@ -109,6 +109,7 @@ namespace NorroTec.Core.CellView
             
             View = layout;
 
+            Tapped -= CellViewCategory_Tapped;
             Tapped += CellViewCategory_Tapped;
 
             // This runs after View is set, so the async load assigns its Source to the Image that
@@ -133,6 +134,7 @@ namespace NorroTec.Core.CellView
 		protected virtual void LoadImages()
 		{
 			var bindingContext = BindingContext as CategoryLibrary;
+			var targetIcon = imgIcon;
 
             if (bindingContext != null)
             {
@@ -144,7 +146,7 @@ namespace NorroTec.Core.CellView
                     // directly to the server instance, and the third argument is false.
                     var imageSource = await ImageUtility.SourceAsync(Utility.GetServerInstance(server, false, false) + bindingContext.UrlImage);
                     // Falls back to the bundled category icon when no source comes back.
-                    imgIcon.Source = imageSource ?? "ic_category.png";
+                    targetIcon.Source = imageSource ?? "ic_category.png";
                 });
             }
 		}
