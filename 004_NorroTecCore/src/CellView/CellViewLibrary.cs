@@ -60,8 +60,8 @@ namespace NorroTec.Core.CellView
 
         /// <summary>
         /// Rebuilds every child view and re-adds the tap handlers for the new item. Because a new
-        /// view replaces View each time, handlers on the old layouts go with it, but Tapped gains
-        /// one more subscription per call.
+        /// view replaces View each time, handlers on the old layouts go with it, and Tapped keeps
+        /// a single subscription across calls.
         /// </summary>
         protected override void OnBindingContextChanged()
         {
@@ -239,6 +239,7 @@ namespace NorroTec.Core.CellView
             View = cellLayout2;
             // Both this cell-level Tapped and the layout's gesture call OpenUrl, so one tap can
             // reach the delegate twice on platforms that raise both.
+            Tapped -= CellViewLibrary_Tapped;
             Tapped += CellViewLibrary_Tapped;
             // Must run after imgIcon is created above, because it assigns imgIcon's Source.
             LoadImages();
