@@ -257,6 +257,8 @@ namespace NorroTec.Core.CellView
                     // Builds the icon address from the server instance and the TrackId, with t=2
                     // as a fixed query argument.
                     ImageSource isImage = await ImageUtility.SourceAsync(string.Format("{0}/Web/Lms/Track/GetIcon.ashx?i={1}&t=2", Utility.GetServerInstance(server, false, true), item.TrackId));
+                    if (!ReferenceEquals(BindingContext, item))
+                        return;
                     // A null result falls back to the same placeholder used while loading and on
                     // error.
                     imgIcon.Source = isImage ?? "ic_track_light.png";
