@@ -72,21 +72,24 @@ namespace NorroTec.Core.CellView
                     View = GetItemTrack();
 
                     // The fixed 184 is used only while the nested list is hidden. With the list
-                    // visible, Height keeps whatever value it already had, so a reused cell can
-                    // carry over 144 or 184 from an earlier item.
+                    // visible, Height is reset to the default so the cell sizes to its content.
                     if (!item.ElementsTrackItemsIsVisible)
                     {
                         Height = 184;
                     }
+                    else
+                    {
+                        Height = -1;
+                    }
 
-                    // The icon is resolved asynchronously after the view is assigned. If the
-                    // context changes again before the await finishes, this callback writes to the
-                    // imgIcon field, which by then may belong to the newer layout.
+                    // The icon is resolved asynchronously after the view is assigned. The image of
+                    // the layout just built is captured, so a later context change is not affected.
+                    var icon = imgIcon;
                     Device.BeginInvokeOnMainThread(async () =>
                     {
                         var imageSource = await ImageUtility.SourceAsync(item.IconUrl);
                         // A null result from the lookup falls back to the bundled default icon.
-                        imgIcon.Source = imageSource ?? "ic_track_light.png";
+                        icon.Source = imageSource ?? "ic_track_light.png";
                     });
                 }
             }
