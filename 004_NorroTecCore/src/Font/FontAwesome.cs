@@ -233,8 +233,8 @@ namespace NorroTec.Core.Font
         public static string FACaretRight = "\uF0DA";      // \uF0DA
         public static string FAColumns = "\uF0DB";      // \uF0DB
         public static string FASort = "\uF0DC";      // \uF0DC
-        public static string FASortAsc = "\uF0DD";      // \uF0DD
-        public static string FASortDesc = "\uF0DE";      // \uF0DE
+        public static string FASortAsc = "\uF0DE";      // \uF0DE
+        public static string FASortDesc = "\uF0DD";      // \uF0DD
         public static string FAEnvelope = "\uF0E0";      // \uF0E0
         public static string FAEnvelopeOpen = "\uF2B6";      // \uF2B6
         public static string FALinkedin = "\uF0E1";      // \uF0E1
