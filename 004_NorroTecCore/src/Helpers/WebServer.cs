@@ -50,10 +50,9 @@ namespace NorroTec.Core.Helpers
                     while (_listener.IsListening)
                     {
                         HttpListenerContext ctx = _listener.GetContext();
-                        var rstRespose = _responderMethod.Invoke(ctx.Request);
-
                         try
                         {
+                            var rstRespose = _responderMethod.Invoke(ctx.Request);
 
                             var buf = await rstRespose;
 
@@ -61,9 +60,10 @@ namespace NorroTec.Core.Helpers
                             ctx.Response.OutputStream.Write(buf, 0, buf.Length);
 
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
-                            throw ex;
+                            // A failed request is answered with 500 and the loop continues.
+                            try { ctx.Response.StatusCode = 500; } catch (InvalidOperationException) { }
                         }
                         finally
                         {
