@@ -226,7 +226,7 @@ namespace NorroTec.Core.Page
         {
             if (Navigation.ModalStack.Count > 0)
             {
-                Navigation.PopAsync();
+                Navigation.PopModalAsync();
             }
         }
 
