@@ -174,11 +174,13 @@ namespace NorroTec.Core.Page
 
         /// <summary>
         /// Cancel or a dismissed sheet yields a string matching none of the options, so SortBy
-        /// falls back to description order; a null list here throws in OrderBy.
+        /// falls back to description order; with no list loaded the choice is only stored.
         /// </summary>
         private async void OpenSort()
         {
             sortBy = await DisplayActionSheet(AppResource.SortBy, AppResource.Cancel, null, AppResource.Description, AppResource.FileName, AppResource.FileDate, AppResource.FileSize);
+            if (this.list == null)
+                return;
             this.lstFiles.ItemsSource = this.SortBy(this.list);
         }
 
@@ -291,9 +293,9 @@ namespace NorroTec.Core.Page
                             using (var response = await client.GetAsync(endpoint))
                             {
                                 byte[] fileBytes = await response.Content.ReadAsByteArrayAsync();
-                                // An empty body is treated as a failure and nothing is written or
-                                // opened; the response status code is not checked.
-                                if (fileBytes.Length == 0)
+                                // An unsuccessful status or an empty body is treated as a failure
+                                // and nothing is written or opened.
+                                if (!response.IsSuccessStatusCode || fileBytes.Length == 0)
                                 {
                                     await DisplayAlert(AppResource.Error, AppResource.ErrorGenericMessage, AppResource.OK);
                                     return;
