@@ -934,14 +934,13 @@ namespace NorroTec.Core.Page
 
         public async void btnCourseFileDownload_Clicked(object sender, EventArgs e)
         {
-            // Uses the course's last enrollment, which is the one shown after any Refresh, not
-            // necessarily the enrollClass passed to the constructor.
-            await Navigation.PushAsync(CourseFileDownloadPage.GetInstance(course.CourseID, course.LastEnroll.ClassID, course.LastEnroll.EnrollmentID));
+            // Uses the enrollment currently shown on this page.
+            await Navigation.PushAsync(CourseFileDownloadPage.GetInstance(course.CourseID, enrollClass.ClassID, enrollClass.EnrollmentID));
         }
 		
         public async void btnCertificate_Clicked(object sender, EventArgs e)
         {
-            CourseBusiness.GetInstance(this).OpenCertificate(course, course.LastEnroll);
+            CourseBusiness.GetInstance(this).OpenCertificate(course, enrollClass);
         }
 
         public async void btnEnrollCancel_Clicked(object sender, EventArgs e)
