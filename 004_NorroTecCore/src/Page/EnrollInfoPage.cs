@@ -431,6 +431,7 @@ namespace NorroTec.Core.Page
 
             this.frmDetail.FadeTo(1, 500);
             AddView(frmDetail, this);
+            IsDetailVisible = true;
         }
 
         public async void OpenMap(EnrollMeeting enrollMeeting)
