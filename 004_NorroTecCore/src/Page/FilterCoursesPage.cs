@@ -296,6 +296,10 @@ namespace NorroTec.Core.Page
 
         private async void OpenCourseTypeDialog()
         {
+            if (listCourseType == null)
+            {
+                return;
+            }
             var action = await DisplayActionSheet(AppResource.FilterCourseType, AppResource.Cancel, null, GetListCourseTypeDescription());
 
             // A null or empty result and the Cancel button both leave the current selection
