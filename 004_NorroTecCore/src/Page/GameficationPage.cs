@@ -447,7 +447,7 @@ namespace NorroTec.Core.Page
                 // using this.server.
                 ApiCourse api = new ApiCourse(new DataServer().GetServer());
                 string ticket = new DataAuthentication().GetAuthentication().Ticket;
-                return api.GetListClasses(ticket, courseId, 0, 1, null, true);
+                return api.GetListClasses(ticket, courseId, 0, 2, null, true);
             });
         }
 
