@@ -390,7 +390,7 @@ namespace NorroTec.Core.Page
                 // Clearing the search while refreshing raises TextChanged, which rebuilds the list
                 // once before this rebuild replaces it.
                 search.Text = string.Empty;
-                var list = this.SetupList(this.Filter(this.list));
+                var list = this.SetupList(this.Filter(this.list ?? new List<Course>()));
 
                 this.lstCourses.ItemsSource = list;
                 this.lblDataNotFound.IsVisible = list.Count == 0;
