@@ -652,7 +652,7 @@ namespace NorroTec.Core.Page
                     searchBar.Text = string.Empty;
                     listCourseTypeAux = this.SetupList(
                         this.Filter(
-                            this.list.OrderBy(O => O.OrderCourseType).ThenBy(O => O.EnrollmentStatusPriority).ThenBy(O => O.CourseShortName).ToList())
+                            (this.list ?? new List<Course>()).OrderBy(O => O.OrderCourseType).ThenBy(O => O.EnrollmentStatusPriority).ThenBy(O => O.CourseShortName).ToList())
                         );
                     lstCourses.ItemsSource = listCourseTypeAux;
                     lblDataNotFound.IsVisible = listCourseTypeAux.Count == 0;
