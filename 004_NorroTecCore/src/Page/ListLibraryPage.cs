@@ -138,8 +138,8 @@ namespace NorroTec.Core.Page
         public static ListLibraryPage GetInstanceWithLibraryId(string categoriesId, string tags, int Id)
         {
 
-            // Passes constructor index 1 while the int overload is marked IoCConstructor(2).
-            return ictrl.HasCustom() ? ictrl.GetInstance(1, categoriesId, tags, Id) : new ListLibraryPage(categoriesId, tags, Id);
+            // Passes constructor index 2, matching the int overload marked IoCConstructor(2).
+            return ictrl.HasCustom() ? ictrl.GetInstance(2, categoriesId, tags, Id) : new ListLibraryPage(categoriesId, tags, Id);
         }
 
         /// <summary>
@@ -151,6 +151,7 @@ namespace NorroTec.Core.Page
             this.categoriesId = categoriesId;
             this.tags = tags;
             OpenLibraryId = Id;
+            currentPage = this;
             PreInit();
             Initialize();
             TrackAppPage(nameof(ListLibraryPage));
@@ -608,10 +609,9 @@ namespace NorroTec.Core.Page
 
         protected void searchBar_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // This checks InfinityListCourse, not InfinityListLibrary, so which branch runs
-            // depends on that flag. In the server branch, only clearing a non-empty box reloads
-            // page 0 without a search term.
-            if (Functionality.ValidateFunctionality(TypeFunctionality.InfinityListCourse))
+            // In infinite-list mode the server branch runs. In the server branch, only clearing a
+            // non-empty box reloads page 0 without a search term.
+            if (Functionality.ValidateFunctionality(TypeFunctionality.InfinityListLibrary))
             {
                 if (e.NewTextValue == string.Empty && !string.IsNullOrEmpty(e.OldTextValue) && e.OldTextValue.Length >= 1)
                 {
