@@ -176,10 +176,12 @@ namespace NorroTec.Core.Page
         protected virtual async void LoadMore()
         {
             IsLoading = true;
+            bool loaded = false;
             try
             {
                 pageIndex++;
                 List.AddRange(await getTaskData());
+                loaded = true;
             }
             catch (ExceptionBase exb)
             { await DisplayAlert(AppResource.Connection, exb.Message, AppResource.OK); }
@@ -189,6 +191,11 @@ namespace NorroTec.Core.Page
             { await DisplayAlert(AppResource.Error, AppResource.ErrorGenericMessage, AppResource.OK); }
             finally
             {
+                if (!loaded && pageIndex > 0)
+                {
+                    pageIndex--;
+                    pageOldId = 0;
+                }
                 IsLoading = false;
                 lstNews.IsRefreshing = false;
             }
