@@ -20,6 +20,10 @@ namespace NorroTec.Core.Page
 
         private IGalleryService galleryService;
         /// <summary>
+        /// The page whose handler is currently attached to the shared gallery service.
+        /// </summary>
+        private static PublishVideoPage subscribedPage;
+        /// <summary>
         /// Lets a registered subclass replace this page; GetInstance falls back to this class when
         /// none is registered.
         /// </summary>
@@ -195,13 +199,23 @@ namespace NorroTec.Core.Page
 
         private void SelectVideo()
         {
-            // The service is fetched and subscribed to only once, so repeated taps never add
-            // duplicate GallerySelected handlers. A duplicate handler would push the details page
-            // more than once for a single selection.
+            // Only one page at a time keeps a GallerySelected handler on the shared service, so
+            // repeated taps or pages never add duplicate handlers. A duplicate handler would push
+            // the details page more than once for a single selection.
             if (galleryService == null)
             {
                 galleryService = DependencyService.Get<IGalleryService>();
+            }
+
+            if (subscribedPage != this)
+            {
+                if (subscribedPage != null)
+                {
+                    subscribedPage.galleryService.GallerySelected -= subscribedPage.GalleryService_GallerySelected;
+                }
+
                 galleryService.GallerySelected += GalleryService_GallerySelected;
+                subscribedPage = this;
             }
 
             galleryService.SelectGallery();
