@@ -61,15 +61,14 @@ namespace NorroTec.Core.Page
 
         /// <summary>
         /// When a custom subclass is registered, its constructor tagged 1 receives these arguments
-        /// positionally. textZoomAndroid is not in that array, so the array has one item fewer than
-        /// the constructor's parameter list.
+        /// positionally, in the same order as the constructor's parameter list.
         /// </summary>
         public static WebPage GetInstance(string urlPage, string urlParams, string title, bool fitPage, bool urlExtern = false, int? textZoomAndroid = null, bool modal = false, bool openBrowserWithDifferentDomainLink = true, string[] pagetoClose = null, bool forcePassTicket = false, string urlMonitoringCallback = null)
         {
             if (!ictrl.HasCustom())
                 return new WebPage(urlPage, urlParams, title, fitPage, urlExtern, textZoomAndroid, modal, openBrowserWithDifferentDomainLink, pagetoClose, forcePassTicket, urlMonitoringCallback);
             else
-                return ictrl.GetInstance(1, new object[] { urlPage, urlParams, title, fitPage, urlExtern, modal, openBrowserWithDifferentDomainLink, pagetoClose, forcePassTicket, urlMonitoringCallback });
+                return ictrl.GetInstance(1, new object[] { urlPage, urlParams, title, fitPage, urlExtern, textZoomAndroid, modal, openBrowserWithDifferentDomainLink, pagetoClose, forcePassTicket, urlMonitoringCallback });
         }
 
         [IoCConstructor(1)]
@@ -420,6 +419,12 @@ namespace NorroTec.Core.Page
         private void webView_Navigated(object sender, WebNavigatedEventArgs e)
         {
             this.IsLoading = false;
+        }
+
+        protected override void OnAppearing()
+        {
+            openObject = false;
+            base.OnAppearing();
         }
 
         /// <summary>

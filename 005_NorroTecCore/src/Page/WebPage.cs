@@ -41,8 +41,8 @@ namespace NorroTec.Core.Page
         }
 
         /// <summary>
-        /// The custom path passes no textZoomAndroid, so a registered subclass always receives
-        /// seven arguments and never the zoom value.
+        /// The custom path passes the arguments in the same order as the constructor's parameter
+        /// list.
         /// </summary>
         public static WebPage GetInstance( 
             String urlPage, String urlParams, string title, bool fitPage, 
@@ -51,7 +51,7 @@ namespace NorroTec.Core.Page
             return ictrl.HasCustom() ?
                 ictrl.GetInstance(
                     1,
-                    new object[] { urlPage, urlParams, title, fitPage, urlExtern, modal, openBrowserWithDifferentDomainLink }
+                    new object[] { urlPage, urlParams, title, fitPage, urlExtern, textZoomAndroid, modal, openBrowserWithDifferentDomainLink }
                 ) : new WebPage(urlPage,urlParams, title, fitPage, urlExtern, textZoomAndroid, modal, openBrowserWithDifferentDomainLink);
         }
 
