@@ -99,6 +99,18 @@ namespace NorroTec.Core.Page
             IsLoading = true;
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (finishLoad)
+            {
+                webView.Source = new HtmlWebViewSource
+                {
+                    Html = this.content
+                };
+            }
+        }
+
         protected override void OnDisappearing()
         {
             // Blanking the source stops the page content when the page leaves the screen.
