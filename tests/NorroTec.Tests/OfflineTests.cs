@@ -38,7 +38,13 @@ namespace NorroTec.Tests
             string sco = "j35" + Guid.NewGuid().ToString("N")[..8], value = "{\"lesson_status\":\"incomplete\",\"suspend_data\":\"" + sco + "\"}";
             Local($"persist/state/{sco}", value);
             Assert.False(Synced(sco));
+            // the server refuses the uploads of a whole pass (the ticket has expired): the row stays unsynced for the next pass
+            var settings = NorroTec.Core.Helpers.Settings.AppSettings;
+            string ticket = settings.GetValueOrDefault("Authentication.Ticket", null);
+            settings.AddOrUpdateValue("Authentication.Ticket", "expirado");
             Android.Net.ConnectivityManager.NetworkOn = true;
+            Assert.False(Forms.WaitUntil(() => Synced(sco) == true, TimeSpan.FromSeconds(65)), "a refused upload marked the row synced");
+            settings.AddOrUpdateValue("Authentication.Ticket", ticket);
             Assert.True(Forms.WaitUntil(() => Synced(sco) == true, TimeSpan.FromSeconds(90)), "the row was not synced");
             Assert.True(Forms.WaitUntil(() => ServerApi($"Course/GetScormState?EnrollmentID=1001&scoIdentifier={sco}").Contains(sco)));
         }

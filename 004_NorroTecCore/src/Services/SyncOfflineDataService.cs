@@ -54,11 +54,12 @@ namespace NorroTec.Core.Services
                                                // A key with fewer fields or a non-numeric second
                                                // field throws, and the catch below ends the whole
                                                // pass.
-                                               UpdateScormOffline(item.Value, Convert.ToInt32(item.Key.Split('|')[1]), item.Key.Split('|')[2]);
+                                               var _apiCourse = new ApiCourse(new DataServer().GetServer());
+                                               _apiCourse.UpdateScormOffline(ticket, item.Value, Convert.ToInt32(item.Key.Split('|')[1]), item.Key.Split('|')[2]);
 
-                                               // The row is marked synced right after the upload is
-                                               // started, without waiting for it to finish, so a
-                                               // failed upload is not retried.
+                                               // The row is marked synced only after the upload has
+                                               // finished, so a failed upload leaves it unsynced and
+                                               // it is retried on a later pass.
                                                item.Synced = true;
                                                _connection.Update(item);
 
