@@ -216,8 +216,8 @@ namespace NorroTec.Core.View
 			if (changedEventArgs.NewTextValue != changedEventArgs.OldTextValue)
 			{
 				// MaxLenght of 0 or less means no limit. NewTextValue may be null when the text is
-				// cleared, which makes Length throw.
-				if (MaxLenght > 0 && changedEventArgs.NewTextValue.Length > MaxLenght)
+				// cleared, and is then left as it is.
+				if (MaxLenght > 0 && changedEventArgs.NewTextValue != null && changedEventArgs.NewTextValue.Length > MaxLenght)
 				{
 					((Entry)sender).Text = changedEventArgs.NewTextValue.Remove(MaxLenght);
 				}
@@ -227,7 +227,7 @@ namespace NorroTec.Core.View
 		public void cpfMask(object sender, EventArgs e)
 		{
 			var changedEventArgs = e as TextChangedEventArgs;
-			if (changedEventArgs.NewTextValue != changedEventArgs.OldTextValue)
+			if (changedEventArgs.NewTextValue != null && changedEventArgs.NewTextValue != changedEventArgs.OldTextValue)
 			{
 				var entry = (Entry)sender;
 				var valTemp = StringUtils.getOnlyNumbers(changedEventArgs.NewTextValue);
@@ -252,7 +252,7 @@ namespace NorroTec.Core.View
 		public void phoneMask(object sender, EventArgs e)
 		{
 			var changedEventArgs = e as TextChangedEventArgs;
-			if (changedEventArgs.NewTextValue != changedEventArgs.OldTextValue)
+			if (changedEventArgs.NewTextValue != null && changedEventArgs.NewTextValue != changedEventArgs.OldTextValue)
 			{
 				var entry = (Entry)sender;
 				var valTemp = StringUtils.getOnlyNumbers(changedEventArgs.NewTextValue);
@@ -286,7 +286,7 @@ namespace NorroTec.Core.View
 		public void CEPMask(object sender, EventArgs e)
 		{
 			var changedEventArgs = e as TextChangedEventArgs;
-			if (changedEventArgs.NewTextValue != changedEventArgs.OldTextValue)
+			if (changedEventArgs.NewTextValue != null && changedEventArgs.NewTextValue != changedEventArgs.OldTextValue)
 			{
 				var entry = (Entry)sender;
 				var valTemp = StringUtils.getOnlyNumbers(changedEventArgs.NewTextValue);
