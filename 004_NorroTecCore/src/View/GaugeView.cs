@@ -5,13 +5,14 @@ using XFShapeView;
 namespace NorroTec.Core.View
 {
     /// <summary>
-    /// A circular progress gauge showing a percentage, with a caption underneath. It counts up
-    /// toward Value whenever Value changes.
+    /// A circular progress gauge showing a percentage, with a caption underneath. It counts up or
+    /// down toward Value whenever Value changes.
     /// </summary>
     public class GaugeView : ContentView
     {
         ShapeView gauge;
         Label lblValue;
+        int animGeneration;
 
         public static readonly BindableProperty GaugeColorProperty =
            BindableProperty.Create("GaugeColor", typeof(Color), typeof(GaugeView), Color.Black, BindingMode.OneWay);
@@ -98,27 +99,30 @@ namespace NorroTec.Core.View
 
         /// <summary>
         /// Restarts the count-up from the gauge's current progress, so a value higher than the last
-        /// one continues from where it stopped. A lower value still advances one step, because the
-        /// tick runs once before its check.
+        /// one continues from where it stopped. A lower value counts down to it instead.
         /// </summary>
         void ProgressAnim(double value)
         {
             // This cancels only animations started through the animation extensions. A timer
-            // already running from an earlier value change is not stopped, so two timers can both
-            // raise Progress.
+            // already running from an earlier value change ends on its next tick, because its
+            // generation no longer matches.
             gauge.CancelAnimations();
-            // Fires every 20 ms and adds 1 to Progress on each tick. Counting from 0 to 75 takes
-            // 75 ticks, about 1.5 seconds.
+            int generation = ++animGeneration;
+            bool countDown = gauge.Progress > (float)value;
+            // Fires every 20 ms and moves Progress 1 toward Value on each tick. Counting from 0 to
+            // 75 takes 75 ticks, about 1.5 seconds.
             Device.StartTimer(new TimeSpan(0, 0, 0, 0, 20), () =>
             {
-                gauge.Progress = gauge.Progress + 1;
+                if (generation != animGeneration)
+                    return false;
+                gauge.Progress = countDown ? Math.Max(gauge.Progress - 1, (float)value) : gauge.Progress + 1;
                 // This overwrites the bound "{0:P0}" text with a whole-number percent. Progress 42
                 // shows "42%", while the binding would show Value 0.42 as "42 %" or similar,
                 // depending on culture.
                 lblValue.Text = string.Format("{0}%", gauge.Progress);
                 // Returning false ends the timer. Value is compared with Progress directly, so a
                 // Value of 0.75 stops after one tick at 1, and a Value of 75 stops at 75.
-                return gauge.Progress < (float)value;
+                return countDown ? gauge.Progress > (float)value : gauge.Progress < (float)value;
             });
         }
     }
