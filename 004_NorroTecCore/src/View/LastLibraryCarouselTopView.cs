@@ -40,6 +40,7 @@ namespace NorroTec.Core.View
         private StackLayout layMain;
         private CustomCarouselView carousel;
         private Server server;
+        private int loadVersion;
 
         private string title;
         private int count;
@@ -211,11 +212,12 @@ namespace NorroTec.Core.View
         }
         /// <summary>
         /// async void, so callers cannot await it and exceptions never leave it. Every failure ends
-        /// in the retry panel through the catch block. Two overlapping calls can interleave their
-        /// Clear and AddRange on the same List.
+        /// in the retry panel through the catch block. A newer call supersedes an older one still
+        /// running, so only the latest call fills List and updates the panels.
         /// </summary>
         protected async void LoadData()
         {
+            int version = ++loadVersion;
             // Hides the carousel and detaches its source before List is cleared, so the carousel
             // is not bound to a collection that is emptying.
             carousel.IsVisible = false;
@@ -243,7 +245,9 @@ namespace NorroTec.Core.View
                 string tags = string.IsNullOrEmpty(paramTags) ? null : await getTaskParam(paramTags);
                 // server must be assigned before these calls, because getTaskParam and
                 // getTaskListLibrary read the field inside their background tasks.
-                List.AddRange(Parse(await getTaskListLibrary(categoriesId, tags)));
+                var listLibrary = await getTaskListLibrary(categoriesId, tags);
+                if (version != loadVersion) { return; }
+                List.AddRange(Parse(listLibrary));
 
                 // An empty result, or a null first element, is treated like a failure and shows
                 // the retry panel instead of an empty carousel.
@@ -264,16 +268,16 @@ namespace NorroTec.Core.View
             }
             catch
             {
-                if (layRefresh is null || !layMain.Children.Contains(layRefresh))
+                if (version == loadVersion && (layRefresh is null || !layMain.Children.Contains(layRefresh)))
                 {
                     layMain.Children.Add(BuildRefresh());
                 }
             }
             finally
             {
-                // Runs on success and failure, so the spinner is always removed and layLoading is
-                // reset to null for the next load's check.
-                if (layLoading != null)
+                // Runs on success and failure, so the latest load always removes the spinner and
+                // resets layLoading to null for the next load's check.
+                if (version == loadVersion && layLoading != null)
                 {
                     layMain.Children.Remove(layLoading);
                     layLoading = null;
