@@ -465,6 +465,13 @@ public event EventHandler OnAskDownload;
 public event EventHandler OnCertificate;
 #endregion
 
+private static ContentPageBase FindPage(Element element)
+{
+while(element != null && !(element is ContentPageBase))
+element = element.Parent;
+return element as ContentPageBase;
+}
+
 public CourseCardDetailsView()
 {
 // The background is copied from StyleKit once. Later StyleKit changes do not repaint an existing
@@ -528,16 +535,19 @@ imgDownload.SetBinding(Image.SourceProperty, new Binding(nameof(DownloadIcon), B
 TapGestureRecognizer gestureRecognizer = new TapGestureRecognizer();
 gestureRecognizer.Tapped += async (sender, e) =>
 {
-(imgDownload.Parent.Parent.Parent.Parent.Parent.Parent.Parent.Parent.Parent as ContentPageBase).IsLoading = true;
+var page = FindPage(imgDownload);
+if(page != null)
+page.IsLoading = true;
 // Before this line, the page found by walking up the parent chain is marked as loading, and it is
 // cleared after the event returns. IsLoading stays true only while the handlers run synchronously.
-// Work a handler does after its first await happens after the flag is already cleared. The chain
-// depth fixes how deeply the card must be nested in a ContentPageBase.
+// Work a handler does after its first await happens after the flag is already cleared. The
+// nearest ContentPageBase above the card is used; without one, no flag is set.
 imgDownload.Opacity = 0.5;
 await System.Threading.Tasks.Task.Delay(50);
 imgDownload.Opacity = 1.0;
 OnAskDownload?.Invoke(this, EventArgs.Empty);
-(imgDownload.Parent.Parent.Parent.Parent.Parent.Parent.Parent.Parent.Parent as ContentPageBase).IsLoading = false;
+if(page != null)
+page.IsLoading = false;
 
 };
 
