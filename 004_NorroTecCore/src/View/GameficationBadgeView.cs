@@ -136,22 +136,14 @@ namespace NorroTec.Core.View
         }
         /// <summary>
         /// Walks up Parent links until it reaches a ContentPageBase. If the view is not inside such
-        /// a page, the chain ends in null and the loop restarts from Parent, so the loop never
-        /// ends.
+        /// a page, the chain ends in null and reading its Parent throws a NullReferenceException.
         /// </summary>
         private ContentPageBase getParentPageBase()
         {
-            Xamarin.Forms.Element parent = null;
+            Xamarin.Forms.Element parent = Parent;
             while (!(parent is ContentPageBase))
             {
-                if (parent == null)
-                {
-                    parent = Parent;
-                }
-                else
-                {
-                    parent = parent.Parent;
-                }
+                parent = parent.Parent;
             }
             return (ContentPageBase)parent;
         }

@@ -116,22 +116,15 @@ namespace NorroTec.Core.View
         }
 
         /// <summary>
-        /// Same upward search as the badge card: if the view is not inside a ContentPageBase, the
-        /// loop never ends.
+        /// Same upward search as the badge card: if the view is not inside a ContentPageBase, it
+        /// throws a NullReferenceException.
         /// </summary>
         private ContentPageBase getParentPageBase()
         {
-            Element parent = null;
+            Element parent = Parent;
             while (!(parent is ContentPageBase))
             {
-                if (parent == null)
-                {
-                    parent = Parent;
-                }
-                else
-                {
-                    parent = parent.Parent;
-                }
+                parent = parent.Parent;
             }
             return (ContentPageBase)parent;
         }

@@ -347,21 +347,14 @@ namespace NorroTec.Core.View
         }
         /// <summary>
         /// Walks up Parent until it reaches a ContentPageBase. If the view is not yet in a page's
-        /// tree, Parent ends as null and the loop restarts from this.Parent, so it never returns.
+        /// tree, Parent ends as null and reading its Parent throws a NullReferenceException.
         /// </summary>
         private ContentPageBase getParentPageBase()
         {
-            Element parent = null;
+            Element parent = Parent;
             while (!(parent is ContentPageBase))
             {
-                if (parent == null)
-                {
-                    parent = Parent;
-                }
-                else
-                {
-                    parent = parent.Parent;
-                }
+                parent = parent.Parent;
             }
             return (ContentPageBase)parent;
         }

@@ -165,22 +165,15 @@ namespace NorroTec.Core.View
                 .ToList();
         }
         /// <summary>
-        /// Does not terminate if no ContentPageBase ancestor exists, since a null parent restarts
-        /// the walk from Parent.
+        /// Throws a NullReferenceException if no ContentPageBase ancestor exists, since the walk
+        /// then reads Parent on null.
         /// </summary>
         private ContentPageBase getParentPageBase()
         {
-            Element parent = null;
+            Element parent = Parent;
             while (!(parent is ContentPageBase))
             {
-                if (parent == null)
-                {
-                    parent = Parent;
-                }
-                else
-                {
-                    parent = parent.Parent;
-                }
+                parent = parent.Parent;
             }
             return (ContentPageBase)parent;
         }

@@ -240,13 +240,11 @@ namespace NorroTec.Core.View
         {
             // The search walks up from Parent until it finds a ContentPageBase. If none is an
             // ancestor, reading Parent on null throws a NullReferenceException.
-            var element = (Element)null;
-            do
+            var element = (Element)this.Parent;
+            while (!(element is ContentPageBase))
             {
-                if (element == null) element = this.Parent;
-                else element = element.Parent;
-
-            } while (!(element is ContentPageBase));
+                element = element.Parent;
+            }
             return (ContentPageBase)element;
         }
 
