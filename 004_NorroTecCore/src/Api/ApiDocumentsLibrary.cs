@@ -112,7 +112,7 @@ namespace NorroTec.Core.Api
             {
                 { "isBroadcast", isBroadcast.ToString() },
                 { "documentId", documentId.ToString() },
-                { "percentage", percentage.ToString() }
+                { "percentage", percentage.ToString(System.Globalization.CultureInfo.InvariantCulture) }
             };
 
             Execute("SaveHit", pars, ticket);

@@ -102,9 +102,9 @@ namespace NorroTec.Core.Api
             var parameters = new Dictionary<string, string>();
             parameters.Add("isBroadcast", isBroadcast.ToString());
             parameters.Add("documentId", documentId.ToString());
-            // percentage.ToString() uses the device culture, so the decimal separator can be a
-            // comma.
-            parameters.Add("percentage", percentage.ToString());
+            // percentage is formatted with the invariant culture, so the decimal separator is a
+            // dot.
+            parameters.Add("percentage", percentage.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
             // excute
             var response = Execute("SaveHit", parameters, ticket);
