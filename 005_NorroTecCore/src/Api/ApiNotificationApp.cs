@@ -31,7 +31,7 @@ namespace NorroTec.Core.Api
             var response = Execute("GetListNotificationApp", (parameters.Count == 0 ? null : parameters), ticket);
 
             if (!string.IsNullOrEmpty(response))
-                result.AddRange(JSONSerializer<List<NotificationApp>>.DeSerialize(response));
+                result.AddRange(JSONSerializer<List<NotificationApp>>.DeSerialize(response) ?? new List<NotificationApp>());
 
             return result;
         }
