@@ -236,8 +236,8 @@ namespace NorroTec.Core.Api
 
 			var res = Execute("TrackAccess", null, ticket, false);
 			bool result = false;
-			// Only emptiness is checked here, so a literal "null" reply reaches JsonValue.Parse.
-			if (!string.IsNullOrEmpty(res))
+			// Like the other calls, a "null" reply is filtered out here, so it gives false.
+			if (!string.IsNullOrEmpty(res) && res != "null")
 				result = Utility.ValBool(JsonValue.Parse(res).ToString());
 
 			return result;

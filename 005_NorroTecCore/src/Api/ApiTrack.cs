@@ -295,9 +295,8 @@ namespace NorroTec.Core.Api
             var result = false;
 
             var json = Execute(nameof(TrackAccess), null, ticket, false);
-            // Unlike the other calls, a "null" body is not filtered out here, so it reaches
-            // JsonValue.Parse.
-            if (!string.IsNullOrEmpty(json))
+            // Like the other calls, a "null" body is filtered out here, so it gives false.
+            if (!string.IsNullOrEmpty(json) && json != "null")
             {
                 result = Utility.ValBool(JsonValue.Parse(json).ToString());
             }
