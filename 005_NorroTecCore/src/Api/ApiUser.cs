@@ -60,9 +60,9 @@ namespace NorroTec.Core.Api
 
             var response = Execute("LostPasswordWithMessage", parameters);
 
-            // Contains is used rather than Equals, so any reply that has "null" anywhere in it,
-            // even inside a field, returns null.
-            if (string.IsNullOrEmpty(response) || response.Contains("null"))
+            // Only a reply that is the bare JSON literal null returns null; fields holding null
+            // are deserialized normally.
+            if (string.IsNullOrEmpty(response) || response.Trim() == "null")
                 return null;
 
             return JSONSerializer<Result>.DeSerialize(response);
