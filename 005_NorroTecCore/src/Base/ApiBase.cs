@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -70,13 +71,15 @@ namespace NorroTec.Core.Base
                 int triesTotal = 3;
                 int[] timeOut = { 45, 80, 120, 180 };
 
+                httpClient.Timeout = System.Threading.Timeout.InfiniteTimeSpan;
+
                 while (tries <= triesTotal)
                 {
-                    httpClient.Timeout = TimeSpan.FromSeconds(timeOut[tries]);
+                    var cts = new CancellationTokenSource(TimeSpan.FromSeconds(timeOut[tries]));
 
                     try
                     {
-                        var response = await httpClient.GetAsync(url);
+                        var response = await httpClient.GetAsync(url, cts.Token);
 
                         if (response.IsSuccessStatusCode)
                         {
@@ -307,13 +310,15 @@ namespace NorroTec.Core.Base
                     int triesTotal = 3;
                     int[] timeOut = { 45, 80, 120, 180 };
 
+                    httpClient.Timeout = System.Threading.Timeout.InfiniteTimeSpan;
+
                     while (tries <= triesTotal)
                     {
-                        httpClient.Timeout = TimeSpan.FromSeconds(timeOut[tries]);
+                        var cts = new CancellationTokenSource(TimeSpan.FromSeconds(timeOut[tries]));
 
                         try
                         {
-                            var response = await httpClient.GetAsync(url);
+                            var response = await httpClient.GetAsync(url, cts.Token);
 
                             if (response.IsSuccessStatusCode)
                             {
@@ -495,33 +500,9 @@ namespace NorroTec.Core.Base
             {
                 string url = $"{ServerSettings.Http}{(string.IsNullOrEmpty(ServerSettings.Instance) ? "/" : "/" + ServerSettings.Instance + "/")}api/{ControllerName}/{method}";
 
-                var form = new MultipartFormDataContent();
-
                 httpClient.DefaultRequestHeaders.Authorization =  new System.Net.Http.Headers.AuthenticationHeaderValue("ValberioToken", NorroTec.Core.Helpers.Settings.AuthenticationToken);
 
-                httpClient.Timeout = TimeSpan.FromMinutes(99);
-
-                if (parameter != null)
-                {
-                    var content = new StringContent(JsonConvert.SerializeObject(parameter).ToString(), Encoding.UTF8, "application/json");
-
-                    form.Add(content, "data");
-                }
-
-                if (fileParameters != null)
-                {
-                    foreach (var key in fileParameters.Keys)
-                    {
-                        if (fileParameters[key] is FileParameter)
-                        {
-                            var fileParameter = fileParameters[key] as FileParameter;
-
-                            byte[] dataFile = DependencyService.Get<IFileService>().FileByte(fileParameter.FilePath);
-
-                            form.Add(new ByteArrayContent(dataFile, 0, dataFile.Length), "file", fileParameter.FileName);
-                        }
-                    }
-                }
+                httpClient.Timeout = System.Threading.Timeout.InfiniteTimeSpan;
 
                 int tries = 0;
                 int triesTotal = 3;
@@ -529,11 +510,35 @@ namespace NorroTec.Core.Base
 
                 while (tries <= triesTotal)
                 {
-                    httpClient.Timeout = TimeSpan.FromMinutes(timeOut[tries]);
+                    var cts = new CancellationTokenSource(TimeSpan.FromMinutes(timeOut[tries]));
+
+                    var form = new MultipartFormDataContent();
+
+                    if (parameter != null)
+                    {
+                        var content = new StringContent(JsonConvert.SerializeObject(parameter).ToString(), Encoding.UTF8, "application/json");
+
+                        form.Add(content, "data");
+                    }
+
+                    if (fileParameters != null)
+                    {
+                        foreach (var key in fileParameters.Keys)
+                        {
+                            if (fileParameters[key] is FileParameter)
+                            {
+                                var fileParameter = fileParameters[key] as FileParameter;
+
+                                byte[] dataFile = DependencyService.Get<IFileService>().FileByte(fileParameter.FilePath);
+
+                                form.Add(new ByteArrayContent(dataFile, 0, dataFile.Length), "file", fileParameter.FileName);
+                            }
+                        }
+                    }
 
                     try
                     {
-                        HttpResponseMessage response = await httpClient.PostAsync(url, form);
+                        HttpResponseMessage response = await httpClient.PostAsync(url, form, cts.Token);
 
                         if (response.IsSuccessStatusCode)
                         {
