@@ -140,7 +140,11 @@ namespace NorroTec.Core.Base
             };
 
             if(this._background != null)
+            {
+                AbsoluteLayout.SetLayoutFlags(this._background, AbsoluteLayoutFlags.All);
+                AbsoluteLayout.SetLayoutBounds(this._background, new Rectangle(0f, 0f, 1f, 1f));
                 layMaster.Children.Add(this._background);
+            }
 
             layMaster.Children.Add(view);
             base.Content = layMaster;

@@ -135,6 +135,8 @@ namespace NorroTec.Core.Base
 
             if (_background != null)
             {
+                AbsoluteLayout.SetLayoutFlags(_background, AbsoluteLayoutFlags.All);
+                AbsoluteLayout.SetLayoutBounds(_background, new Rectangle(0f, 0f, 1f, 1f));
                 layMaster.Children.Add(_background);
             }
 
