@@ -31,11 +31,11 @@ namespace NorroTec.Core.Base
             // A future date gives a negative span and falls through to "Segundos".
             TimeSpan ts = DateTime.Now - dateTime;
 
-            // Spans of one day or more show only the time of day with no date. Exactly 1 hour or
-            // exactly 1 minute falls to the next smaller unit.
+            // Spans of one day or more show the date and time. Exactly 1 hour or exactly 1 minute
+            // falls to the next smaller unit.
             if (ts.TotalDays >= 1)
             {
-                stringBuilder.AppendFormat(dateTime.ToString("HH:mm"));
+                stringBuilder.AppendFormat(dateTime.ToString("dd/MM/yyyy HH:mm"));
             }
             else if (ts.TotalHours > 1)
             {

@@ -37,7 +37,7 @@ namespace NorroTec.Core.Base
 
             if (timeSpan.TotalDays >= 1)
             {
-                data.AppendFormat(dateTime.ToString("HH:mm"));
+                data.AppendFormat(dateTime.ToString("dd/MM/yyyy HH:mm"));
             }
             else if (timeSpan.TotalHours > 1)
             {
