@@ -87,9 +87,9 @@ namespace NorroTec.Core.Data
         public Model.Server GetServer()
         {
             Helpers.Settings.ServerInstance = Instance;
-            // The plain http address is preferred; the https one is used only when http is null or
+            // The https address is preferred; the plain http one is used only when https is null or
             // empty.
-            Helpers.Settings.ServerURL = string.IsNullOrEmpty(Http) ? Https : Http;
+            Helpers.Settings.ServerURL = string.IsNullOrEmpty(Https) ? Http : Https;
             Helpers.Settings.ServerPin = Pin;
             return new Model.Server { Id = Id, Pin = Pin, Http = Http, Https = Https, Instance = Instance };
         }
@@ -156,14 +156,15 @@ namespace NorroTec.Core.Data
                 // attempt indexes past its end.
                 int[] timeOutSequence = new int[retryMax + 1] { 30, 60, 120 };
                 ContentPageBase.LoadingText = AppResource.PinValidating;
+                httpClient.Timeout = System.Threading.Timeout.InfiniteTimeSpan;
                 while (retryCount <= retryMax)
                 {
-                    httpClient.Timeout = TimeSpan.FromSeconds(timeOutSequence[retryCount]);
+                    var timeoutSource = new System.Threading.CancellationTokenSource(TimeSpan.FromSeconds(timeOutSequence[retryCount]));
                     try
                     {
                         // Blocks the calling thread on .Result for the whole request and every
                         // retry, up to about 210 seconds plus pauses.
-                        var response = httpClient.GetAsync("mobile-hub.xml").Result;
+                        var response = httpClient.GetAsync("mobile-hub.xml", timeoutSource.Token).Result;
                         if (response.IsSuccessStatusCode)
                         {
                             var reader = new System.IO.StringReader(response.Content.ReadAsStringAsync().Result);
