@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using Android.Text;
 using Android.Text.Method;
 using NorroTec.Core.Custom;
@@ -19,6 +20,16 @@ namespace NorroTec.Core.Droid.Custom
             {
                 Control.LinksClickable = true;
                 Control.MovementMethod = LinkMovementMethod.Instance;
+                Control.TextFormatted = Html.FromHtml(Control.Text);
+            }
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+
+            if (Control != null && e.PropertyName == Label.TextProperty.PropertyName)
+            {
                 Control.TextFormatted = Html.FromHtml(Control.Text);
             }
         }
