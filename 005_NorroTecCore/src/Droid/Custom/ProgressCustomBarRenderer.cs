@@ -14,7 +14,8 @@ namespace NorroTec.Core.Droid.Custom
         {
             base.OnElementChanged(e);
             this.progressBarCustom = e.NewElement as ProgressBarCustom;
-            this.Control.ScaleY = (float)this.progressBarCustom.HeightRequest;
+            if (this.progressBarCustom != null)
+                this.Control.ScaleY = (float)this.progressBarCustom.HeightRequest;
         }
     }
 
