@@ -13,9 +13,8 @@ namespace NorroTec.Core.Droid.Custom
         {
             base.OnElementChanged(e);
 
-            if (Control != null)
+            if (Control != null && e.NewElement is ButtonCustom customType)
             {
-                ButtonCustom customType = (ButtonCustom)e.NewElement;   
 
                 if(((ButtonCustom.typeColor)customType.colorType) != ButtonCustom.typeColor.normal)
                 {

@@ -31,6 +31,11 @@ namespace NorroTec.Core.Droid.Custom
                 SetNativeControl(radButton);
             }
 
+            if (e.NewElement == null)
+            {
+                return;
+            }
+
             Control.Text = e.NewElement.Text;
             Control.Checked = e.NewElement.Checked;
 
