@@ -299,7 +299,7 @@ namespace NorroTec.Core.Droid.Custom
                         string fileName = url.Substring(url.LastIndexOf("/") + 1);
                         if (!string.IsNullOrEmpty(custom.UrlMonitoringCallback) && ((Java.Lang.Object)url).ToString().Contains(custom.UrlMonitoringCallback))
                         {
-                            custom.OnCallback?.Invoke(this, urlCustom.Query);
+                            custom.OnCallback?.Invoke(this, urlDropBox.Query);
                             return true;
                         }
                         else if (urlCustom.Host.Equals(urlDropBox.Host) && fileName.Contains("Download.aspx"))
