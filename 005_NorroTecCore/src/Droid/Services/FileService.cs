@@ -28,7 +28,7 @@ namespace NorroTec.Core.Droid.Services
             var activity = (MainCoreActivity)Xamarin.Forms.Forms.Context;
 
             Intent intent = new Intent();
-            intent.SetType("file/*");
+            intent.SetType("*/*");
             intent.SetAction(Intent.ActionGetContent);
             activity.ConfigureActivityResultCallback(ChooserCallback);
             activity.StartActivityForResult(Intent.CreateChooser(intent, "Selecione o arquivo"), 0);
@@ -67,12 +67,16 @@ namespace NorroTec.Core.Droid.Services
                 {
                     string docId = DocumentsContract.GetDocumentId(uri);
                     string[] subPath = docId.Split(':');
-                    return Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryMovies) + "/" + subPath[1];
+                    return Android.OS.Environment.ExternalStorageDirectory + "/" + subPath[1];
                 }
                 else if (IsDownloadsDocument(uri))
                 {
                     string id = DocumentsContract.GetDocumentId(uri);
-                    uri = ContentUris.WithAppendedId(Android.Net.Uri.Parse("content://downloads/public_downloads"), long.Parse(id));
+                    long downloadId;
+                    if (long.TryParse(id, out downloadId))
+                    {
+                        uri = ContentUris.WithAppendedId(Android.Net.Uri.Parse("content://downloads/public_downloads"), downloadId);
+                    }
                 }
                 else if (IsMediaDocument(uri))
                 {

@@ -56,8 +56,12 @@ namespace NorroTec.Core.Droid.Services
                 else if (isDownloadsDocument(uri))
                 {
                     string id = DocumentsContract.GetDocumentId(uri);
-                    uri = ContentUris.WithAppendedId(
-                            Android.Net.Uri.Parse("content://downloads/public_downloads"), long.Parse(id));
+                    long downloadId;
+                    if (long.TryParse(id, out downloadId))
+                    {
+                        uri = ContentUris.WithAppendedId(
+                                Android.Net.Uri.Parse("content://downloads/public_downloads"), downloadId);
+                    }
                 }
                 else if (isMediaDocument(uri))
                 {
