@@ -51,7 +51,7 @@ namespace NorroTec.Core.Droid.Services
                 {
                     String docId = DocumentsContract.GetDocumentId(uri);
                     String[] subPath = docId.Split(':');
-                    return Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryMovies) + "/" + subPath[1];
+                    return Android.OS.Environment.ExternalStorageDirectory + "/" + subPath[1];
                 }
                 else if (isDownloadsDocument(uri))
                 {
