@@ -55,16 +55,15 @@ namespace NorroTec.Core.Helpers
                         // Blocks until a request arrives; after Stop it throws, which ends the
                         // loop through the outer catch.
                         var ctx = _listener.GetContext();
-                        var dataProcess = _responderMethod(ctx.Request);
                         try
                         {
+                            var dataProcess = _responderMethod(ctx.Request);
                             var data = await dataProcess;
                             ctx.Response.ContentLength64 = data.Length;
                             ctx.Response.OutputStream.Write(data, 0, data.Length);
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
-                            throw ex;
                         }
                         finally
                         {
