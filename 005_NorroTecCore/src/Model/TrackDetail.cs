@@ -34,7 +34,7 @@ namespace NorroTec.Core.Model
         public string FinalizationDateStr
         {
             get { return string.Empty; }
-            set { FinalizationDate = DateTime.Parse(value); }
+            set { if (!string.IsNullOrEmpty(value)) FinalizationDate = DateTime.Parse(value); }
         }
         public DateTime FinalizationDate { get; set; }
         [DataMember(Name = "Progress")]
@@ -118,7 +118,7 @@ namespace NorroTec.Core.Model
         public string FinalizationDateStr
         {
             get { return string.Empty; }
-            set { FinalizationDate = DateTime.Parse(value); }
+            set { if (!string.IsNullOrEmpty(value)) FinalizationDate = DateTime.Parse(value); }
         }
         public DateTime? FinalizationDate { get; set; }
         /// <summary>

@@ -33,12 +33,12 @@ namespace NorroTec.Core.Model {
         public decimal Progress { get; set; }
 
         /// <summary>
-        /// Same rule as EnrollDate: a null finalization date throws instead of leaving a default.
+        /// Unlike EnrollDate, a null or empty finalization date leaves the default value.
         /// </summary>
         [DataMember(Name = "FinalizationDate")]
         public string FinalizationDateStr {
             get { return String.Empty; }
-            set { FinalizationDate = DateTime.Parse(value); }
+            set { if (!String.IsNullOrEmpty(value)) FinalizationDate = DateTime.Parse(value); }
         }
         public DateTime FinalizationDate { get; set; }
 
