@@ -227,10 +227,10 @@ namespace NorroTec.Core.Page
 
 		public void OnClosePage()
 		{
-			// Called from the web view. It only pops when a modal stack exists, though the pop is
-			// a normal navigation pop.
+			// Called from the web view. It only pops when a modal stack exists, and the pop is
+			// a modal pop.
 			if( Navigation.ModalStack.Count > 0 )
-				Navigation.PopAsync( true );
+				Navigation.PopModalAsync( true );
 		}
 
 		public void OnFinishWebPage()
