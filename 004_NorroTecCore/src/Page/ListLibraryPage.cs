@@ -624,8 +624,7 @@ namespace NorroTec.Core.Page
             else
             {
                 // Local filter over the already loaded list, case-insensitive through ToUpper.
-                // Every listed text field of a document must be non-null here, or the exception
-                // escapes this handler.
+                // A null text field of a document counts as empty.
                 if (list != null)
                 {
                     List<Library> listDocumentGrouped = new List<Library>();
@@ -642,13 +641,13 @@ namespace NorroTec.Core.Page
                         {
                             String text = e.NewTextValue.ToUpper();
 
-                            listDocumentGrouped = SetupList(list.FindAll(s => s.Title.ToUpper().Contains(text) ||
-                                                                              s.DocumentDescription.ToUpper().Contains(text) ||
-                                                                              s.Keywords.ToUpper().Contains(text) ||
-                                                                              s.LibraryDescription.ToUpper().Contains(text) ||
-                                                                              s.CategoryDescription.ToUpper().Contains(text) ||
-                                                                              s.Author.ToUpper().Contains(text) ||
-                                                                              s.DocExt.ToUpper().Contains(text)));
+                            listDocumentGrouped = SetupList(list.FindAll(s => (s.Title ?? string.Empty).ToUpper().Contains(text) ||
+                                                                              (s.DocumentDescription ?? string.Empty).ToUpper().Contains(text) ||
+                                                                              (s.Keywords ?? string.Empty).ToUpper().Contains(text) ||
+                                                                              (s.LibraryDescription ?? string.Empty).ToUpper().Contains(text) ||
+                                                                              (s.CategoryDescription ?? string.Empty).ToUpper().Contains(text) ||
+                                                                              (s.Author ?? string.Empty).ToUpper().Contains(text) ||
+                                                                              (s.DocExt ?? string.Empty).ToUpper().Contains(text)));
                         }
 
                         lstLibrary.ItemsSource = listDocumentGrouped;

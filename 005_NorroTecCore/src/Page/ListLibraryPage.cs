@@ -114,9 +114,9 @@ namespace NorroTec.Core.Page
         public static ListLibraryPage GetInstanceWithLibraryId(string categoriesId, string tags, int Id)
         {
 
-            // This passes IoC index 1 with an int as the third argument, while the int constructor
-            // is tagged with index 2.
-            return ictrl.HasCustom() ? ictrl.GetInstance(1, new object[] { categoriesId, tags, Id }) :
+            // This passes IoC index 2 with an int as the third argument, matching the int
+            // constructor tagged with index 2.
+            return ictrl.HasCustom() ? ictrl.GetInstance(2, new object[] { categoriesId, tags, Id }) :
                  new ListLibraryPage(categoriesId, tags, Id);
 
         }
@@ -131,6 +131,7 @@ namespace NorroTec.Core.Page
             this.categoriesId = categoriesId;
             this.tags = tags;
             OpenLibraryId = Id;
+            currentPage = this;
             PreInit();
             Initialize();
             TrackAppPage("ListLibraryPage", null, null, false, false);
@@ -575,10 +576,10 @@ namespace NorroTec.Core.Page
 
         protected void searchBar_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // This checks the course paging flag, not the library one. Under that flag, clearing a
+            // This checks the library paging flag. Under that flag, clearing a
             // non-empty search reloads page 0 from the server. Otherwise the loaded list is
             // filtered locally on every keystroke.
-            if (Functionality.ValidateFunctionality(TypeFunctionality.InfinityListCourse))
+            if (Functionality.ValidateFunctionality(TypeFunctionality.InfinityListLibrary))
             {
                 if (e.NewTextValue == string.Empty && !string.IsNullOrEmpty(e.OldTextValue) && e.OldTextValue.Length >= 1)
                 {
@@ -608,15 +609,14 @@ namespace NorroTec.Core.Page
                         {
                             var textSearch = e.NewTextValue.ToUpper();
                             // The match is a case-insensitive substring test over several text
-                            // fields. Each field is upper-cased directly, so a document with a
-                            // null field throws here.
-                            listLibrary = SetupList(this.list.FindAll(s => s.Title.ToUpper().Contains(textSearch)
-                            || s.DocumentDescription.ToUpper().Contains(textSearch)
-                            || s.Keywords.ToUpper().Contains(textSearch)
-                            || s.LibraryDescription.ToUpper().Contains(textSearch)
-                            || s.CategoryDescription.ToUpper().Contains(textSearch)
-                            || s.Author.ToUpper().Contains(textSearch)
-                            || s.DocExt.ToUpper().Contains(textSearch)));
+                            // fields. A null field is treated as empty text.
+                            listLibrary = SetupList(this.list.FindAll(s => (s.Title ?? string.Empty).ToUpper().Contains(textSearch)
+                            || (s.DocumentDescription ?? string.Empty).ToUpper().Contains(textSearch)
+                            || (s.Keywords ?? string.Empty).ToUpper().Contains(textSearch)
+                            || (s.LibraryDescription ?? string.Empty).ToUpper().Contains(textSearch)
+                            || (s.CategoryDescription ?? string.Empty).ToUpper().Contains(textSearch)
+                            || (s.Author ?? string.Empty).ToUpper().Contains(textSearch)
+                            || (s.DocExt ?? string.Empty).ToUpper().Contains(textSearch)));
                         }
 
                         this.lstLibrary.ItemsSource = null;
