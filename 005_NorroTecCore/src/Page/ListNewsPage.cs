@@ -200,20 +200,26 @@ namespace NorroTec.Core.Page
             }
         }
         /// <summary>
-        /// Appends the next page to List, which is the live ItemsSource. pageIndex is not rolled
-        /// back if the fetch fails.
+        /// Appends the next page to List, which is the live ItemsSource. pageIndex is rolled back
+        /// if the fetch fails.
         /// </summary>
         protected virtual async void LoadMore()
         {
             IsLoading = true;
+            bool loaded = false;
             try
             {
                 List<News> news = null;
                 try
                 {
+                    var listRequested = this.List;
                     pageIndex++;
                     news = await getTaskData();
-                    this.List.AddRange(news);
+                    loaded = true;
+                    if (listRequested == this.List)
+                    {
+                        this.List.AddRange(news);
+                    }
                 }
                 catch (ExceptionBase expBase)
                 {
@@ -230,6 +236,11 @@ namespace NorroTec.Core.Page
             }
             finally
             {
+                if (!loaded && pageIndex > 0)
+                {
+                    pageIndex--;
+                    this.pageOldId = 0;
+                }
                 IsLoading = false;
                 lstNews.IsRefreshing = false;
             }
