@@ -226,6 +226,7 @@ namespace NorroTec.Core.Page
             {
                 // pageIndex is advanced before the fetch because getTaskData reads it as the page
                 // to request. LoadData puts it back to 0.
+                var listAtStart = List;
                 pageIndex++;
                 var listMore = await getTaskData();
                 // Each track gets an icon before it is added. A track without an IconUrl uses the
@@ -234,7 +235,10 @@ namespace NorroTec.Core.Page
                     item.Icon = string.IsNullOrEmpty(item.IconUrl) ? ImageSource.FromFile("ic_track_light.png") : await ImageUtility.SourceAsync(item.IconUrl);
                 // SetupList merges new tracks into List in place. A track whose category already
                 // has a group joins that group, which may not be the last one. Only unseen
-                // categories become new groups at the end.
+                // categories become new groups at the end. A full reload started meanwhile replaces
+                // List; this page belongs to the old list and is dropped.
+                if (!ReferenceEquals(listAtStart, List))
+                    return;
                 SetupList(listMore);
 
             }

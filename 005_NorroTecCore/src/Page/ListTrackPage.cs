@@ -236,6 +236,7 @@ namespace NorroTec.Core.Page
             {
                 try
                 {
+                    var listAtStart = this.List;
                     pageIndex++;
                     var listMore = await getTaskData();
                     foreach (var itemLoader in listMore)
@@ -245,6 +246,12 @@ namespace NorroTec.Core.Page
                         itemLoader.Icon = string.IsNullOrEmpty(itemLoader.IconUrl) ? 
                             (ImageSource)"ic_track_light.png" :
                             await ImageUtility.SourceAsync(itemLoader.IconUrl);
+                    }
+                    // A full reload started meanwhile replaces List; this page belongs to the old
+                    // list and is dropped.
+                    if (!object.ReferenceEquals(listAtStart, this.List))
+                    {
+                        return;
                     }
                     // The return value is not needed: SetupList adds straight into List, which is
                     // already the ListView's ItemsSource.
