@@ -87,9 +87,9 @@ namespace NorroTec.Core.Page
 		{
 			var customization = CustomizationApp.GetCustomization();
 
-			// Home, or any page when openMainPagesInDetail is set, replaces the whole Detail
-			// stack; other pages are pushed onto the current one.
-			if (page is HomePage || Client.GetInstance().openMainPagesInDetail)
+			// Home, the first page, or any page when openMainPagesInDetail is set, replaces the
+			// whole Detail stack; other pages are pushed onto the current one.
+			if (page is HomePage || this.Detail == null || Client.GetInstance().openMainPagesInDetail)
 			{
 				this.Detail = new NavigationPageCustom(page);
 

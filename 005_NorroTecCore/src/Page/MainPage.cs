@@ -98,9 +98,9 @@ namespace NorroTec.Core.Page
 		{
 			var customization = CustomizationApp.GetCustomization();
 
-            // The home page, or every page when the client opens main pages in detail, replaces
-            // the whole navigation stack; other pages are pushed onto the current one.
-            if (page is HomePage || Client.GetInstance().openMainPagesInDetail)
+            // The home page, the first page, or every page when the client opens main pages in
+            // detail, replaces the whole navigation stack; other pages are pushed onto the current one.
+            if (page is HomePage || Detail == null || Client.GetInstance().openMainPagesInDetail)
 			{
 				Detail = new NorroTec.Core.Custom.NavigationPageCustom(page);
 
