@@ -232,7 +232,7 @@ namespace NorroTec.Core.Page
 		#region Methods
 
 		/// <summary>
-		/// The gallery service is fetched and subscribed to only once per page, so repeated taps do
+		/// The gallery service is fetched and subscribed to only once per visit to the page, so repeated taps do
 		/// not stack GallerySelected handlers and push the detail page twice.
 		/// </summary>
 		private void SelectVideo()
@@ -243,6 +243,16 @@ namespace NorroTec.Core.Page
 				galleryService.GallerySelected += GalleryService_GallerySelected;
 			}
 			galleryService.SelectGallery();
+		}
+
+		protected override void OnDisappearing()
+		{
+			base.OnDisappearing();
+			if (galleryService != null)
+			{
+				galleryService.GallerySelected -= GalleryService_GallerySelected;
+				galleryService = null;
+			}
 		}
 
 		/// <summary>
