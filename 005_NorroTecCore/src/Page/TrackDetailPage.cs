@@ -966,8 +966,8 @@ namespace NorroTec.Core.Page
 
                                 using (HttpResponseMessage response = await client.GetAsync(Utility.GetServerInstance(this.getServer(), true) + "/" + this.track.UrlCertificateDownload))
                                 {
-                                    // The response status is not checked, so whatever body the
-                                    // server returns is written as the PDF.
+                                    // Only a successful response body is written as the PDF.
+                                    response.EnsureSuccessStatusCode();
                                     byte[] FileNameXLS = await response.Content.ReadAsByteArrayAsync();
                                     await File.WriteAllBytesAsync(file, FileNameXLS);
                                 }
