@@ -90,6 +90,18 @@ namespace NorroTec.Core.Page
             this.IsLoading = true;            
         }        
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (this.finishLoad)
+            {
+                this.webView.Source = new HtmlWebViewSource
+                {
+                    Html = this.content
+                };
+            }
+        }
+
         protected override void OnDisappearing()
         {
             // Blanking the view on leave stops the loaded page from running in the background.
