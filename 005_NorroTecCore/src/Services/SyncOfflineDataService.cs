@@ -47,9 +47,8 @@ namespace NorroTec.Core.Services
                                         // identifier. A bad key throws and ends this tick's
                                         // remaining rows.
                                         UpdateScormOffline(obj.Value, Convert.ToInt32(obj.Key.Split('|')[1]), obj.Key.Split('|')[2]);
-                                        // Marked synced as soon as the upload is started; the
-                                        // upload runs separately, so a failed upload is not
-                                        // retried.
+                                        // Marked synced only after the upload has finished; a
+                                        // failed upload throws, so the row is retried later.
                                         obj.Synced = true;
                                         conn.Update(obj);
                                     }
@@ -67,12 +66,12 @@ namespace NorroTec.Core.Services
 
         protected static void UpdateScormOffline(string scormdata, int EnrollmentID, string scoIdentifier)
         {
-            // Not awaited; failures inside the task are not seen by the caller.
+            // Waited on; failures inside the task are thrown to the caller.
             Task.Factory.StartNew(() =>
             {
                 ApiCourse course = new ApiCourse(new DataServer().GetServer());
                 course.UpdateScormOffline(new DataAuthentication().GetAuthentication().Ticket, scormdata, EnrollmentID, scoIdentifier);
-            });
+            }).Wait();
         }
 
     }
