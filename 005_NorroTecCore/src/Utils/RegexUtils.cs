@@ -11,9 +11,9 @@ namespace NorroTec.Core.Utils
         /// <returns></returns>
         public static bool checkEmail(string email)
         {
-            // Top-level domain parts must be 2 or 3 word characters, so longer ones such as
-            // ".info" are rejected. A null email throws.
-            return Regex.Match(email, @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$").Success;
+            // Top-level domain parts must be at least 2 word characters, so longer ones such as
+            // ".info" are accepted. A null email throws.
+            return Regex.Match(email, @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$").Success;
         }
     }
 }
