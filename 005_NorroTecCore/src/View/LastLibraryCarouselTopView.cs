@@ -456,21 +456,13 @@ namespace NorroTec.Core.View
         /// <returns></returns>
         private ContentPageBase getParentPageBase()
         {
-            Element parent = null;
+            Element parent = this.Parent;
 
             // Walks up the parents until a ContentPageBase is found; if none exists, Parent
-            // becomes null at the root and the walk restarts from this view, so the loop never
-            // ends.
-            while (!(parent is ContentPageBase))
+            // becomes null at the root and null is returned.
+            while (parent != null && !(parent is ContentPageBase))
             {
-                if (parent == null)
-                {
-                    parent = this.Parent;
-                }
-                else
-                {
-                    parent = parent.Parent;
-                }
+                parent = parent.Parent;
             }
             return (ContentPageBase)parent;
         }
