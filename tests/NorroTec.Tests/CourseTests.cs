@@ -8,7 +8,7 @@ using static NorroTec.Tests.App;
 
 namespace NorroTec.Tests
 {
-    // J19–J33, J36, J37: courses, enrollments, assessments and certificates.
+    // Courses, enrollments, assessments and certificates.
     // lia.campos (only these tests) has NR 10 in progress (2001, and 2000 cancelled long ago), Primeiros Socorros approved (2002),
     // Liderança Presencial not started (2003) and Excel Avançado at 100% (2004); rui.matos has
     // Primeiros Socorros in progress (2005) and the Excel test (2006, not a free course).
@@ -66,7 +66,7 @@ namespace NorroTec.Tests
             return text.ToString();
         }
 
-        // ---- J19 list and search my courses ----
+        // ---- list and search my courses ----
         [Fact]
         public void MyCoursesListsTheFreeCoursesAndSearchesOnTheServer()
         {
@@ -86,7 +86,7 @@ namespace NorroTec.Tests
             WaitFor(screen, "NR 10 Online", "row");
         }
 
-        // ---- J22 open a course from its card ----
+        // ---- open a course from its card ----
         [Fact]
         public void TappingAnApprovedCourseCardOpensItsDetail()
         {
@@ -97,7 +97,7 @@ namespace NorroTec.Tests
             Assert.NotNull(screen.Find("Turma Vídeo 2024"));
         }
 
-        // ---- J24 the course detail with assessments and class history ----
+        // ---- the course detail with assessments and class history ----
         [Fact]
         public void CourseDetailShowsEnrollmentAndAssessments()
         {
@@ -113,7 +113,7 @@ namespace NorroTec.Tests
             Assert.Contains("Cancelado", screen.Lines.Last(l => l.Kind == "row").Text);
         }
 
-        // ---- J25 launch an enrolled course ----
+        // ---- launch an enrolled course ----
         [Fact]
         public void ExecuteOpensTheCoursePlayerInAWebPage()
         {
@@ -125,7 +125,7 @@ namespace NorroTec.Tests
             Assert.Contains("enrollmentID=2001", web.Text);
         }
 
-        // ---- J30 cover information (a course without one says so) ----
+        // ---- cover information (a course without one says so) ----
         [Theory]
         [InlineData("NR 10 Online", "Conhecer os riscos elétricos")]
         [InlineData("Primeiros Socorros", "Nenhum registro encontrado.")]
@@ -138,7 +138,7 @@ namespace NorroTec.Tests
             WaitFor(screen, shown);
         }
 
-        // ---- J31 course files ----
+        // ---- course files ----
         [Fact]
         public void CourseFileIsDownloadedAndOpened()
         {
@@ -152,7 +152,7 @@ namespace NorroTec.Tests
             Assert.True(File.Exists(path), printed);
         }
 
-        // ---- J32 certificate ----
+        // ---- certificate ----
         [Fact]
         public void CertificateIsShownAndShared()
         {
@@ -171,7 +171,7 @@ namespace NorroTec.Tests
             Assert.Equal(NorroTec.Core.Resource.AppResource.ErrorGenericMessage, screen.Dialog.Message);
         }
 
-        // ---- J33 take an assessment from the detail ----
+        // ---- take an assessment from the detail ----
         [Fact]
         public void CurrentAssessmentOpensItsTest()
         {
@@ -194,7 +194,7 @@ namespace NorroTec.Tests
             Assert.Contains("● Avaliação de Reação", screen.Dialog.Message);
         }
 
-        // ---- J33/J37 taking a test records the attempt: an assessment course opens from the pending list to its detail ----
+        // ---- taking a test records the attempt: an assessment course opens from the pending list to its detail ----
         [Fact]
         public void TakingTheTestOfAnAssessmentCourseRecordsTheAttempt()
         {
@@ -213,7 +213,7 @@ namespace NorroTec.Tests
             Assert.Contains("Tentativa 1/2", screen.Find("Teste de nivelamento em Excel", "row").Text);
         }
 
-        // ---- J36 list of certificates ----
+        // ---- list of certificates ----
         [Fact]
         public void CertificatesListsOnlyApprovedCourses()
         {
@@ -226,7 +226,7 @@ namespace NorroTec.Tests
             Assert.NotNull(screen.Find("Aprovado"));
         }
 
-        // ---- J37 pending assessments: a reaction assessment asks for its test container, a graded one has it in the list ----
+        // ---- pending assessments: a reaction assessment asks for its test container, a graded one has it in the list ----
         [Theory]
         [InlineData("AVALIAÇÃO DE REAÇÃO", "A11")]
         [InlineData("AVALIAÇÃO DE CONHECIMENTO", "A12")]
@@ -242,7 +242,7 @@ namespace NorroTec.Tests
             Assert.Contains($"assessmentID={assessment}&enrollmentID=2001", web);
         }
 
-        // ---- J20 filter by type, status, category and subcategory ----
+        // ---- filter by type, status, category and subcategory ----
         [Fact]
         public void FilterByTypeCategoryAndSubcategory()
         {
@@ -282,7 +282,7 @@ namespace NorroTec.Tests
             Wait(screen, () => screen.Find(hidden, "row") == null && screen.Find(shown, "row") != null);
         }
 
-        // ---- J22 the enroll/approval branches of a card with no enrollment ----
+        // ---- the enroll/approval branches of a card with no enrollment ----
         [Fact]
         public void CardOfACourseWithOneClassEnrollsAfterConfirmingAndOpensIt()
         {
@@ -309,7 +309,7 @@ namespace NorroTec.Tests
             Assert.Contains("Aguardando aprovação do gestor", Answer(screen, "OK").Message);
         }
 
-        // ---- J23 choose a class and enroll (a closed class only tells why) ----
+        // ---- choose a class and enroll (a closed class only tells why) ----
         [Fact]
         public void ClassListEnrollsInTheChosenClass()
         {
@@ -326,7 +326,7 @@ namespace NorroTec.Tests
             Assert.Contains("courseID=6", screen.Find("CoursePlayer.aspx", "web").Text);
         }
 
-        // ---- J22/J23 from the detail of a course with no enrollment: enroll, choose the class, the classroom info opens ----
+        // ---- from the detail of a course with no enrollment: enroll, choose the class, the classroom info opens ----
         [Fact]
         public void DetailOfAnAvailableCourseEnrollsThroughItsClassList()
         {
@@ -345,7 +345,7 @@ namespace NorroTec.Tests
             Assert.Null(screen.Find("Inscrever-se", "button"));
         }
 
-        // ---- J26 classroom enrollment info with meetings; J27 the address on the map ----
+        // ---- classroom enrollment info with meetings; the address on the map ----
         [Fact]
         public void ClassroomCourseOpensEnrollmentInfoWithMeetings()
         {
@@ -377,7 +377,7 @@ namespace NorroTec.Tests
             Assert.InRange(at[1], -46.8, -46.5);
         }
 
-        // ---- J28 cancel an enrollment with a reason ----
+        // ---- cancel an enrollment with a reason ----
         [Fact]
         public void CancelEnrollmentWithAReason()
         {
@@ -391,7 +391,7 @@ namespace NorroTec.Tests
             WaitFor(screen, "Primeiros Socorros | Primeiros Socorros | Detalhes | Cancelado", "row");
         }
 
-        // ---- J29 finish a course ----
+        // ---- finish a course ----
         [Fact]
         public void FinishACompletedCourse()
         {
@@ -405,7 +405,7 @@ namespace NorroTec.Tests
             Assert.Null(screen.Find("Finalizar inscrição", "button"));
         }
 
-        // ---- J21 the plain list of all courses (a portal older than 3.6.2: PIN LEGADO) ----
+        // ---- the plain list of all courses (a portal older than 3.6.2: PIN LEGADO) ----
         static TextScreen AllCourses()
         {
             var screen = App.Start().SignIn(Lia, Password, "LEGADO");

@@ -9,7 +9,7 @@ using static NorroTec.Tests.App;
 
 namespace NorroTec.Tests
 {
-    // J52–J58: games, miles, QR codes, video publishing. The training-history pages (J59) are reached from nowhere: no test.
+    // Games, miles, QR codes, video publishing. The training-history pages are reached from nowhere: no test.
     public class GameTests
     {
         // ---------- helpers ----------
@@ -76,7 +76,7 @@ namespace NorroTec.Tests
             screen.Type(entries[2].Number, keywords);
         }
 
-        // ---------- J52: list games, register in one and accept its terms ----------
+        // ---------- list games, register in one and accept its terms ----------
 
         [Fact]
         public void JoiningAGameWithTermsShowsThemAndRegistersOnAgreeOnly()
@@ -120,7 +120,7 @@ namespace NorroTec.Tests
             Assert.True(Forms.WaitUntil(() => screen.Find("Maratona do Conhecimento", "row")?.Text.Contains("Pontos:") == true), screen.Render());
         }
 
-        // ---------- J53: a game's objects, badges and awards; opening an object ----------
+        // ---------- a game's objects, badges and awards; opening an object ----------
 
         [Fact]
         public void AGameShowsItsObjectsBadgesAndAwardsAndOpensADocumentObject()
@@ -156,7 +156,7 @@ namespace NorroTec.Tests
                 .SelectMany(l => ((Element)((IListViewController)l).HeaderElement).Descendants()).OfType<Label>().Any(l => l.Text == "Turma Online Contínua"))));
         }
 
-        // ---------- J54: a badge group ----------
+        // ---------- a badge group ----------
 
         [Fact]
         public void AGroupedBadgeOpensTheBadgesOfItsGroup()
@@ -173,7 +173,7 @@ namespace NorroTec.Tests
             Assert.Contains("Pontos: 150.00", rows[1]);
         }
 
-        // ---------- J55: the ranking ----------
+        // ---------- the ranking ----------
 
         [Fact]
         public void TheRankingListsPlayersByPointsAndMarksTheUsersOwnRow()
@@ -194,7 +194,7 @@ namespace NorroTec.Tests
             Assert.NotEqual(Color.White, grids[points.IndexOf(mine)]);
         }
 
-        // ---------- J56: miles ----------
+        // ---------- miles ----------
 
         [Fact]
         public void MilesShowTheBalanceAndTheStatementSoonestExpiryFirstExpiredLast()
@@ -219,7 +219,7 @@ namespace NorroTec.Tests
             Assert.Contains("Primeiros Socorros", row.Text);
         }
 
-        // ---------- J57: QR codes ----------
+        // ---------- QR codes ----------
 
         [Fact]
         public void ScanningACourseDocumentAndPresenceCodeOpensOrRecordsThem()
@@ -253,7 +253,7 @@ namespace NorroTec.Tests
             Assert.Equal("Este QR Code expirou.", dialog.Message);
         }
 
-        // ---------- J58: publish a video ----------
+        // ---------- publish a video ----------
 
         [Fact]
         public void PublishingAVideoUploadsItInChunksAndConfirmsIt()

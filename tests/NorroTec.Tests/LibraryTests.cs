@@ -12,7 +12,7 @@ using Xunit;
 
 namespace NorroTec.Tests
 {
-    // J38–J43: document library (list, search, sort, categories, opening documents), videos, news.
+    // Document library (list, search, sort, categories, opening documents), videos, news.
     // ana.souza has the category page (LibraryCategoryPage = true); gestor gets the plain list.
     public class LibraryTests
     {
@@ -20,7 +20,7 @@ namespace NorroTec.Tests
         static readonly string[] ByType = { "Política de Segurança da Informação", "Transmissão ao vivo: Semana da Segurança", "Manual do Colaborador", "Planilhas de Exemplo", "Boas-vindas da Diretoria", "Uso correto de EPIs" };
         static readonly string[] ByDate = { "Transmissão ao vivo: Semana da Segurança", "Boas-vindas da Diretoria", "Uso correto de EPIs", "Planilhas de Exemplo", "Política de Segurança da Informação", "Manual do Colaborador" };
 
-        // ---------- J38 ----------
+        // ---------- browse, search and sort the document library ----------
 
         [Fact]
         public void LibraryIsListedNewestFirstAndSearchedOnTheServer()
@@ -58,7 +58,7 @@ namespace NorroTec.Tests
             Assert.True(Forms.WaitUntil(() => Titles(screen).Count == 6), screen.Render());
         }
 
-        // ---------- J39 ----------
+        // ---------- browse the library by category ----------
 
         [Fact]
         public void LibraryIsBrowsedByCategory()
@@ -86,7 +86,7 @@ namespace NorroTec.Tests
             Assert.True(Forms.WaitUntil(() => Rows(screen).Count == 1 && Rows(screen)[0].Contains(found)), screen.Render());
         }
 
-        // ---------- J40 ----------
+        // ---------- open a library document ----------
 
         [Fact]
         public void OpeningADocumentShowsItAndRecordsTheHit()
@@ -143,7 +143,7 @@ namespace NorroTec.Tests
             Assert.Contains(zip.Entries, e => e.Name == "LEIAME.txt");
         }
 
-        // ---------- J41 ----------
+        // ---------- browse the video library ----------
 
         [Fact]
         public void VideoLibraryOpensFromItsHomeTile()
@@ -154,7 +154,7 @@ namespace NorroTec.Tests
             Assert.Equal(new[] { "Transmissão ao vivo: Semana da Segurança", "Boas-vindas da Diretoria", "Uso correto de EPIs" }, Titles(screen));
         }
 
-        // ---------- J42 ----------
+        // ---------- watch the featured video on Home ----------
 
         [Fact]
         public void FeaturedVideoOnHomePlaysAndSeeAllOpensTheVideoLibrary()
@@ -177,7 +177,7 @@ namespace NorroTec.Tests
             Assert.True(Forms.WaitUntil(() => screen.Find("Videoteca", "title") != null && Titles(screen).Count == 3), screen.Render());
         }
 
-        // ---------- J43 ----------
+        // ---------- list news and open one ----------
 
         [Fact]
         public void NewsAreListedSearchedAndOneOpensWithTheTicket()

@@ -15,11 +15,11 @@ using Pages = NorroTec.Core.Page;
 
 namespace NorroTec.Tests
 {
-    // J12–J16, J18, J45: side menu, home page, notification tags, push, meeting alerts, notifications.
-    // ConfigurationPage (J16) is built and reached from nowhere: no test.
+    // Side menu, home page, notification tags, push, meeting alerts, notifications.
+    // ConfigurationPage is built and reached from nowhere: no test.
     public class MenuTests
     {
-        // ---------- J12 the side menu ----------
+        // ---------- the side menu ----------
 
         [Fact]
         public void MenuEntriesOpenTheirPages()
@@ -77,7 +77,7 @@ namespace NorroTec.Tests
             Assert.Equal(unread, Notifications(screen).Count(n => !n.IsClicked));
         }
 
-        // ---------- J13 the home page ----------
+        // ---------- the home page ----------
 
         [Fact]
         public void HomeTilesOpenTheirPagesAndBackReturnsHome()
@@ -98,7 +98,7 @@ namespace NorroTec.Tests
             }
         }
 
-        // ---------- J14 opening the app from a notification tag ----------
+        // ---------- opening the app from a notification tag ----------
 
         [Theory]
         [InlineData("D:1;x:1", "Política de Segurança da Informação")]
@@ -113,7 +113,7 @@ namespace NorroTec.Tests
             Assert.Equal("", DataPushNotification.Tag);
         }
 
-        // ---------- J15 push registration and messages ----------
+        // ---------- push registration and messages ----------
 
         [Fact]
         public void LoginRegistersThisInstallationsPushToken()
@@ -154,7 +154,7 @@ namespace NorroTec.Tests
             Assert.True(Forms.WaitUntil(() => Unregister(registration.GetStringExtra("registration_id")) == "true"));
         }
 
-        // ---------- J18 the meeting-alert bell ----------
+        // ---------- the meeting-alert bell ----------
 
         [Fact]
         public void BellListsTheUsersUpcomingMeetings()
@@ -171,7 +171,7 @@ namespace NorroTec.Tests
             Assert.NotNull(screen.Find("Instrutor: Marina Gestora", "text"));
         }
 
-        // ---------- J45 notifications ----------
+        // ---------- notifications ----------
 
         [Fact]
         public void ReadingANotificationMarksItReadAndTheCounterGoesDown()

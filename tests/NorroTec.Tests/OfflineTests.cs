@@ -10,7 +10,7 @@ using Xunit;
 
 namespace NorroTec.Tests
 {
-    // J34 offline course, J35 offline sync, J44 links in news pages, J61 links in web pages; CallServer's offline cache.
+    // Offline course, offline sync, links in news pages, links in web pages; CallServer's offline cache.
     public class OfflineTests : IDisposable
     {
         const string Player = "http://127.0.0.1:8080";

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace NorroTec.Tests
 {
-    // J01–J11, J17, J60: start, sign-in and session, and the rules they rest on.
+    // Start, sign-in and session, and the rules they rest on.
     public class SignInTests
     {
         // ---------- helpers ----------
@@ -57,10 +57,10 @@ namespace NorroTec.Tests
 
         // ---------- jobs ----------
 
-        // J01 (+J14): the start opens the login page; a stored notification tag is handed to the app and,
+        // The start opens the login page; a stored notification tag is handed to the app and,
         // after login, the page that the tag names opens instead of Home.
         [Fact]
-        public void J01_StartOpensLoginAndAStoredNotificationTagOpensItsPage()
+        public void StartOpensLoginAndAStoredNotificationTagOpensItsPage()
         {
             var screen = App.Start();
             Assert.IsType<NorroTec.Page.LoginPage>(screen.CurrentPage);
@@ -72,13 +72,13 @@ namespace NorroTec.Tests
             Assert.True(string.IsNullOrEmpty(DataPushNotification.Tag));
         }
 
-        // J02: a new start signs in with the stored ticket and renews it only near its end; a ticket that the
+        // A new start signs in with the stored ticket and renews it only near its end; a ticket that the
         // server doesn't know is refused and the login page stays.
         [Theory]
         [InlineData("fresh")]
         [InlineData("nearEnd")]
         [InlineData("unknown")]
-        public void J02_ResumeSignsInWithTheStoredTicketAndRenewsItNearItsEnd(string stored)
+        public void ResumeSignsInWithTheStoredTicketAndRenewsItNearItsEnd(string stored)
         {
             App.Login();
             var before = StoredAuthentication();
@@ -97,12 +97,12 @@ namespace NorroTec.Tests
             Assert.Equal(stored == "nearEnd", StoredAuthentication().Ticket != before.Ticket);
         }
 
-        // J03: right user, password and PIN open Home; a wrong password or an unknown PIN gives its alert.
+        // Right user, password and PIN open Home; a wrong password or an unknown PIN gives its alert.
         [Theory]
         [InlineData("ana.souza", "senha123", "NORROTEC", null)]
         [InlineData("ana.souza", "errada", "NORROTEC", "AuthenticationUserNotFound")]
         [InlineData("ana.souza", "senha123", "XYZ", "PinNotFound")]
-        public void J03_LoginWithPinUserAndPassword(string user, string password, string pin, string alert)
+        public void LoginWithPinUserAndPassword(string user, string password, string pin, string alert)
         {
             var screen = App.Start().SignIn(user, password, pin);
             if (alert == null)
@@ -115,9 +115,9 @@ namespace NorroTec.Tests
             Assert.IsType<NorroTec.Page.LoginPage>(screen.CurrentPage);
         }
 
-        // J03: an empty field is marked on the form and nothing is sent.
+        // An empty field is marked on the form and nothing is sent.
         [Fact]
-        public void J03_AnEmptyFieldIsMarkedAndNoLoginHappens()
+        public void AnEmptyFieldIsMarkedAndNoLoginHappens()
         {
             var screen = App.Start().SignIn("ana.souza", "", "NORROTEC");
             Assert.True(Forms.WaitUntil(() => screen.Find("ic_attention.png") != null), screen.Render());
@@ -125,13 +125,13 @@ namespace NorroTec.Tests
             Assert.Null(StoredAuthentication().Ticket);
         }
 
-        // J04: a QR code scanned through IBarCodeScanner signs in; an expired and an invalid code are refused.
+        // A QR code scanned through IBarCodeScanner signs in; an expired and an invalid code are refused.
         [Theory]
         [InlineData("valid", null)]
         [InlineData("expired", "QrCodeExpired")]
         [InlineData("unknown", "QrCodeInvalid")]
         [InlineData("nopin", "QrCodeInvalid")]
-        public void J04_LoginWithQrCode(string kind, string alert)
+        public void LoginWithQrCode(string kind, string alert)
         {
             var ticket = PortalTicket("ana.souza", "senha123");
             string text = kind switch
@@ -153,19 +153,19 @@ namespace NorroTec.Tests
             Assert.IsType<NorroTec.Page.LoginPage>(screen.CurrentPage);
         }
 
-        // J04: the deep link that MainActivity declares signs in, and is used once.
+        // The deep link that MainActivity declares signs in, and is used once.
         [Fact]
-        public void J04_LoginWithTheDeclaredDeepLink()
+        public void LoginWithTheDeclaredDeepLink()
         {
             var screen = App.Start(deepLink: "performa://com.norrotec.app/QR:" + PortalTicket("ana.souza", "senha123") + "||NORROTEC");
             WaitTitle(screen, "Início");
             Assert.True(string.IsNullOrEmpty(NorroTec.Core.Helpers.Settings.URLTicket));
         }
 
-        // J05 + J06: carla must accept the terms; refusing returns to login (and she's asked again), accepting opens Home
+        // Carla must accept the terms; refusing returns to login (and she's asked again), accepting opens Home
         // and the server no longer asks.
         [Fact]
-        public void J06_RefuseThenAcceptTheAgreements()
+        public void RefuseThenAcceptTheAgreements()
         {
             var screen = App.Start().SignIn("carla.dias", "termos123");
             Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Core.Page.AgreementsPage), screen.Render());
@@ -183,10 +183,10 @@ namespace NorroTec.Tests
             App.Login("carla.dias", "termos123");
         }
 
-        // J05 + J07: bruno must change the password; a wrong current one is refused and the page stays; after the
+        // Bruno must change the password; a wrong current one is refused and the page stays; after the
         // change the new one logs in, the old one no longer.
         [Fact]
-        public void J07_ChangeThePasswordWhenAskedThenLogInWithTheNewOne()
+        public void ChangeThePasswordWhenAskedThenLogInWithTheNewOne()
         {
             var screen = App.Start().SignIn("bruno.lima", "trocar123");
             Assert.True(Forms.WaitUntil(() => screen.CurrentPage is NorroTec.Core.Page.UserChangePasswordPage), screen.Render());
@@ -210,12 +210,12 @@ namespace NorroTec.Tests
             App.Login("bruno.lima", "nova4567");
         }
 
-        // J08: lost password: login and PIN sent; success returns to the login page, an unknown login shows the
+        // Lost password: login and PIN sent; success returns to the login page, an unknown login shows the
         // server's message and stays.
         [Theory]
         [InlineData("ana.souza", null)]
         [InlineData("ninguem", "Usuário não encontrado. Verifique o login informado.")]
-        public void J08_LostPassword(string login, string serverMessage)
+        public void LostPassword(string login, string serverMessage)
         {
             var screen = App.Start();
             TapButton(screen, "Esqueci minha senha");
@@ -228,18 +228,18 @@ namespace NorroTec.Tests
             Assert.True(Forms.WaitUntil(() => serverMessage == null ? screen.CurrentPage is NorroTec.Page.LoginPage : screen.CurrentPage is NorroTec.Core.Page.UserLostPasswordPage), screen.Render());
         }
 
-        // J09: the app's Client doesn't allow new users: the login page has no "new user" button, the only way to
+        // The app's Client doesn't allow new users: the login page has no "new user" button, the only way to
         // the registration page.
         [Fact]
-        public void J09_NewUserButtonIsAbsentWhereTheClientDoesNotAllowIt()
+        public void NewUserButtonIsAbsentWhereTheClientDoesNotAllowIt()
         {
             var screen = App.Start();
             Assert.Null(screen.Find(AppResource.NewUser, "button"));
         }
 
-        // J10: the access-restriction page shows the server's notice, stays after a refresh, and Exit leaves.
+        // The access-restriction page shows the server's notice, stays after a refresh, and Exit leaves.
         [Fact]
-        public void J10_AccessRestrictionPageRefreshAndExit()
+        public void AccessRestrictionPageRefreshAndExit()
         {
             var screen = App.Start().SignIn("diego.rocha", "acesso123");
             Assert.True(Forms.WaitUntil(() => screen.Find("Acesso encerrado") != null), screen.Render());
@@ -254,9 +254,9 @@ namespace NorroTec.Tests
             Assert.Null(screen.Dialog);
         }
 
-        // J11: Exit in the menu clears the stored session and the login page returns; a new start stays there.
+        // Exit in the menu clears the stored session and the login page returns; a new start stays there.
         [Fact]
-        public void J11_LogOutFromTheMenu()
+        public void LogOutFromTheMenu()
         {
             var screen = App.Login();
             PickMenu(screen, "Sair");
@@ -272,10 +272,10 @@ namespace NorroTec.Tests
             Assert.Null(screen.Dialog);
         }
 
-        // J17: the login sends Mobile/SaveMobileUserAccess with the device's position; the server records it and answers
+        // The login sends Mobile/SaveMobileUserAccess with the device's position; the server records it and answers
         // with its tracking id.
         [Fact]
-        public void J17_LoginIsRecordedByTheServerWithTheDevicePosition()
+        public void LoginIsRecordedByTheServerWithTheDevicePosition()
         {
             Environment.SetEnvironmentVariable("NORROTEC_POSITION", "-23.56,-46.65");
             try
@@ -296,9 +296,9 @@ namespace NorroTec.Tests
             }
         }
 
-        // J60: About shows the customer and version from the server's sys-info.
+        // About shows the customer and version from the server's sys-info.
         [Fact]
-        public void J60_AboutShowsCustomerAndVersion()
+        public void AboutShowsCustomerAndVersion()
         {
             var screen = App.Login();
             PickMenu(screen, "Sobre");

@@ -10,7 +10,7 @@ using static NorroTec.Tests.App;
 
 namespace NorroTec.Tests
 {
-    // J46–J51: tracks (list, detail, certificate, contents, enrollment for change, history).
+    // Tracks (list, detail, certificate, contents, enrollment for change, history).
     public class TrackTests
     {
         const string Password = "trilha123";
@@ -65,7 +65,7 @@ namespace NorroTec.Tests
             screen.Answer(1);
         }
 
-        // J46: the list, grouped by category, and the search.
+        // The list, grouped by category, and the search.
         [Fact]
         public void TrackListIsGroupedByCategoryAndSearched()
         {
@@ -85,7 +85,7 @@ namespace NorroTec.Tests
             WaitFor(screen, "Trilha de Segurança", "row");
         }
 
-        // J47: enroll, then cancel or finish; the list, reloaded from the server, shows the new status.
+        // Enroll, then cancel or finish; the list, reloaded from the server, shows the new status.
         [Theory]
         [InlineData("Cancelar inscrição", "Cancelado")]
         [InlineData("Finalizar trilha", "Reprovado")]
@@ -110,7 +110,7 @@ namespace NorroTec.Tests
             WaitFor(screen, "Trilha de Segurança | Detalhes | " + status, "row");
         }
 
-        // J48: the certificate of an approved track, from the detail's button, and its share.
+        // The certificate of an approved track, from the detail's button, and its share.
         [Fact]
         public void TrackCertificateIsShownAndShared()
         {
@@ -133,7 +133,7 @@ namespace NorroTec.Tests
             Assert.StartsWith("%PDF", System.IO.File.ReadAllText(file));
         }
 
-        // J49: a track's contents; a course element opens the course.
+        // A track's contents; a course element opens the course.
         [Fact]
         public void TrackContentsOpenACourse()
         {
@@ -154,7 +154,7 @@ namespace NorroTec.Tests
             return screen;
         }
 
-        // J49: each element type opens its own page: a document, a sub-track (nested contents), a track (its detail,
+        // Each element type opens its own page: a document, a sub-track (nested contents), a track (its detail,
         // in a sub-structure reached through its header). A user of its own, as opening a document marks it read.
         [Theory]
         [InlineData(null, "Uso correto de EPIs", "Uso correto de EPIs", "Uso correto de EPIs")]
@@ -174,7 +174,7 @@ namespace NorroTec.Tests
             Wait(screen, () => screen.CurrentPage?.Title == title && screen.Find(shown) != null);
         }
 
-        // J49: in a closed (approved) track an element that was worked on opens after a read-only warning.
+        // In a closed (approved) track an element that was worked on opens after a read-only warning.
         [Fact]
         public void ElementOfAnApprovedTrackOpensAfterTheReadOnlyWarning()
         {
@@ -213,7 +213,7 @@ namespace NorroTec.Tests
             return screen;
         }
 
-        // J50: the canceled enrollment is chosen to count for the element; the page closes and the element shows it.
+        // The canceled enrollment is chosen to count for the element; the page closes and the element shows it.
         [Fact]
         public void EnrollmentThatCountsForATrackElementIsChanged()
         {
@@ -226,7 +226,7 @@ namespace NorroTec.Tests
             WaitFor(screen, "Primeiros Socorros em Vídeo | 0% | Progresso | Situação: Cancelado", "row");
         }
 
-        // J50: "new enrollment" is offered only when no enrollment of the element is in progress; it opens the course's classes.
+        // "new enrollment" is offered only when no enrollment of the element is in progress; it opens the course's classes.
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -241,7 +241,7 @@ namespace NorroTec.Tests
             Wait(screen, () => screen.CurrentPage is NorroTec.Core.Page.ListCoursesClassPage && screen.Find("Turma Vídeo 2024") != null);
         }
 
-        // J51: the history of a track lists the earlier enrollments; one opens read-only (no new enrollment, no history),
+        // The history of a track lists the earlier enrollments; one opens read-only (no new enrollment, no history),
         // while the current one, canceled too, offers a new enrollment.
         [Fact]
         public void EarlierEnrollmentOpensReadOnlyFromTheTrackHistory()
@@ -265,7 +265,7 @@ namespace NorroTec.Tests
             Assert.Null(screen.Find("history", "toolbar"));
         }
 
-        // J46: a track in progress opens its contents, any other its detail; "Detalhes" always opens the detail.
+        // A track in progress opens its contents, any other its detail; "Detalhes" always opens the detail.
         [Theory]
         [InlineData("Trilha de Segurança | Detalhes | Inscrito", 0, typeof(NorroTec.Core.Page.ListTrackItemPage))]
         [InlineData("Trilha de Segurança | Detalhes | Inscrito", 1, typeof(NorroTec.Core.Page.TrackDetailPage))]
@@ -277,7 +277,7 @@ namespace NorroTec.Tests
             Wait(screen, () => page.IsInstanceOfType(screen.CurrentPage));
         }
 
-        // J46: the status filter asks for past, current and available enrollments: a canceled enrollment is listed
+        // The status filter asks for past, current and available enrollments: a canceled enrollment is listed
         // with the track available again, and one awaiting approval counts as current.
         [Fact]
         public void TrackListShowsPastCurrentAndAvailableEnrollments()
@@ -293,7 +293,7 @@ namespace NorroTec.Tests
                 screen.Lines.Where(l => l.Kind == "row").Select(l => l.Text));
         }
 
-        // J49: the search of the contents keeps the matching elements under their structure.
+        // The search of the contents keeps the matching elements under their structure.
         [Fact]
         public void TrackContentsAreSearched()
         {
@@ -310,7 +310,7 @@ namespace NorroTec.Tests
             DateTime.Parse(JsonDocument.Parse(Server(login, "Track/GetTrackItem?trackId=" + trackId)).RootElement.GetProperty("EnrollDate").GetString(),
                 System.Globalization.CultureInfo.InvariantCulture);
 
-        // J47: when the enrollment changed elsewhere in the meantime, the server's message is shown.
+        // When the enrollment changed elsewhere in the meantime, the server's message is shown.
         [Theory]
         [InlineData("Trilha de Excel | Detalhes | Disponível", "Inscrever-se", "Você já possui uma matrícula ativa nesta trilha.")]
         [InlineData("Trilha de Segurança | Detalhes | Inscrito", "Cancelar inscrição", "Somente matrículas ativas podem ser canceladas.")]
@@ -329,7 +329,7 @@ namespace NorroTec.Tests
             Wait(screen, () => screen.Dialog?.Message == message);
         }
 
-        // J49: in a track in progress, an element that the server marks as not for mobile is not opened.
+        // In a track in progress, an element that the server marks as not for mobile is not opened.
         [Theory]
         [InlineData("Excel Avançado", false)]
         [InlineData("Planilhas de Exemplo", false)]
@@ -347,7 +347,7 @@ namespace NorroTec.Tests
             }
         }
 
-        // J46: past the first page (25 tracks) the end of the list loads the next page, whose tracks join their
+        // Past the first page (25 tracks) the end of the list loads the next page, whose tracks join their
         // category's group.
         [Fact]
         public void NextPageOfTracksJoinsTheirGroups()
