@@ -68,12 +68,12 @@ namespace NorroTec.Core.CellView
                 enrollCardView.OnClick += EnrollCardView_OnClick;
                 View = enrollCardView;
 
-                TapGestureRecognizer TTT = new TapGestureRecognizer();
-                TTT.Tapped += (sender, e) =>
+                TapGestureRecognizer tapGesture = new TapGestureRecognizer();
+                tapGesture.Tapped += (sender, e) =>
                 {
                 };
 
-                View.GestureRecognizers.Add(TTT);
+                View.GestureRecognizers.Add(tapGesture);
             }
         }
 

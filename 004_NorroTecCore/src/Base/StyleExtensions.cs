@@ -2,7 +2,7 @@ using Xamarin.Forms;
 
 namespace NorroTec.Core.Base
 {
-    public static class Xinions
+    public static class StyleExtensions
     {
         /// <summary>
         /// The clone has no setters of its own; it inherits the original's through BasedOn.
