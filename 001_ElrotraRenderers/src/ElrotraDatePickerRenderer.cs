@@ -26,7 +26,7 @@ namespace Elrotra.Renderers
             // it exists.
             if (this.Control != null)
             {
-                switch ((Xamarin.Forms.TextAlignment)((ElrotraDatePicker)Element).TextAlignment)
+                switch (((ElrotraDatePicker)Element).TextAlignment)
                 {
                     case Xamarin.Forms.TextAlignment.Start:
                         Control.Gravity = Android.Views.GravityFlags.Left;

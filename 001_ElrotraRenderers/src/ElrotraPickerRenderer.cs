@@ -26,7 +26,7 @@ namespace Elrotra.Renderers
 
             if(this.Control != null)
             {
-                switch ((Xamarin.Forms.TextAlignment)((ElrotraPicker)Element).TextAlignment)
+                switch (((ElrotraPicker)Element).TextAlignment)
                 {
                     case Xamarin.Forms.TextAlignment.Start:
                         Control.Gravity = Android.Views.GravityFlags.Left;

@@ -227,7 +227,7 @@ namespace NorroTec.Core.Base
                             : new AuthenticationHeaderValue("ValberioToken", Settings.AuthenticationToken);
 
                         // create JSON content
-                        StringContent contentString = parameter == null ? null : new StringContent(JsonConvert.SerializeObject(parameter).ToString(), Encoding.UTF8, "application/json");
+                        StringContent contentString = parameter == null ? null : new StringContent(JsonConvert.SerializeObject(parameter), Encoding.UTF8, "application/json");
 
                         // sets URL
                         string url = $"{ServerSettings.Http}{(String.IsNullOrEmpty(ServerSettings.Instance) ? "/" : $@"/{ServerSettings.Instance}/")}api/{ControllerName}/{method}";
@@ -429,7 +429,7 @@ namespace NorroTec.Core.Base
                         : new AuthenticationHeaderValue("ValberioToken", Settings.AuthenticationToken);
 
                     // create JSON content
-                    StringContent contentString = parameter == null ? null : new StringContent(JsonConvert.SerializeObject(parameter).ToString(), Encoding.UTF8, "application/json");
+                    StringContent contentString = parameter == null ? null : new StringContent(JsonConvert.SerializeObject(parameter), Encoding.UTF8, "application/json");
 
                     // sets URL
                     string url = $"{ServerSettings.Http}{(String.IsNullOrEmpty(ServerSettings.Instance) ? "/" : $@"/{ServerSettings.Instance}/")}api/{ControllerName}/{method}";
@@ -524,7 +524,7 @@ namespace NorroTec.Core.Base
 
                 // create JSON content
                 if (parameter != null) {
-                    StringContent contentString = new StringContent(JsonConvert.SerializeObject(parameter).ToString(), Encoding.UTF8, "application/json");
+                    StringContent contentString = new StringContent(JsonConvert.SerializeObject(parameter), Encoding.UTF8, "application/json");
                     // The JSON body goes in the form field named "data".
                     form.Add(contentString, "data");
                 }

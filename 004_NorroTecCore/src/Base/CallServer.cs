@@ -357,7 +357,7 @@ namespace NorroTec.Core.Base
                         }
 
 
-                        var content = parameter == null ? null : new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(parameter).ToString(), Encoding.UTF8, "application/json");
+                        var content = parameter == null ? null : new StringContent(Newtonsoft.Json.JsonConvert.SerializeObject(parameter), Encoding.UTF8, "application/json");
                         // Https is preferred whenever it is set, whatever the caller's choice.
                         // Here the URL is absolute, so no BaseAddress is involved.
                         var baseUrl = string.IsNullOrEmpty(this.server.Https) ? this.server.Http : this.server.Https;

@@ -1162,7 +1162,7 @@ namespace NorroTec.Core.Page
 
                 TrackAppPage("CourseCertificateViewer", string.Join(",", course.CourseID, enrollClassHistory.EnrollmentID), "CourseID,EnrollmentID");
 
-                ((Xamarin.Forms.Page)webPage).ToolbarItems.Add(new ToolbarItem
+                webPage.ToolbarItems.Add(new ToolbarItem
                 {
                     IconImageSource = CustomizationApp.GetCustomization().NavigationBarLightColor ? "ic_action_share_light.png" : "ic_action_share_dark.png",
                     Order = ToolbarItemOrder.Primary,

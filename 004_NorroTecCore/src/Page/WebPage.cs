@@ -324,7 +324,7 @@ namespace NorroTec.Core.Page
                 isExiting = true;
                 webView.Reload();
             }
-            OnExit?.Invoke(this, (EventArgs)null);
+            OnExit?.Invoke(this, null);
         }
         
         /// <summary>

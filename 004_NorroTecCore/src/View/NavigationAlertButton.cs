@@ -240,7 +240,7 @@ namespace NorroTec.Core.View
         {
             // The search walks up from Parent until it finds a ContentPageBase. If none is an
             // ancestor, reading Parent on null throws a NullReferenceException.
-            var element = (Element)this.Parent;
+            var element = this.Parent;
             while (!(element is ContentPageBase))
             {
                 element = element.Parent;

@@ -198,7 +198,7 @@ namespace NorroTec.Core.Base
                     {
                         httpClient.DefaultRequestHeaders.Authorization = string.IsNullOrEmpty(NorroTec.Core.Helpers.Settings.AuthenticationToken) ? null : new System.Net.Http.Headers.AuthenticationHeaderValue("ValberioToken", NorroTec.Core.Helpers.Settings.AuthenticationToken);
 
-                        var content = parameter == null ? null : new StringContent(JsonConvert.SerializeObject(parameter).ToString(), Encoding.UTF8, "application/json");
+                        var content = parameter == null ? null : new StringContent(JsonConvert.SerializeObject(parameter), Encoding.UTF8, "application/json");
 
                         string url = $"{ServerSettings.Http}{(string.IsNullOrEmpty(ServerSettings.Instance) ? "/" : "/" + ServerSettings.Instance + "/")}api/{ControllerName}/{method}";
 
@@ -411,7 +411,7 @@ namespace NorroTec.Core.Base
                     {
                         httpClient.DefaultRequestHeaders.Authorization = string.IsNullOrEmpty(NorroTec.Core.Helpers.Settings.AuthenticationToken) ? null : new System.Net.Http.Headers.AuthenticationHeaderValue("ValberioToken", NorroTec.Core.Helpers.Settings.AuthenticationToken);
 
-                        var content = parameter == null ? null : new StringContent(JsonConvert.SerializeObject(parameter).ToString(), Encoding.UTF8, "application/json");
+                        var content = parameter == null ? null : new StringContent(JsonConvert.SerializeObject(parameter), Encoding.UTF8, "application/json");
 
                         string url = $"{ServerSettings.Http}{(string.IsNullOrEmpty(ServerSettings.Instance) ? "/" : "/" + ServerSettings.Instance + "/")}api/{ControllerName}/{method}";
 
@@ -516,7 +516,7 @@ namespace NorroTec.Core.Base
 
                     if (parameter != null)
                     {
-                        var content = new StringContent(JsonConvert.SerializeObject(parameter).ToString(), Encoding.UTF8, "application/json");
+                        var content = new StringContent(JsonConvert.SerializeObject(parameter), Encoding.UTF8, "application/json");
 
                         form.Add(content, "data");
                     }

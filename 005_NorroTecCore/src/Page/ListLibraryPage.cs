@@ -271,7 +271,7 @@ namespace NorroTec.Core.Page
                 {
                     library = new Library
                     {
-                        LibraryId = (int)itemDocumentLibrary.LibraryId,
+                        LibraryId = itemDocumentLibrary.LibraryId,
                         LibraryDescription = itemDocumentLibrary.LibraryDescription,
                     };
 

@@ -16,9 +16,9 @@ namespace NorroTec.Core.Droid.Custom
             if (Control != null && e.NewElement is ButtonCustom customType)
             {
 
-                if(((ButtonCustom.typeColor)customType.colorType) != ButtonCustom.typeColor.normal)
+                if(customType.colorType != ButtonCustom.typeColor.normal)
                 {
-                    Control.SetBackgroundResource(GetResourceColorByType(((ButtonCustom.typeColor)customType.colorType)));
+                    Control.SetBackgroundResource(GetResourceColorByType(customType.colorType));
                 }
             }
         }

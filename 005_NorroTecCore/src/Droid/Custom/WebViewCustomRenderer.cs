@@ -144,7 +144,7 @@ namespace NorroTec.Core.Droid.Custom
 
                 System.Uri uri = new System.Uri(url);
 
-                if (!string.IsNullOrEmpty(custom.UrlMonitoringCallback) && ((Java.Lang.Object)url).ToString().Contains(custom.UrlMonitoringCallback))
+                if (!string.IsNullOrEmpty(custom.UrlMonitoringCallback) && url.Contains(custom.UrlMonitoringCallback))
                 {
                     custom.OnCallback?.Invoke(this, uri.Query);
                     return true;
@@ -297,7 +297,7 @@ namespace NorroTec.Core.Droid.Custom
                         var urlCustom = new Java.Net.URL(custom.Url);
 
                         string fileName = url.Substring(url.LastIndexOf("/") + 1);
-                        if (!string.IsNullOrEmpty(custom.UrlMonitoringCallback) && ((Java.Lang.Object)url).ToString().Contains(custom.UrlMonitoringCallback))
+                        if (!string.IsNullOrEmpty(custom.UrlMonitoringCallback) && url.Contains(custom.UrlMonitoringCallback))
                         {
                             custom.OnCallback?.Invoke(this, urlDropBox.Query);
                             return true;
