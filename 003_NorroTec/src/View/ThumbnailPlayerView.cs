@@ -491,9 +491,8 @@ namespace NorroTec.View
         {
             return await Task.Factory.StartNew(() =>
             {
-                var result = new ApiDocumentsLibrary(server).
+                return new ApiDocumentsLibrary(server).
                     GetListDocumentLibrary(new DataAuthentication().GetAuthentication().Ticket, categoriesId, tags, SortLibraryPage.SortLibraryField.DateTimeFeatured, 0, 1);
-                return result;
             });
         }
 
@@ -501,8 +500,7 @@ namespace NorroTec.View
         {
             return await Task.Factory.StartNew(() =>
             {
-                var result = new ApiVideo(server).GetVideoDetail(new DataAuthentication().GetAuthentication().Ticket, documentId);
-                return result;
+                return new ApiVideo(server).GetVideoDetail(new DataAuthentication().GetAuthentication().Ticket, documentId);
             });
         }
 
@@ -510,8 +508,7 @@ namespace NorroTec.View
         {
             return await Task.Factory.StartNew(() =>
             {
-                var result = new ApiSysInfo(server).GetParam(new DataAuthentication().GetAuthentication().Ticket, param);
-                return result;
+                return new ApiSysInfo(server).GetParam(new DataAuthentication().GetAuthentication().Ticket, param);
             });
         }
 
@@ -525,8 +522,7 @@ namespace NorroTec.View
             {
                 using (var dbServer = new DataServer())
                 {
-                    var result = dbServer.GetServer();
-                    return result;
+                    return dbServer.GetServer();
                 }
             });
         }

@@ -12,9 +12,7 @@ namespace NorroTec.Core.Base
         {
          get
                 {
-                    string assemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-
-                    return assemblyPath;
+                    return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
                 }
         }
     }

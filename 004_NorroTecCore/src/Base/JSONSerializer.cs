@@ -26,8 +26,7 @@ namespace NorroTec.Core.Base
             using (var stream = new MemoryStream(Encoding.Default.GetBytes(json)))
             {
                 // Returns null if the result cannot be cast to TType.
-                TType deserializedInstance = new DataContractJsonSerializer(typeof(TType)).ReadObject(stream) as TType;
-                return deserializedInstance;
+                return new DataContractJsonSerializer(typeof(TType)).ReadObject(stream) as TType;
             }
         }
     }

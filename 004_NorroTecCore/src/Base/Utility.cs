@@ -475,8 +475,7 @@ namespace NorroTec.Core.Base
                 {
                     return null;
                 }
-                var imageSource = ImageSource.FromFile(imageDefault);
-                return imageSource;
+                return ImageSource.FromFile(imageDefault);
             }
         }
 

@@ -261,9 +261,7 @@ namespace NorroTec.Core.View
                 var auth = dataAuth.GetAuthentication();
 
                 var apiMeeting = new ApiMeeting(server);
-                var list = apiMeeting.GetFutureMeetingsCount(auth.Ticket);
-
-                return list;
+                return apiMeeting.GetFutureMeetingsCount(auth.Ticket);
             });
         }
     }

@@ -37,8 +37,7 @@ namespace NorroTec.Core.Droid.Services
 
             var encryptor = rijndaelCipher.CreateEncryptor();
             var randomBytes = encryptor.TransformFinalBlock(bytesToCrypt, 0, bytesToCrypt.Length);
-            var result = Convert.ToBase64String(randomBytes);
-            return result;
+            return Convert.ToBase64String(randomBytes);
         }
 
         public string DecryptData(string data)
@@ -52,9 +51,7 @@ namespace NorroTec.Core.Droid.Services
 
             var decryptor = rijndaelCipher.CreateDecryptor();
             var bytesDecryptor = decryptor.TransformFinalBlock(encyptedByte, 0, encyptedByte.Length);
-            var decryptedData = Encoding.UTF8.GetString(bytesDecryptor);
-
-            return decryptedData;
+            return Encoding.UTF8.GetString(bytesDecryptor);
         }
         #endregion
     }

@@ -22,8 +22,7 @@ namespace NorroTec.Core.Droid.Services
         public string GetPath()
         {
             var path = (Android.OS.Environment.ExternalStorageDirectory == null ? Android.OS.Environment.DataDirectory : Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads)).AbsolutePath;
-            var filePath = Path.Combine(path, AppResource.AppName, "Files", Group);
-            return filePath;
+            return Path.Combine(path, AppResource.AppName, "Files", Group);
         }
 
         public void Remove(string fname)
@@ -105,9 +104,7 @@ namespace NorroTec.Core.Droid.Services
             if (!File.Exists(path))
                 return null;
 
-            var info = File.GetLastWriteTimeUtc(path);
-
-            return info;
+            return File.GetLastWriteTimeUtc(path);
         }
 
         public void Write(string fname, byte[] data)

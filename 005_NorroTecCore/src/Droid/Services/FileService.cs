@@ -156,9 +156,7 @@ namespace NorroTec.Core.Droid.Services
 
             var fileName = path.Substring(path.LastIndexOf("/") + 1);
 
-            var file = new NorroTec.Core.Helpers.FileParameter(path, fileName, ValberionMobile.Core.Helpers.MimeTypeMap.GetMimeType(fileName.Substring(fileName.LastIndexOf(".") + 1)));
-
-            return file;
+            return new NorroTec.Core.Helpers.FileParameter(path, fileName, ValberionMobile.Core.Helpers.MimeTypeMap.GetMimeType(fileName.Substring(fileName.LastIndexOf(".") + 1)));
         }
 
         public byte[] FileByte(string pathFile)

@@ -52,8 +52,7 @@ namespace NorroTec.Core.Droid.Services
         public string GetPath()
         {
             var path = (Android.OS.Environment.ExternalStorageDirectory == null ? Android.OS.Environment.DataDirectory : Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads)).AbsolutePath;
-            var directory = Path.Combine(path, AppResource.AppName, "Media");
-            return directory;
+            return Path.Combine(path, AppResource.AppName, "Media");
         }
     }
 }

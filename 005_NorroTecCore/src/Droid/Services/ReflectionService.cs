@@ -11,9 +11,7 @@ namespace NorroTec.Core.Droid.Services
     {
         public MethodInfo GetMethodInfo(Type type, string methodName)
         {
-            MethodInfo metodo = type.GetMethod(methodName, BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy | BindingFlags.InvokeMethod);
-
-            return metodo;
+            return type.GetMethod(methodName, BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy | BindingFlags.InvokeMethod);
         }
     }
 }
