@@ -285,11 +285,7 @@ namespace NorroTec.Core.CellView
                 HasUnevenRows = true,
                 Margin = new Thickness(10, 0, 10, 10),
                 BackgroundColor = Color.White,
-                ItemTemplate = new DataTemplate(() =>
-                                                {
-                                                    var cell = new CellViewTrackItem();
-                                                    return cell;
-                                                }),
+                ItemTemplate = new DataTemplate(() => new CellViewTrackItem()),
                 Footer = new BoxView { HeightRequest = 10 },
                 SeparatorVisibility = SeparatorVisibility.None,
                 HorizontalScrollBarVisibility = ScrollBarVisibility.Never,

@@ -699,8 +699,7 @@ namespace NorroTec.Core.Page
                 {
                     if (enrollClass != null)
                     {
-                        var isCourseFileDownloadsVisible = await IsCourseFileDownloadsVisibleAsync();
-                        btnCourseFileDownload.IsVisible = isCourseFileDownloadsVisible;
+                        btnCourseFileDownload.IsVisible = await IsCourseFileDownloadsVisibleAsync();
                     }
                 }
 

@@ -207,8 +207,7 @@ namespace NorroTec.Core.View
                 // it is outlined and has no dot.
                 if (list.Count > 0)
                 {
-                    var visible = list.Sum(item => item.Quantity) > 0;
-                    HasData = visible;
+                    HasData = list.Sum(item => item.Quantity) > 0;
                     grid.IsVisible = true;
                 }
                 else
