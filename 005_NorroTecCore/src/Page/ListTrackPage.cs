@@ -399,7 +399,7 @@ namespace NorroTec.Core.Page
                 }
 
                 Track itemTrack = e.Item as Track;
-                if (itemTrack.Status == 0)
+                if (itemTrack.Status == TrackStatus.Enrolled)
                 {
                     await this.Content.Navigation.PushAsync(ListTrackItemPage.GetInstance(itemTrack, itemTrack.TrackName));
                 }

@@ -113,11 +113,11 @@ namespace NorroTec.Core.PushNotificationApp
 
                     switch (type)
                     {
-                        case PUSH_TYPE_NEWS_UPDATE: result = 1; break;
-                        case PUSH_TYPE_DOCUMENT: result = 2; break;
-                        case PUSH_TYPE_TRAINING: result = 3; break;
-                        case PUSH_TYPE_ADVERTISING: result = 4; break;
-                        case PUSH_TYPE_SOLBEMEX: result = 5; break;
+                        case PUSH_TYPE_NEWS_UPDATE: result = (int)TypeNotification.new_content; break;
+                        case PUSH_TYPE_DOCUMENT: result = (int)TypeNotification.corporative_discussions; break;
+                        case PUSH_TYPE_TRAINING: result = (int)TypeNotification.training; break;
+                        case PUSH_TYPE_ADVERTISING: result = (int)TypeNotification.evaluate_me; break;
+                        case PUSH_TYPE_SOLBEMEX: result = (int)TypeNotification.questionnaire; break;
 
                         default: break;
                     }
