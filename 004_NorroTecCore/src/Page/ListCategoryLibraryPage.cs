@@ -367,10 +367,9 @@ namespace NorroTec.Core.Page
             // button.
             if (e.NewTextValue == string.Empty && !string.IsNullOrEmpty(e.OldTextValue) && e.OldTextValue.Length >= 1)
             {
-                /* Correção de bug view-128 v3.3.1f - Deletou a busca e a lista retorna todos como se nunca tivesse sido realizado a busca*/
+                /* Deletou a busca e a lista retorna todos como se nunca tivesse sido realizado a busca*/
                 LoadData();
             }
-            /*Fim Correção*/
         }
 
         protected override bool OnBackButtonPressed()
@@ -401,7 +400,7 @@ namespace NorroTec.Core.Page
 
             if (item.Compatible)
             {
-                //#177 - Verificar se broadcasts não estão em execução antes de abrir
+                // Verificar se broadcasts não estão em execução antes de abrir
                 if (item.Type == Enum.TypeDocument.broadcast)
                 {
                     IsLoading = true;
