@@ -9,7 +9,7 @@ namespace Android.Content.PM
     {
         internal static readonly ApplicationInfo Instance = new ApplicationInfo();
 
-        // The package of 002_NorroTec's AndroidManifest.xml; a public field as on Android, so a host may change it.
+        // The package of NorroTec.Droid's AndroidManifest.xml; a public field as on Android, so a host may change it.
         public string PackageName = "com.norrotec.app";
 
         // The app's private data folder: the app-data folder.

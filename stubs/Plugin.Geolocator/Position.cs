@@ -1,4 +1,4 @@
-// Stand-in for Plugin.Geolocator.Abstractions.Position (the type that 005 Api/ApiMobile.cs reads Latitude/Longitude from).
+// Stand-in for Plugin.Geolocator.Abstractions.Position (the type that NorroTec.Core.Droid/src/Api/ApiMobile.cs reads Latitude/Longitude from).
 namespace Plugin.Geolocator.Abstractions
 {
     public class Position

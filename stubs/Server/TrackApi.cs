@@ -243,7 +243,7 @@ namespace StandInServer
             d.Get("Miles/GetUserMilesScore", c => Reply.Int(MilesOf(c).Where(m => (c.S.D(m.Expiration) ?? DateTime.MaxValue) >= DateTime.Today).Sum(m => m.Score)));
             d.Get("Miles/HasTaskMilesScore", c => Reply.Bool(c.User.Rec.MilesTasks));
 
-            // ---- HistoricCategory (app 003) ----
+            // ---- HistoricCategory (the app, NorroTec/src) ----
             d.Get("HistoricCategory/HistoricCategoryAdministrator", c => Reply.Bool(c.User.Rec.HistoricAdmin));
             d.Get("HistoricCategory/HistoricCategoryConsult", c => Reply.Bool(c.User.Rec.HistoricConsult || c.User.Rec.HistoricAdmin));
             d.Get("HistoricCategory/IsManager", c => Reply.Bool(c.User.Rec.HistoricManager));
