@@ -54,8 +54,7 @@ namespace NorroTec.Core.Services
                                                // A key with fewer fields or a non-numeric second
                                                // field throws, and the catch below ends the whole
                                                // pass.
-                                               var _apiCourse = new ApiCourse(new DataServer().GetServer());
-                                               _apiCourse.UpdateScormOffline(ticket, item.Value, Convert.ToInt32(item.Key.Split('|')[1]), item.Key.Split('|')[2]);
+                                               UpdateScormOffline(item.Value, Convert.ToInt32(item.Key.Split('|')[1]), item.Key.Split('|')[2]);
 
                                                // The row is marked synced only after the upload has
                                                // finished, so a failed upload leaves it unsynced and
@@ -86,12 +85,13 @@ namespace NorroTec.Core.Services
 
         protected static void UpdateScormOffline(string scormdata, int EnrollmentID, string scoIdentifier)
         {
+            // Waited on, so a failed upload throws to the caller.
             Task.Factory.StartNew(
                () =>
                {
                    var _apiCourse = new ApiCourse(new DataServer().GetServer());
                    _apiCourse.UpdateScormOffline(new DataAuthentication().GetAuthentication().Ticket, scormdata, EnrollmentID, scoIdentifier);
-               });
+               }).Wait();
         }
     }
 }
