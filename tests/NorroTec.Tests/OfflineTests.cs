@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Xamarin.Essentials;
@@ -27,6 +28,14 @@ namespace NorroTec.Tests
             Assert.Contains("\"student_name\":\"Ana Souza\"", baseXml);
             Assert.Contains("\"lesson_status\":\"incomplete\"", baseXml);
             Assert.Equal("", Local("persist/state/j34", "{\"lesson_location\":\"p2\"}"));
+            Assert.Equal("{\"lesson_location\":\"p2\"}", Local("retrieve/state/j34"));
+            // while another connection holds the database locked, a write is tried a few times and then refused
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(App.DataFolder, "Documents", "ValberioDB.db3")))
+            {
+                db.Execute("BEGIN EXCLUSIVE");
+                using var http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+                Assert.Equal(HttpStatusCode.InternalServerError, http.PostAsync($"{Player}/persist/state/j34", new StringContent("{}")).Result.StatusCode);
+            }
             Assert.Equal("{\"lesson_location\":\"p2\"}", Local("retrieve/state/j34"));
             Assert.Equal("OK", Local("remove/state/j34"));
         }

@@ -741,9 +741,10 @@ namespace NorroTec.Core.Business
 
         /// <summary>
         /// This stores the per-enrollment record that GetEnrollState and GetBaseXML read back.
-        /// Every call opens a new connection and creates the table if it is absent.
+        /// Every call opens a new connection and creates the table if it is absent. A database
+        /// error is tried again a second later, up to retries times, and then thrown to the caller.
         /// </summary>
-        public void SaveEnrollState(EnrollState response)
+        public void SaveEnrollState(EnrollState response, int retries = 3)
         {
             try
             {
@@ -770,16 +771,18 @@ namespace NorroTec.Core.Business
             }
             catch (Exception ex)
             {
+                if (retries == 0)
+                    throw;
                 Task.Delay(1000).Wait();
-                SaveEnrollState(response);
+                SaveEnrollState(response, retries - 1);
             }
         }
 
         /// <summary>
         /// Returns the first EnrollState row for the enrollment serialised as JSON, or null when
-        /// there is none.
+        /// there is none. A database error is retried and thrown as in SaveEnrollState.
         /// </summary>
-        public string GetBaseXML(int EnrollID)
+        public string GetBaseXML(int EnrollID, int retries = 3)
         {
             try
             {
@@ -804,16 +807,19 @@ namespace NorroTec.Core.Business
             }
             catch (Exception ex)
             {
+                if (retries == 0)
+                    throw;
                 Task.Delay(1000).Wait();
-                return GetBaseXML(EnrollID);
+                return GetBaseXML(EnrollID, retries - 1);
             }
         }
 
         /// <summary>
         /// Replaces a state row: the row matching this object is deleted first, then it is
-        /// reinserted with a fresh timestamp and marked as not synced.
+        /// reinserted with a fresh timestamp and marked as not synced. A database error is retried
+        /// and thrown as in SaveEnrollState.
         /// </summary>
-        public void SaveState(State response)
+        public void SaveState(State response, int retries = 3)
         {
             try
             {
@@ -829,17 +835,19 @@ namespace NorroTec.Core.Business
             }
             catch (Exception ex)
             {
+                if (retries == 0)
+                    throw;
                 Task.Delay(1000).Wait();
-                SaveState(response);
+                SaveState(response, retries - 1);
             }
         }
 
         /// <summary>
         /// Reads a state value, preferring whichever copy is newer when both a server copy and a
         /// local copy exist. The server is only queried when there is internet access, so offline
-        /// use falls back to the local row.
+        /// use falls back to the local row. An error is retried and thrown as in SaveEnrollState.
         /// </summary>
-        public async Task<string> GetState(State response)
+        public async Task<string> GetState(State response, int retries = 3)
         {
             try
             {
@@ -868,8 +876,10 @@ namespace NorroTec.Core.Business
             }
             catch (Exception ex)
             {
+                if (retries == 0)
+                    throw;
                 Task.Delay(1000).Wait();
-                return await GetState(response);
+                return await GetState(response, retries - 1);
             }
         }
 
