@@ -134,6 +134,25 @@ namespace NorroTec.Tests
             else Assert.True(Forms.WaitUntil(() => screen.Dialog?.Message == alert), screen.Render());
         }
 
+        // The cache is kept per user: offline, the next user signed in on the device doesn't see the last one's courses.
+        [Fact]
+        public void OfflineCacheIsNotSharedBetweenUsers()
+        {
+            var screen = App.Login();
+            OpenMenu(screen, "Meus cursos");
+            Assert.True(Forms.WaitUntil(() => screen.Find("Primeiros Socorros", "row") != null), screen.Render());
+            OpenMenu(screen, "Sair");
+            Assert.True(Forms.WaitUntil(() => screen.Dialog != null), screen.Render());
+            screen.Answer(1);
+            Assert.True(Forms.WaitUntil(() => screen.Find("Entrar", "button") != null), screen.Render());
+            screen.SignIn("lia.campos", "cursos123");
+            Assert.True(Forms.WaitUntil(() => screen.Find("Início", "title") != null), screen.Render());
+            Android.Net.ConnectivityManager.NetworkOn = false;
+            OpenMenu(screen, "Meus cursos");
+            Assert.True(Forms.WaitUntil(() => screen.Dialog?.Message == "Sem conexão com a internet."), screen.Render());
+            Assert.Null(screen.Find("Primeiros Socorros", "row"));
+        }
+
         // ---------- helpers ----------
 
         static void OpenMenu(TextScreen screen, string item)

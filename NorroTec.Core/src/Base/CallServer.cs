@@ -119,11 +119,10 @@ namespace NorroTec.Core.Base
                             if (offlineAccess)
                             {
                                 ServerResponse serverResponse = new ServerResponse();
-                                // The cache key is the method and its parameters, e.g.
-                                // "GetX|a=1;b=2". The key depends on dictionary order and ignores
-                                // the controller and the ticket, so the same method on two
-                                // controllers shares one entry.
-                                serverResponse.MethodAndParameters = method + "|" + (parameters == null ? "" : String.Join(";", parameters.Select(x => x.Key + "=" + x.Value).ToArray()));
+                                // The cache key is the controller, the method, its parameters and
+                                // the ticket, e.g. "Course/GetX|a=1;b=2|ticket", so each user and
+                                // controller has its own entry. The key depends on dictionary order.
+                                serverResponse.MethodAndParameters = controller + "/" + method + "|" + (parameters == null ? "" : String.Join(";", parameters.Select(x => x.Key + "=" + x.Value).ToArray())) + "|" + ticket;
                                 serverResponse.Result = JSon;
                                 
                                 SaveReturn(serverResponse);
@@ -231,7 +230,7 @@ namespace NorroTec.Core.Base
                     // The offline lookup builds the same key as the save above. Both formats must
                     // change together.
                     ServerResponse serverResponse = new ServerResponse();
-                    serverResponse.MethodAndParameters = method + "|" + (parameters == null ? "" : String.Join(";", parameters.Select(x => x.Key + "=" + x.Value).ToArray()));
+                    serverResponse.MethodAndParameters = controller + "/" + method + "|" + (parameters == null ? "" : String.Join(";", parameters.Select(x => x.Key + "=" + x.Value).ToArray())) + "|" + ticket;
 
                     string JSon = GetReturn(serverResponse);
                     // When ignoreOfflineResponse is set and nothing is cached, null is returned

@@ -3,7 +3,7 @@ using SQLite;
 namespace NorroTec.Core.Base
 {
     /// <summary>
-    /// One cached answer per method and parameter key, with the raw JSON body.
+    /// One cached answer per controller, method, parameter and ticket key, with the raw JSON body.
     /// </summary>
     [TableAttribute("ServerResponse")]
     public class ServerResponse
