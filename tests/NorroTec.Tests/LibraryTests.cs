@@ -143,6 +143,22 @@ namespace NorroTec.Tests
             Assert.Contains(zip.Entries, e => e.Name == "LEIAME.txt");
         }
 
+        // On a 3.6.1 portal (no read hit first), a zip download that can't be set up, here for an unusable stored
+        // server address, shows its alert and ends the page's loading state.
+        [Fact]
+        public void AZipDownloadThatCannotStartEndsTheLoading()
+        {
+            var screen = App.Start().SignIn("gestor", "gestor123", "LEGADO");
+            Assert.True(Forms.WaitUntil(() => screen.Find("Início", "title") != null), screen.Render());
+            OpenFromMenu(screen, "Biblioteca");
+            Assert.True(Forms.WaitUntil(() => screen.Find("Planilhas de Exemplo", "tap") != null && screen.Find("Aguarde", "tap") == null), screen.Render());
+            NorroTec.Core.Helpers.Settings.AppSettings.AddOrUpdateValue("Server.Http", "http://[sem-endereço");
+            screen.Tap(screen.Find("Planilhas de Exemplo", "tap").Number);
+            Assert.True(Forms.WaitUntil(() => screen.Dialog?.Title == "Arquivo ZIP"), screen.Render());
+            screen.Answer(1);
+            Assert.True(Forms.WaitUntil(() => screen.Find("Aguarde", "tap") == null), screen.Render());
+        }
+
         // ---------- browse the video library ----------
 
         [Fact]

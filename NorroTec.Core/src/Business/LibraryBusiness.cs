@@ -69,8 +69,8 @@ namespace NorroTec.Core.Business
         }
         public virtual async void Open(DocumentLibrary item)
         {
-            // Set to true only for the zip path. There the completion handler clears IsLoading, so
-            // the finally block must leave it on while the download is still running.
+            // Set to true only while a zip download runs. There the completion handler clears
+            // IsLoading, so the finally block must leave it on while the download is still running.
             bool keeploading = false;
             try
             {
@@ -138,6 +138,8 @@ namespace NorroTec.Core.Business
                     }
                     catch
                     {
+                        // The download never started, so the finally block clears IsLoading.
+                        keeploading = false;
                         await page.DisplayAlert("Arquivo ZIP", "Não foi possível baixar ou abrir o arquivo. Por favor, tente acessar pelo Desktop.", AppResource.OK);
                     }
 
