@@ -159,6 +159,20 @@ namespace NorroTec.Tests
             Assert.True(Forms.WaitUntil(() => screen.Find("Aguarde", "tap") == null), screen.Render());
         }
 
+        // ImageUtility's cache: two images of one file name in different folders are each read as the server sends it.
+        [Fact]
+        public void ImagesOfOneFileNameInTwoFoldersAreCachedApart()
+        {
+            App.Start();
+            using var http = new System.Net.Http.HttpClient();
+            var cache = new NorroTec.Core.Base.ImageUtility.CachedHttpClient();
+            foreach (var folder in new[] { "Cds", "Lms" })
+            {
+                var url = $"{ServerFixture.Shared.Address}/norrotec/Web/{folder}/Images/curso_nr10.png";
+                Assert.Equal(http.GetByteArrayAsync(url).Result, cache.GetAsync(new Uri(url)).Result);
+            }
+        }
+
         // ---------- browse the video library ----------
 
         [Fact]

@@ -3,6 +3,8 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using Xamarin.Forms;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading.Tasks;
 using NorroTec.Core.Data;
 
@@ -94,9 +96,9 @@ namespace NorroTec.Core.Base
 
             public bool HasLocallyCachedCopy(Uri uri)
             {
-                // The cache key is only the last path segment, so different URLs that end in the
-                // same file name share one entry, and the query string is part of that name.
-                var filename = Path.GetFileName(uri.AbsoluteUri);
+                // The cache key is a hash of the whole URL, query string included, so different URLs
+                // that end in the same file name have an entry each.
+                var filename = CacheKey(uri);
                 var lastWrite = store.LastWrite(filename);
 
                 if (!lastWrite.HasValue)
@@ -109,7 +111,7 @@ namespace NorroTec.Core.Base
 
             public async Task<byte[]> GetAsync(Uri uri)
             {
-                var filename = Path.GetFileName(uri.AbsoluteUri);
+                var filename = CacheKey(uri);
                 if (HasLocallyCachedCopy(uri))
                     return store.Read(filename);
 
@@ -120,6 +122,12 @@ namespace NorroTec.Core.Base
                     store.Write(filename, result);
                     return result;
                 }
+            }
+
+            static string CacheKey(Uri uri)
+            {
+                using (var sha = SHA256.Create())
+                    return BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(uri.AbsoluteUri))).Replace("-", "");
             }
         }
         /// <summary>

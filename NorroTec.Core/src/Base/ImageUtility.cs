@@ -3,6 +3,8 @@ using System;
 using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -99,12 +101,12 @@ namespace NorroTec.Core.Base
             }
 
             /// <summary>
-            /// The cache key is only the last path segment of the URL, so two URLs ending in the
-            /// same file name share one entry.
+            /// The cache key is a hash of the whole URL, so two URLs ending in the same file name
+            /// have an entry each.
             /// </summary>
             public bool HasLocallyCachedCopy(Uri uri)
             {
-                var fname = Path.GetFileName(uri.AbsoluteUri);
+                var fname = CacheKey(uri);
 
                 var lastWrite = store.LastWrite(fname);
 
@@ -121,7 +123,7 @@ namespace NorroTec.Core.Base
 
             public async Task<byte[]> GetAsync(Uri uri)
             {
-                var filename = Path.GetFileName(uri.AbsoluteUri);
+                var filename = CacheKey(uri);
 
                 if (HasLocallyCachedCopy(uri))
                     return store.Read(filename);
@@ -137,6 +139,12 @@ namespace NorroTec.Core.Base
 
                     return rawImage;
                 }
+            }
+
+            static string CacheKey(Uri uri)
+            {
+                using (var sha = SHA256.Create())
+                    return BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(uri.AbsoluteUri))).Replace("-", "");
             }
         }
 
