@@ -304,7 +304,9 @@ namespace NorroTec.Core.Droid.Custom
                         }
                         else if (urlCustom.Host.Equals(urlDropBox.Host) && fileName.Contains("Download.aspx"))
                         {
-                            Device.OpenUri(new System.Uri(string.Format("{0}&Token={1}", url, ticket)));
+                            // Downloaded here with the ticket in the Authorization header, so it is not
+                            // put in a URL that the browser would keep.
+                            new Download(Forms.Context, url, fileName, ticket, null).Execute();
                             return true;
                         }
 
