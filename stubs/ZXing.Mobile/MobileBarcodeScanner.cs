@@ -3,7 +3,8 @@
 //
 // Hook for a host (the text screen, tests): set MobileBarcodeScanner.NextImagePath to the path of an image that StbImageSharp
 // reads (PNG, JPEG, BMP, GIF, TGA, PSD, HDR) before the scan; Scan takes the path (and clears it), decodes the image and returns
-// the code found, or null when no path was given, the file can't be read or it holds no code.
+// the code found, or null when no path was given, the file can't be read or it holds no code. An image that holds nothing but a
+// code, as a generator draws it, is read as well.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -67,7 +68,14 @@ namespace ZXing.Mobile
             var hints = new Dictionary<DecodeHintType, object> { [DecodeHintType.TRY_HARDER] = true };
             if (formats != null && formats.Count > 0)
                 hints[DecodeHintType.POSSIBLE_FORMATS] = formats;
-            return new MultiFormatReader().decode(new BinaryBitmap(new HybridBinarizer(source)), hints);
+            var bitmap = new BinaryBitmap(new HybridBinarizer(source));
+            var result = new MultiFormatReader().decode(bitmap, hints);
+            if (result != null)
+                return result;
+            // ZXing's search for the finder patterns misses a few flawless, drawn codes (as a camera, which reads frame after
+            // frame, would not): such an image is read once more as a pure code.
+            hints[DecodeHintType.PURE_BARCODE] = true;
+            return new MultiFormatReader().decode(bitmap, hints);
         }
     }
 }
